@@ -264,7 +264,7 @@ namespace LyricSpeaker.Core
 					var beat = data.Beats[i];
 					beatEvents.Add(new LyricEventArgs { Type = LyricEventType.Beat, Time = beat.Time, Beat = beat });
 				}
-				for (int i = 0; i < data.Segments.Length; i++)
+				for (int i = 0; data.Segments != null && i < data.Segments.Length; i++)
 				{
 					var segment = data.Segments[i];
 					if (segment.IsChorus)

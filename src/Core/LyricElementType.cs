@@ -1,0 +1,9 @@
+namespace LyricSpeaker.Core
+{
+    public enum LyricElementType
+    {
+        Line,
+        Word,
+        Character
+    }
+}
