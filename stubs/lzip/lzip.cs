@@ -1,5 +1,6 @@
 // Stand-in for the "lzip" native zip plug-in (static class lzip, global namespace).
 // Here it extracts zip archives with System.IO.Compression.
+#pragma warning disable CS8981
 using System;
 using System.IO;
 using System.IO.Compression;
