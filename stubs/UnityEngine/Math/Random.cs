@@ -1,0 +1,92 @@
+// Stand-in for the Unity engine: Random (xorshift128 generator; also handed to Lua scripts).
+using System;
+
+namespace UnityEngine
+{
+	public static class Random
+	{
+		static uint s0, s1, s2, s3;
+		static int _seed;
+
+		static Random()
+		{
+			InitState(Environment.TickCount);
+		}
+
+		public static void InitState(int seed)
+		{
+			_seed = seed;
+			s0 = (uint)seed;
+			s1 = s0 * 1812433253u + 1u;
+			s2 = s1 * 1812433253u + 1u;
+			s3 = s2 * 1812433253u + 1u;
+		}
+
+		public static int seed
+		{
+			get => _seed;
+			set => InitState(value);
+		}
+
+		static uint Next()
+		{
+			uint t = s0 ^ (s0 << 11);
+			s0 = s1;
+			s1 = s2;
+			s2 = s3;
+			s3 = s3 ^ (s3 >> 19) ^ t ^ (t >> 8);
+			return s3;
+		}
+
+		/// <summary>0..1, both inclusive.</summary>
+		public static float value => (Next() & 0x7FFFFFu) / 8388607f;
+
+		/// <summary>min..max, both inclusive.</summary>
+		public static float Range(float min, float max) => min + (max - min) * value;
+
+		/// <summary>min..max-1; min when min == max; when max &lt; min, max+1..min.</summary>
+		public static int Range(int min, int max)
+		{
+			if (min < max)
+				return (int)(min + (long)(Next() % (ulong)((long)max - min)));
+			if (min > max)
+				return (int)(min - (long)(Next() % (ulong)((long)min - max)));
+			return min;
+		}
+
+		public static Vector2 insideUnitCircle
+		{
+			get
+			{
+				float a = value * 2f * Mathf.PI;
+				float r = Mathf.Sqrt(value);
+				return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r);
+			}
+		}
+
+		public static Vector3 onUnitSphere
+		{
+			get
+			{
+				float z = value * 2f - 1f;
+				float a = value * 2f * Mathf.PI;
+				float r = Mathf.Sqrt(1f - z * z);
+				return new Vector3(Mathf.Cos(a) * r, Mathf.Sin(a) * r, z);
+			}
+		}
+
+		public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Cbrt(value);
+
+		public static Quaternion rotation
+		{
+			get
+			{
+				float u1 = value, u2 = value * 2f * Mathf.PI, u3 = value * 2f * Mathf.PI;
+				float a = Mathf.Sqrt(1f - u1), b = Mathf.Sqrt(u1);
+				return new Quaternion(a * Mathf.Sin(u2), a * Mathf.Cos(u2), b * Mathf.Sin(u3), b * Mathf.Cos(u3));
+			}
+		}
+
+		public static Quaternion rotationUniform => rotation;
+	}
+}
