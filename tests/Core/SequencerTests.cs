@@ -51,12 +51,12 @@ namespace LyricSpeaker.Tests.Core
 		[Fact]
 		public void DispatchesBeatsAndChorusSegmentsWithLines()
 		{
-			var sequencer = new Sequencer(Load(LineSync(new Line(1000, 1000, "la")).WithStructure(400, 6, new[] { 800, 1500 })));
+			var sequencer = new Sequencer(Load(LineSync(new Line(1000, 1000, "la")).WithStructure(400, 6, new[] { 900, 1500 })));
 			var log = Record(sequencer);
 
 			Play(sequencer, 2.5f);
 
-			Assert.Equal(new[] { "B1", "B2", "B3", "S+", "L+la", "B4", "B1", "B2", "L-la", "S-" }, log);
+			Assert.Equal(new[] { "B1", "B2", "B3", "S+", "L+la", "B4", "S-", "B1", "B2", "L-la" }, log);
 		}
 
 		[Fact]
