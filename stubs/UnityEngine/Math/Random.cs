@@ -3,7 +3,7 @@ using System;
 
 namespace UnityEngine
 {
-	public static class Random
+	public sealed class Random
 	{
 		static uint s0, s1, s2, s3;
 		static int _seed;
@@ -11,6 +11,10 @@ namespace UnityEngine
 		static Random()
 		{
 			InitState(Environment.TickCount);
+		}
+
+		Random()
+		{
 		}
 
 		public static void InitState(int seed)
