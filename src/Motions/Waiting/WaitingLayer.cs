@@ -77,6 +77,9 @@ namespace LyricSpeaker.Motions.Waiting
 
     public void SetStyle(DrawingStyle nextStyle, float delay = 0, float duration = 1)
     {
+      // Any style but Hidden shows the layer; finishing Hidden deactivates it again.
+      if (nextStyle != DrawingStyle.Hidden) gameObject.SetActive(true);
+      _icosa.SetStyle(nextStyle, delay, duration);
     }
 
     #endregion
