@@ -15,7 +15,7 @@ namespace LyricSpeaker.Net
 		public static UnityCloudBuildManifest Load()
 		{
 			var path = Path.Combine(Application.dataPath, "Resources/UnityCloudBuildManifest.json");
-			return File.Exists(path) ? System.Text.Json.JsonSerializer.Deserialize<UnityCloudBuildManifest>(File.ReadAllText(path), new System.Text.Json.JsonSerializerOptions { IncludeFields = true }) : new UnityCloudBuildManifest();
+			return File.Exists(path) ? JsonUtility.FromJson<UnityCloudBuildManifest>(File.ReadAllText(path)) : new UnityCloudBuildManifest();
 		}
 	}
 }
