@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-using LyricSpeaker.Core.Managers;
 using LyricSpeaker.Net;
 
 namespace LyricSpeaker.Connectors

@@ -8,7 +8,6 @@ using UnityEngine;
 using log4net;
 using UnityOSC;
 
-using LyricSpeaker.Core.Config;
 using LyricSpeaker.Net;
 
 namespace LyricSpeaker.Connectors

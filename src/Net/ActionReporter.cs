@@ -3,7 +3,6 @@ using log = log4net.LogManager;
 using LyricSpeaker.Connectors;
 using LyricSpeaker.Core;
 using LyricSpeaker.Net;
-using LyricSpeaker.Wrapper;
 using RSG;
 using SimpleJSON;
 using UnityEngine;

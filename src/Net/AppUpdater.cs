@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using LyricSpeaker.Parsers;
 using UnityEngine;
 
 namespace LyricSpeaker.Net

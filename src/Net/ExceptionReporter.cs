@@ -6,7 +6,6 @@ using UnityEngine;
 using LyricSpeaker.Core;
 using LyricSpeaker.Dev;
 using LyricSpeaker.Settings;
-using LyricSpeaker.Wrapper;
 
 namespace LyricSpeaker.Net
 {
