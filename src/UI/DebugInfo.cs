@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using LyricSpeaker.Core.Config;
+using static LyricSpeaker.Core.Config;
 using LyricSpeaker.Net;
 
 namespace LyricSpeaker.UI {

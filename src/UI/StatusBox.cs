@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using RSG;
 using System;
 using LyricSpeaker;
-using LyricSpeaker.Effect;
 using LyricSpeaker.UI.Element;
 using LyricSpeaker.Text;
 
@@ -140,14 +139,30 @@ namespace LyricSpeaker.UI
 							fontColor = new Color32( 0xff, 0Xff, 0X33, 255 );
 						}
 
-						textObjs[0].FontColor = fontColor;
-						textObjs[1].FontColor = fontColor;
-						textObjs[0].SetParent(this.transform);
-						textObjs[1].SetParent(this.transform);
-						textObjs[0].transform.localPosition = new Vector3(-150, 20, 0f);
-						textObjs[1].transform.localPosition = new Vector3(-150, -20, 0f);
+						// Stored so IsShown, Text and Hide see the lines. The second is null when
+						// text2 is empty; each line is built below the ones above it.
+						_lines = textObjs;
+						float offsetY = 0.0f;
+						for (int i = 0; i < MAX_NUM_LINES; i++)
+						{
+							if (textObjs[i] == null) continue;
+							textObjs[i].Build(24.0f, 0.0f, 0.0f, gameObject, offsetY);
+							offsetY += textObjs[i].Height;
+							textObjs[i].FontColor = fontColor;
+							textObjs[i].Show(0.6f, alert);
+						}
 
-						// Resolved only after both lines exist, colours are set and they are
+						// Mirrors Hide: the logo fades in from its current alpha and grows from 0.9.
+						_logo.SetActive(true);
+						RawImage logo = _logo.GetComponent<RawImage>();
+						LeanTween.value(gameObject, logo.color.a, 1, 0.3f).setOnUpdate((float value) =>
+						{
+							logo.color = new Color(1, 1, 1, value);
+							float scale = 1 - (1-value) * 0.1f;
+							_logo.transform.localScale = new Vector3(scale,scale,scale);
+						});
+
+						// Resolved only after the lines exist, colours are set and they are
 						// parented.
 						promise.Resolve();
 				});

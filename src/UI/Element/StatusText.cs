@@ -155,6 +155,10 @@ namespace LyricSpeaker.UI.Element
         }
 
         public string Text { get { return _textMesh.Text; } set { _textMesh.Text = value; } }
+        /// <summary>
+        /// Set after Build, which draws black.
+        /// </summary>
+        public Color FontColor { set { _textMesh.Color = value; } }
         public float Width { get { return _textMesh.Bounds.size.x; } }
         /// <summary>
         /// One line height times the number of lines. Example: 1 × 1.2 × 24 × 2 lines = 57.6.
