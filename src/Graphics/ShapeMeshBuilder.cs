@@ -376,10 +376,10 @@ namespace LyricSpeaker.Graphics {
                                 p2b = add;
                             } else if(p2b != null && p2c != null) {
                                 vertices.Add((Vector3)p2b.Value);
-                                vertices.Add(add2);
-                                vertices.Add((Vector3)p2c.Value);
-                                vertices.Add(add2);
                                 vertices.Add(add);
+                                vertices.Add((Vector3)p2c.Value);
+                                vertices.Add(add);
+                                vertices.Add(add2);
                                 vertices.Add((Vector3)p2c.Value);
                             }
                             continue;
@@ -410,12 +410,12 @@ namespace LyricSpeaker.Graphics {
                     Vector2 prevInner, prevOuter;
                     if(x < 0) {
                         prevInner = join11;
-                        prevOuter = join22;
+                        prevOuter = join21;
                         if(!isOutOfRadmin) {
                             join12 = innerJoin1;
                         }
                     } else {
-                        prevInner = join21;
+                        prevInner = join22;
                         prevOuter = join12;
                         if(!isOutOfRadmin) {
                             join11 = innerJoin1;
@@ -423,7 +423,7 @@ namespace LyricSpeaker.Graphics {
                     }
                     
                     Vector2 nextInner, nextOuter;
-                    nextInner = (x < 0) ? innerJoin1 : join12;
+                    nextInner = (x < 0) ? join21 : join12;
                     nextOuter = (x < 0) ? join21 : join11;
 
                     vertices.Add((Vector3)prevInner);
@@ -456,8 +456,8 @@ namespace LyricSpeaker.Graphics {
                                 Vector2 dir1 = (x < 0) ? v1 : v2;
                                 // LineIntersect returns Vector2.zero for parallel lines, which
                                 // would pull the cut corner to the origin.
-                                Vector2 Intersect1 = LineIntersect(miterEdgeP4, add1, prevInner, dir2);
-                                Vector2 Intersect2 = LineIntersect(miterEdgeP4, add1, nextInner, dir1);
+                                Vector2 Intersect1 = LineIntersect(miterEdgeP4, add1, prevInner, dir1);
+                                Vector2 Intersect2 = LineIntersect(miterEdgeP4, add1, nextInner, dir2);
 
                                 vertices.Add((Vector3)prevInner);
                                 vertices.Add((Vector3)Intersect1);
@@ -496,12 +496,12 @@ namespace LyricSpeaker.Graphics {
 
                     // Fills the quad for the segment between the previous join and this one.
                     if(p2b != null && p2c != null) {
-                        vertices.Add((Vector3)nextInner);
+                        vertices.Add((Vector3)join12);
                         vertices.Add((Vector3)p2b.Value);
-                        vertices.Add((Vector3)prevOuter);
-                        vertices.Add((Vector3)nextInner);
-                        vertices.Add((Vector3)prevOuter);
                         vertices.Add((Vector3)p2c.Value);
+                        vertices.Add((Vector3)join12);
+                        vertices.Add((Vector3)p2c.Value);
+                        vertices.Add((Vector3)join11);
                     }
 
                     float maxLength = Mathf.Max(length1, length2);
@@ -527,15 +527,15 @@ namespace LyricSpeaker.Graphics {
                     // unusable.
                     if(x < 0 && !isOutOfRadmin) {
                         // 内側のとき
-                        p2c = prevOuter;
+                        p2b = innerJoin1;
                     } else {
-                        p2c = nextOuter;
+                        p2b = join22;
                     }
                     if(0 <= x && !isOutOfRadmin) {
                         // 内側のとき
-                        p2b = prevOuter;
+                        p2c = innerJoin1;
                     } else {
-                        p2b = join11;
+                        p2c = join21;
                     }
                 }
                 block.Add(vertices);

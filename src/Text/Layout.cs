@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using LyricSpeaker.Util;
 
 namespace LyricSpeaker.Text {
     /// <summary>
@@ -13,7 +14,7 @@ namespace LyricSpeaker.Text {
         /// edge or centre relative to the mesh origin. Bounds are not recomputed here, so
         /// VisibleGlyphBounds is stale until UpdateBounds runs.
         /// </summary>
-        public static void Align(LyricTextMesh mesh, HorizontalAlign horizontal, VerticalAlign vertical) {
+        public static void Align(this LyricTextMesh mesh, HorizontalAlign horizontal, VerticalAlign vertical) {
             float xOffset = 0;
             float yOffset = 0;
             switch (horizontal) {
@@ -179,7 +180,7 @@ namespace LyricSpeaker.Text {
         /// the target, measured as a relative difference: aspect 4 against target 2 scores 1.
         /// Returns null for fewer than two children, leaving the mesh untouched.
         /// </summary>
-        public static int[][] PackIntoRect(LyricTextMesh mesh, float targetAspectRatio, HorizontalAlign horizontalAlign = HorizontalAlign.Left, float lineHeight = float.NaN) {
+        public static int[][] PackIntoRect(this LyricTextMesh mesh, float targetAspectRatio, HorizontalAlign horizontalAlign = HorizontalAlign.Left, float lineHeight = float.NaN) {
             if (mesh.ChildCount < 2) return null;
 
             int[][] groupInfo = null;

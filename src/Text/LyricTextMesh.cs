@@ -169,12 +169,13 @@ namespace LyricSpeaker.Text {
                     uint index;
                     SDFGlyph glyph;
                     Rect uvRect;
+                    int fontOptionID;
 
-                    GetGlyphForElement(charElement.Data[0], out index, out glyph, out uvRect);
+                    GetGlyphForElement(charElement.Data[0], out fontOptionID, out index, out glyph, out uvRect);
                     // A character missing from the atlas falls back to the last-resort glyph; if
                     // that is also missing, the character becomes an empty quad.
                     if (glyph == null) {
-                        GetGlyphForElement(SDFFont.LAST_RESORT_CHAR, out index, out glyph, out uvRect);
+                        GetGlyphForElement(SDFFont.LAST_RESORT_CHAR, out fontOptionID, out index, out glyph, out uvRect);
                     }
                     float baseLine = 0;
                     float ascender = baseAscender;
@@ -182,14 +183,6 @@ namespace LyricSpeaker.Text {
                     Vector3 glyphStartPos = pos;
                     var glyphBounds = new Bounds();
                     if (glyph != null) {
-                        int fontOptionID;
-                        if (!charFontMap.TryGetValue(charElement.Data[0], out fontOptionID)) {
-                            log.WarnFormat("font option id of char '{0}'(0x{1:X2}) not found", charElement.Data[0], (int)charElement.Data[0]);
-                            // Skipping here adds no vertices or bounds for the character, while
-                            // the second pass still creates an object for it, so later characters'
-                            // indices no longer line up.
-                            continue;
-                        }
                         var opt = fontOptions[fontOptionID];
                         int fontID = fontOptions[fontOptionID].FontID;
                         var font = fonts[fontID];
@@ -306,11 +299,10 @@ namespace LyricSpeaker.Text {
             UpdateBounds();
         }
 
-        private void GetGlyphForElement(uint code, out uint glyphIndex, out SDFGlyph glyph, out Rect uvRect) {
+        private void GetGlyphForElement(uint code, out int fontOptionID, out uint glyphIndex, out SDFGlyph glyph, out Rect uvRect) {
             glyphIndex = 0;
             glyph = null;
             uvRect = new Rect();
-            int fontOptionID;
             if (!_buildOptions.FontAtlas.CharFontOptionMap.TryGetValue(code, out fontOptionID)) {
                 log.WarnFormat("Font option ID of char '{0}'(0x{1:X2}) not found", code, code);
                 return;

@@ -134,10 +134,10 @@ namespace LyricSpeaker.Text
 				bool found = fonts[ fontId ].CharMap.TryGetValue( chars[charIndex], out glyphIndex );
 
 				//char type指定のフォントに含まれない場合はDefaultのフォントからリソース読み込み
-				if(!found)
+				if(!found && SDFFontCache.GetFont(systemFont.FontName) != null)
 				{
-					// If the class font lacks the glyph, the char is retried in the system font,
-					// which is loaded and appended on demand when no option names it yet.
+					// If the class font lacks the glyph, the char is retried in the system font (if its
+					// file exists), which is loaded and appended on demand when no option names it yet.
 					int specFontOptionIndex = fontOptions.FindIndex (x => x.FontName == systemFont.FontName);
 					int specFontIndex;
 
@@ -281,8 +281,8 @@ namespace LyricSpeaker.Text
 
 				// UVs are normalised to the texture size and inset by the font padding on each
 				// side, e.g. x=100 with padding 4 on a 1024-wide atlas gives u=104/1024.
-				var uv = new Rect((rect.x + fonts [rect.fontId].Padding) / width, (rect.y + fonts [rect.fontId].Padding) / height,
-					(rect.width - fonts [rect.fontId].Padding * 2)/width, (rect.height - fonts [rect.fontId].Padding * 2)/height);
+				var uv = new Rect((float)(rect.x + fonts [rect.fontId].Padding) / width, (float)(rect.y + fonts [rect.fontId].Padding) / height,
+					(float)(rect.width - fonts [rect.fontId].Padding * 2)/width, (float)(rect.height - fonts [rect.fontId].Padding * 2)/height);
 
 				if (!uvs.ContainsKey( rect.fontId ))
 					uvs[rect.fontId] = new Dictionary<uint, Rect>();

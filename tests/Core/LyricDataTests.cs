@@ -10,7 +10,7 @@ namespace LyricSpeaker.Tests.Core
 		[Fact]
 		public void TextDataKeepsLinesInOrderWithoutTimes()
 		{
-			var data = Load(Text("first line", "second line").WithMotion("spark"));
+			var data = Load(Lyrics.Text("first line", "second line").WithMotion("spark"));
 
 			Assert.Equal(LyricType.Text, data.Type);
 			Assert.Equal(new[] { "first line", "second line" }, data.Lines.Select(l => l.Data));

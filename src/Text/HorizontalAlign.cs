@@ -1,0 +1,9 @@
+namespace LyricSpeaker.Text
+{
+    public enum HorizontalAlign
+    {
+        Left,
+        Center,
+        Right
+    }
+}

@@ -1,0 +1,10 @@
+namespace LyricSpeaker.Text
+{
+    public enum VerticalAlign
+    {
+        Baseline,
+        Top,
+        Middle,
+        Bottom
+    }
+}
