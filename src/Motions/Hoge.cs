@@ -2,7 +2,6 @@ using log = log4net.LogManager;
 using UnityEngine;
 using LyricSpeaker.Core;
 using LyricSpeaker.Rendering;
-using LyricSpeaker.Repository;
 using LyricSpeaker.Text;
 
 namespace LyricSpeaker.Motions
