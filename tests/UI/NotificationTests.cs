@@ -112,7 +112,7 @@ namespace LyricSpeaker.Tests.UI
 		}
 
 		[Fact]
-		public void TimeDisplayRunsOnFromTheLastTimeOnlyWhileEnabled()
+		public void TimeDisplaysRunOnFromTheLastTime()
 		{
 			var ui = UIManager.Instance;
 			var time = ui.transform.Find("Time").GetComponent<UnityEngine.UI.Text>();
@@ -125,6 +125,14 @@ namespace LyricSpeaker.Tests.UI
 			Frames.Run(2f);
 			Assert.Equal("1:03 / 3:20", time.text);
 			Assert.True(time.gameObject.activeSelf);
+
+			// The debug overlay (hidden at start) runs its time on from the same SetTime.
+			ui.ToggleDebugInfo();
+			Frames.Once();
+			var debug = ui.DebugInfo.transform;
+			Assert.StartsWith("LS-Unity: ", debug.Find("Version").GetComponent<UnityEngine.UI.Text>().text);
+			Assert.StartsWith("Current time: 65.", debug.Find("Time").GetComponent<UnityEngine.UI.Text>().text);
+			Assert.Empty(_errors);
 		}
 	}
 }
