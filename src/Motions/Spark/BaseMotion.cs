@@ -37,7 +37,7 @@ namespace LyricSpeaker.Motions.Spark
 
         public virtual void OnBeat(BeatInfo beatInfo) {}
 
-        public virtual void Cleanup(MotionInfo nextMotionInfo)
+        public virtual void Cleanup(Spark.MotionInfo nextMotionInfo = null)
         {
             // If a motion follows, teardown waits 0.7 - Pre. If none follows, it waits 0.7 +
             // _overflow, which is 1.2 s.

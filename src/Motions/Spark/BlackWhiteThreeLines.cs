@@ -143,7 +143,7 @@ namespace LyricSpeaker.Motions.Spark
 			}
 		}
 
-		public override void Cleanup(MotionInfo nextMotionInfo)
+		public override void Cleanup(Spark.MotionInfo nextMotionInfo)
 		{
 			float pre = nextMotionInfo?.Pre ?? 0;
 			float delay = Mathf.Max(0, 0.55f - pre);

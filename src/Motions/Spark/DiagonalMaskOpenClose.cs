@@ -74,7 +74,7 @@ namespace LyricSpeaker.Motions.Spark
 			text.transform.localPosition = -text.VisibleGlyphBounds.center * scale;
 		}
 
-		public override void Cleanup(MotionInfo nextMotionInfo)
+		public override void Cleanup(Spark.MotionInfo nextMotionInfo)
 		{
 			float pre = nextMotionInfo?.Pre ?? 0;
 			float delay = Mathf.Max(0, 0.4f - pre);

@@ -145,7 +145,7 @@ namespace LyricSpeaker.Motions.Spark
 			});
 		}
 
-		public override void Cleanup(MotionInfo nextMotionInfo)
+		public override void Cleanup(Spark.MotionInfo nextMotionInfo)
 		{
 			float pre = nextMotionInfo?.Pre ?? 0;
 			float x1 = 1080 * DefaultCamera.aspect;

@@ -104,7 +104,7 @@ namespace LyricSpeaker.Motions.Spark
             });
         }
 
-        public override void Cleanup(MotionInfo nextMotionInfo)
+        public override void Cleanup(Spark.MotionInfo nextMotionInfo)
         {
             // The next motion's Pre brings destruction forward; e.g. Pre 0.2 destroys after 0.5s.
             var nextPre = nextMotionInfo?.Pre ?? 0f;

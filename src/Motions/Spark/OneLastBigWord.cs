@@ -119,7 +119,7 @@ namespace LyricSpeaker.Motions.Spark
             });
         }
 
-        public override void Cleanup(MotionInfo nextMotionInfo)
+        public override void Cleanup(Spark.MotionInfo nextMotionInfo)
         {
             var nextPre = nextMotionInfo?.Pre ?? 0f;
             // Never negative; e.g. Pre 0.1 starts the wipe after 0.3s.

@@ -129,7 +129,7 @@ namespace LyricSpeaker.Motions.Spark
             });
         }
 
-        public override void Cleanup(MotionInfo nextMotionInfo)
+        public override void Cleanup(Spark.MotionInfo nextMotionInfo)
         {
             var nextPre = nextMotionInfo?.Pre ?? 0f;
             // The delay is 0.53 minus Pre, never negative; e.g. Pre 0.2 gives 0.33s.

@@ -56,7 +56,7 @@ namespace LyricSpeaker.Motions.Spark
 
             // 行を折り返す
             float H = this.H * 1.1f;
-            Layout.PackIntoRect(_rightText, 1, HorizontalAlign.Left, height: H);
+            Layout.PackIntoRect(_rightText, 1, HorizontalAlign.Left, lineHeight: H);
 
             // 行の高さを一定にする
             var scale = Mathf.Min((1080f * DefaultCamera.aspect) * 0.40f / _rightText.Width, (756f / _rightText.Height));
@@ -104,10 +104,10 @@ namespace LyricSpeaker.Motions.Spark
             _leftText = LyricTextMesh.Create(el, Font, 100, LyricTextMeshOrigin.TopLeft, 0);
             SetParent(_leftText.gameObject, go.transform);
 
-            Layout.PackIntoRect(_leftText, 1, HorizontalAlign.Right, height: H * 1.1f);
+            Layout.PackIntoRect(_leftText, 1, HorizontalAlign.Right, lineHeight: H * 1.1f);
             var scale = Mathf.Min((1080f * DefaultCamera.aspect) * 0.40f / _leftText.Width, (756f / _leftText.Height));
             _leftText.transform.localScale = Vector3.one * scale;
-            var beat = el.Next.Start - el.Start;
+            var beat = (el.Next != null ? el.Next.Start : el.End) - el.Start;
 
             // The left line first moves left by its visible width. It then drifts a further beat *
             // 10 units over the beat.
@@ -154,7 +154,7 @@ namespace LyricSpeaker.Motions.Spark
             });
         }
 
-        public override void Cleanup(MotionInfo nextMotionInfo)
+        public override void Cleanup(Spark.MotionInfo nextMotionInfo)
         {
             float nextPre = nextMotionInfo != null ? nextMotionInfo.Pre : 0f;
             // The next motion's Pre shortens the wait. Pre 0.2 gives 0.3 s, and Pre 0.5 or more

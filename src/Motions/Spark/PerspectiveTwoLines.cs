@@ -74,13 +74,13 @@ namespace LyricSpeaker.Motions.Spark
             // [ 大きいテキストを生成する ] -------------------------------
             var textLarger = LyricTextMesh.Create(el, Font, 100, LyricTextMeshOrigin.TopLeft, 0);
             SetParent(textLarger.gameObject, null);
-            var lines = Layout.BreakToLines(textLarger, 2, height: H * 1.1f);
+            var lines = Layout.BreakToLines(textLarger, 2, lineHeight: H * 1.1f);
             // The text spans the gap between the two hits, with scale capped at 3.8.
             var scale = Mathf.Min(3.8f, Vector3.Distance(uLeft, uRight) / textLarger.MeshBounds.size.x);
             textLarger.transform.localScale = Vector3.one * scale;
             // The clone is taken after scaling but before alignment and the outx shift, so neither
             // applies to it.
-            var textSmaller = textLarger.Clone(withData: true);
+            var textSmaller = textLarger.Clone(cloneMaterial: true);
 
             // [ 大きなテキストを較正する ] -------------------------------
             Layout.Align(textLarger, lines, HorizontalAlign.Right);
@@ -127,7 +127,7 @@ namespace LyricSpeaker.Motions.Spark
             }
         }
 
-        public override void Cleanup(MotionInfo nextMotionInfo)
+        public override void Cleanup(Spark.MotionInfo nextMotionInfo)
         {
             float nextPre = nextMotionInfo != null ? nextMotionInfo.Pre : 0f;
             // This waits 0.05 s longer than the side-by-side motion. Pre 0.2 gives 0.35 s.

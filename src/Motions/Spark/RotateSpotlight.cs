@@ -27,7 +27,7 @@ namespace LyricSpeaker.Motions.Spark
 
             // [ 文字サイズを調整する ] -------------------------------------------
             float height = H * 1.2f;
-            Layout.PackIntoRect(_text, 4, HorizontalAlign.Left, height: height);
+            Layout.PackIntoRect(_text, 4, HorizontalAlign.Left, lineHeight: height);
 
             // 行の中央が原点になるように，列の中央が原点になるように調整する
             foreach (var line in _text) {
@@ -104,7 +104,7 @@ namespace LyricSpeaker.Motions.Spark
             LeanTween.scaleY(spot.gameObject, 1f, 0.6f).setEase(LeanTweenType.easeInSine);
         }
 
-        public override void Cleanup(MotionInfo nextMotionInfo)
+        public override void Cleanup(Spark.MotionInfo nextMotionInfo)
         {
             float nextPre = nextMotionInfo != null ? nextMotionInfo.Pre : 0f;
             float delay = Mathf.Max(0f, 0.5f - nextPre + 0.05f);

@@ -3,7 +3,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using LyricSpeaker.Text;
-using LyricSpeaker.Types;
 using LyricSpeaker.Core;
 using LyricSpeaker.Graphics;
 

@@ -1,7 +1,6 @@
 using LibTessDotNet;
 using UnityEngine;
 using LyricSpeaker.Text;
-using LyricSpeaker.Types;
 using LyricSpeaker.Core;
 using LyricSpeaker.Graphics;
 

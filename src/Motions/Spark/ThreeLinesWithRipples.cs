@@ -95,7 +95,7 @@ namespace LyricSpeaker.Motions.Spark
             ripple.transform.localScale = Vector3.one * Ln.Range(2f, 6f);
         }
 
-        public override void Cleanup(MotionInfo nextMotionInfo)
+        public override void Cleanup(Spark.MotionInfo nextMotionInfo)
         {
             float overlap = nextMotionInfo?.Pre ?? 0f;
             // The next motion's Pre overlap shortens the wait, never below zero.

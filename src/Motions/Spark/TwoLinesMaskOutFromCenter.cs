@@ -131,7 +131,7 @@ namespace LyricSpeaker.Motions.Spark
             });
         }
 
-        public override void Cleanup(MotionInfo nextMotionInfo)
+        public override void Cleanup(Spark.MotionInfo nextMotionInfo)
         {
             float overlap = nextMotionInfo?.Pre ?? 0f;
             float delay = Mathf.Max(0f, 0.45f - overlap);

@@ -97,7 +97,7 @@ namespace LyricSpeaker.Motions.Spark {
       }).setDestroyOnComplete(true);
     }
 
-    public override void Cleanup(MotionInfo nextMotionInfo) {
+    public override void Cleanup(Spark.MotionInfo nextMotionInfo) {
       // The next motion's Pre time is taken out of the 0.58 s wait, clamped at zero. For example,
       // Pre 0.2 gives 0.38 s.
       float preT = nextMotionInfo?.Pre ?? 0;
