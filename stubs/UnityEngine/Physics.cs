@@ -49,6 +49,24 @@ namespace UnityEngine
 		public bool useGravity { get; set; } = true;
 		public Vector3 velocity { get; set; }
 
+		/// <summary>The point nearest to position on the world box around the enabled colliders of this body and its children.</summary>
+		public Vector3 ClosestPointOnBounds(Vector3 position)
+		{
+			var any = false;
+			var b = new Bounds();
+			foreach (var c in GetComponentsInChildren<Collider>())
+			{
+				if (!c.enabled)
+					continue;
+				if (any)
+					b.Encapsulate(c.bounds);
+				else
+					b = c.bounds;
+				any = true;
+			}
+			return any ? b.ClosestPoint(position) : position;
+		}
+
 		internal override void CopyFrom(Component source, Func<object, object> remap)
 		{
 			var r = (Rigidbody)source;

@@ -62,7 +62,7 @@ namespace LyricSpeaker.Motions.TextSprint
 		public override void Init(LyricData data)
 		{
 			// Only subclasses that call Build with an inverted flag can set this layer up.
-			throw new UnityException("Do not use Sprint class directly. Use SprintDarkside or SprintLightside class instead.");
+			throw new UnityException("Do not use TextSprint class directly. Use TextSprintDarkside or TextSprintLightside class instead.");
 		}
 
 		protected void Build(LyricData data, bool inverted)
