@@ -23,7 +23,6 @@ namespace LyricSpeaker.Tests
 		public MotionRun(Type type, LyricData data, float startTime = 0f)
 		{
 			EngineLoop.Reset();
-			UnityEngine.Random.InitState(1);
 			Fonts.Init();
 			Application.logMessageReceived += OnLog;
 			var compositor = new GameObject("Main").AddComponent<Compositor>();
