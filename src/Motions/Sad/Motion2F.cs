@@ -26,7 +26,7 @@ namespace LyricSpeaker.Motions.Sad
             LeanTween.value(circle.gameObject, 1, 0, backgroundDuration).setEase(LeanTweenType.easeInCubic)
                 .setOnUpdate(value => circle.DrawCircle(radius * value, 0, true));
 
-            var meshes = gameObject.GetComponentInChildren<LyricTextMesh>();
+            var meshes = gameObject.GetComponentsInChildren<LyricTextMesh>();
             foreach (var mesh in meshes)
             {
                 Motion.FadeOut(mesh, 0, backgroundDuration, LeanTweenType.easeInCubic);

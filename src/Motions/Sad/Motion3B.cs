@@ -200,8 +200,8 @@ namespace LyricSpeaker.Motions.Sad
             var duration2 = duration * 0.2f;
             var ease = Param.EaseBasic;
             LeanTween.moveLocal(shape.gameObject, goal, duration1).setEase(ease);
-            // While moving, the trail length grows from 0 to 1000; because the length then tweens
-            // from 1 to 0, it collapses almost at once at the start of the last 20 percent.
+            // While moving, the trail length grows from 0 to 1000; it shrinks back to 0 over the
+            // last 20 percent.
             LeanTween.value(shape.gameObject, 0f, 1f, duration1)
                 .setEase(ease)
                 .setOnUpdate(
@@ -211,7 +211,7 @@ namespace LyricSpeaker.Motions.Sad
                 .setDelay(duration1)
                 .setEase(ease)
                 .setOnUpdate(
-                    (float value) => shape.LineLength = value
+                    (float value) => shape.LineLength = value * 1000
                 ).setOnComplete(
                     () => shape.ThinOut(0.3f, true)
                 );
