@@ -22,7 +22,6 @@ namespace LyricSpeaker.Tests
 
 		public MotionRun(Type type, LyricData data, float startTime = 0f)
 		{
-			EngineLoop.Reset();
 			Fonts.Init();
 			Application.logMessageReceived += OnLog;
 			var compositor = new GameObject("Main").AddComponent<Compositor>();
