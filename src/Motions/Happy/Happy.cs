@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using LyricSpeaker.Core;
 using LyricSpeaker.Rendering;
 using LyricSpeaker.Text;
-using LyricSpeaker.Objects;
 
 namespace LyricSpeaker.Motions.Happy
 {

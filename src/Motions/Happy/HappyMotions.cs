@@ -2,9 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using LyricSpeaker;
 using LyricSpeaker.Core;
-using LyricSpeaker.Player.Libs;
 using LyricSpeaker.Text;
-using LyricSpeaker.Misc;
 
 namespace LyricSpeaker.Motions.Happy {
 internal class HpyMotionCCharacter

@@ -1,0 +1,36 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using LyricSpeaker.Motions.Happy;
+using LyricSpeaker.Text;
+using Xunit;
+using Object = UnityEngine.Object;
+using Random = UnityEngine.Random;
+
+namespace LyricSpeaker.Tests.Motions
+{
+	public class HappyTests
+	{
+		[Fact]
+		public void PlaysASongWaitingInTheGapAndWithChorusMotionsInTheSegment()
+		{
+			Random.InitState(3);
+			var data = DepressedTests.Song();
+			var types = new List<Tuple<float, HpyMotionType>>();
+			using (var run = new MotionRun(typeof(Happy), data))
+			{
+				var happy = (Happy)run.Layer;
+				// Motions A, H and I draw their text with SDFTextMesh, one per word or character.
+				var unshown = DepressedTests.Unshown(run, data, () => MotionRun.Texts().Concat(Object.FindObjectsOfType<SDFTextMesh>().Select(m => m.Text)),
+					t => types.Add(Tuple.Create(t, happy.nowMotionType)));
+				Assert.Empty(run.Exceptions);
+				Assert.Empty(unshown);
+			}
+
+			// The 7 s gap before the chorus, and the chorus segment (events come 0.5 s early).
+			Assert.Contains(HpyMotionType.WAIT, types.Where(p => p.Item1 > 40.6f && p.Item1 < 47f).Select(p => p.Item2));
+			Assert.All(types.Where(p => p.Item1 > 47.2f && p.Item1 < 64.6f), p => Assert.Contains(p.Item2, new[] { HpyMotionType.H, HpyMotionType.I }));
+			Assert.Equal(Enum.GetValues(typeof(HpyMotionType)).Cast<HpyMotionType>(), types.Select(p => p.Item2).Distinct().OrderBy(t => t));
+		}
+	}
+}
