@@ -11,6 +11,11 @@ namespace LyricSpeaker.Tests.Motions
 {
 	public class DepressedTests
 	{
+		public DepressedTests()
+		{
+			UnityEngine.EngineLoop.Reset();
+		}
+
 		/// <summary>
 		/// Character-sync lines of one to nine words, a 7 s gap, a chorus segment (47.6 s to
 		/// 64.6 s), another 7 s gap and a second verse; a beat every 0.5 s.
@@ -29,8 +34,8 @@ namespace LyricSpeaker.Tests.Motions
 		}
 
 		/// <summary>
-		/// Plays the song and calls seen(line, text shown) for every frame within the line's time
-		/// (from offset before its start to its end); returns what failed to show.
+		/// Plays the song to its end; returns the words ("line: word") that no frame shown within
+		/// their line's time (from 0.5 s before its start, as events come early, to its end).
 		/// </summary>
 		internal static List<string> Unshown(MotionRun run, LyricData data, Func<IEnumerable<string>> texts, Action<float> eachFrame = null)
 		{

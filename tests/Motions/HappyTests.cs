@@ -11,6 +11,11 @@ namespace LyricSpeaker.Tests.Motions
 {
 	public class HappyTests
 	{
+		public HappyTests()
+		{
+			UnityEngine.EngineLoop.Reset();
+		}
+
 		[Fact]
 		public void PlaysASongWaitingInTheGapAndWithChorusMotionsInTheSegment()
 		{
