@@ -118,7 +118,7 @@ namespace LyricSpeaker.Motions.Tough
 			motion.LyricData = _data;
 			// Cycles through 4 ids above MAX_LAYER_ID. The count starts at 1, so the first overlay
 			// uses MAX_LAYER_ID + 1.
-			motion.Layer = Compositor.MAX_LAYER_ID + (_layerCount++)%4;
+			motion.Layer = Compositor.MAX_LAYER_ID + 1 + (_layerCount++ - 1)%4;
 			motion.DefaultCamera = _camera;
 			motion.Font = _atlas;
 			motion.Init();
