@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using LyricSpeaker.Core;
 using LyricSpeaker.Rendering;
 using LyricSpeaker.Text;
@@ -9,8 +10,9 @@ using UnityEngine;
 namespace LyricSpeaker.Tests
 {
 	/// <summary>
-	/// Makes a motion as MainController.StartMotionLayer does (Compositor.Add, Init, CurrentTime) and
-	/// plays it frame by frame, handing it the song time each frame and gathering logged exceptions.
+	/// Makes a motion as MainController.StartMotionLayer does (Compositor.Add, Init, CurrentTime), waits
+	/// without song time passing until its fonts are built (a worker thread, in real time), then plays it
+	/// frame by frame, handing it the song time each frame and gathering logged exceptions.
 	/// </summary>
 	public sealed class MotionRun : IDisposable
 	{
@@ -20,12 +22,18 @@ namespace LyricSpeaker.Tests
 
 		public MotionRun(Type type, LyricData data, float startTime = 0f)
 		{
+			Fonts.Init();
 			Application.logMessageReceived += OnLog;
 			var compositor = new GameObject("Main").AddComponent<Compositor>();
 			Layer = (LyricLayer)compositor.Add(type, string.Format("Lyric ({0})", data.Title));
 			Layer.Init(data);
 			SongTime = startTime;
 			Layer.CurrentTime = SongTime;
+			for (int i = 0; i < 1000 && UnityEngine.Object.FindObjectsOfType<SDFFontLoader>().Length > 0; i++)
+			{
+				Thread.Sleep(5);
+				EngineLoop.Step(0f);
+			}
 		}
 
 		public void Play(float seconds, Action<float> eachFrame = null)
@@ -38,10 +46,10 @@ namespace LyricSpeaker.Tests
 			});
 		}
 
-		/// <summary>The Data of every live LyricTextMesh element: the lyric text shown now.</summary>
+		/// <summary>The Data of every live LyricTextMesh element (lines, words, characters): the lyric text shown now.</summary>
 		public static List<string> Texts()
 		{
-			return UnityEngine.Object.FindObjectsOfType<LyricTextMeshElement>().Select(e => e.Element.Data).ToList();
+			return UnityEngine.Object.FindObjectsOfType<LyricTextMeshElement>().Where(e => e.Element != null).Select(e => e.Element.Data).ToList();
 		}
 
 		private void OnLog(string condition, string stackTrace, LogType type)
@@ -53,6 +61,7 @@ namespace LyricSpeaker.Tests
 		public void Dispose()
 		{
 			Application.logMessageReceived -= OnLog;
+			EngineLoop.Reset();
 		}
 	}
 }

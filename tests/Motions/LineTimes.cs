@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using LyricSpeaker.Core;
-using LyricSpeaker.Text;
 using UnityEngine;
 
 namespace LyricSpeaker.Tests.Motions
@@ -15,15 +14,8 @@ namespace LyricSpeaker.Tests.Motions
 		public static (float[] first, float[] last, List<string> exceptions) Play(System.Type type, LyricData data, HashSet<string> made = null, HashSet<int> overlayLayers = null, System.Action<MotionRun, float> eachFrame = null)
 		{
 			EngineLoop.Reset();
-			Fonts.Init();
 			using (var run = new MotionRun(type, data))
 			{
-				// The font loads on a worker thread; song time starts once it has.
-				while (Object.FindObjectOfType<SDFFontLoader>() != null)
-				{
-					System.Threading.Thread.Sleep(5);
-					Frames.Once();
-				}
 				var lines = data.Lines;
 				float[] first = lines.Select(l => float.NaN).ToArray(), last = (float[])first.Clone();
 				run.Play(data.Duration + 3f, t =>
