@@ -404,6 +404,7 @@ namespace LyricSpeaker.Core
 				_stateMachine.Stop();
 				if (string.IsNullOrEmpty(dataPath) || !System.IO.File.Exists(dataPath))
 				{
+					_currentTrackData = null;
 					StartLyricMotion();
 					return;
 				}
@@ -616,7 +617,7 @@ namespace LyricSpeaker.Core
 			}
 			// The time UI gets the value before the offset is added, and the lyric layer gets it
 			// after.
-			UIManager.Instance.SetTime(timeMsecs, _currentTrackData.Duration);
+			UIManager.Instance.SetTime(timeMsecs, _currentTrackData != null ? _currentTrackData.Duration : _stateMachine.CurrentTrack.duration / 1000f);
 			timeMsecs += _timestampOffset;
 			if (_currentLayer as LyricLayer != null)
 			{
