@@ -19,8 +19,10 @@ namespace LyricSpeaker.Rendering
 		/// </summary>
 		public const int MAX_LAYER_ID = 27;
 
-		// Free IDs are 3 apart, so a layer's ID-1 and ID+1 hit no other layer.
+		// Free IDs are 3 apart, so a layer's ID-1 and ID+1 hit no other layer. They stop below 25,
+		// the mirror layer of Sprint and TextSprint.
 		private const int FIRST_FREE_LAYER_ID = 10;
+		private const int LAST_FREE_LAYER_ID = 22;
 		private const int LAYER_ID_STEP = 3;
 
 		private RenderTexture _renderTexture;
@@ -65,7 +67,7 @@ namespace LyricSpeaker.Rendering
 				layerId = FIRST_FREE_LAYER_ID;
 				while (_layers.Exists(l => l.ID == layerId))
 					layerId += LAYER_ID_STEP;
-				if (layerId >= MAX_LAYER_ID)
+				if (layerId > LAST_FREE_LAYER_ID)
 					throw new InvalidOperationException("No free layer ID for " + layer.name);
 			}
 			if (float.IsNaN(priority))
