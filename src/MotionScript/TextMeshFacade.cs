@@ -90,20 +90,20 @@ namespace LyricSpeaker.MotionScript {
         }
 
         public void align(HorizontalAlign horizontal, VerticalAlign vertical) {
-            if (_mesh.Type == LyricTextMeshElement.MeshType.TextMesh) {
+            if (_mesh is LyricTextMesh) {
                 Layout.Align((LyricTextMesh) _mesh, horizontal, vertical);
             }
         }
 
         public int[][] break_to_lines(int numLines, float lineHeight = float.NaN) {
-            return _mesh.Type == LyricTextMeshElement.MeshType.TextMesh
+            return _mesh is LyricTextMesh
                 ? Layout.BreakToLines((LyricTextMesh) _mesh, numLines, lineHeight)
                 : null;
         }
 
         public int[][] pack_in_rect(float targetAspectRatio, HorizontalAlign horizontalAlign = HorizontalAlign.Left,
             float lineHeight = float.NaN) {
-            return _mesh.Type == LyricTextMeshElement.MeshType.TextMesh
+            return _mesh is LyricTextMesh
                 ? Layout.PackIntoRect((LyricTextMesh) _mesh, targetAspectRatio, horizontalAlign, lineHeight)
                 : null;
         }
