@@ -38,7 +38,7 @@ namespace LyricSpeaker.Tests.Core
 			var data = Lyrics.CharacterSync(new Lyrics.Line(1000, 2000, "first line"), new Lyrics.Line(20000, 2000, "much later line")).WithMotion("raise-line");
 			_player.Send("/rb/start", "raise-line", _player.DataFile(data), 30000);
 			_player.Until(() => _player.Log.Contains("Start built-in motion RaiseLine"));
-			Assert.Contains("Show: Title", _player.Log);
+			_player.Until(() => _player.Log.Contains("Show: Title"));
 			_player.Until(() => _player.Dump().Contains("WaytingLayer (inactive)"));
 			Assert.Contains("Lyric (Title)", _player.Dump());
 			Assert.DoesNotContain("much later line", _player.Dump());
