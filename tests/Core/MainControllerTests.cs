@@ -49,6 +49,7 @@ namespace LyricSpeaker.Tests.Core
 			_player.Send("/rb/stop");
 			_player.Until(() => !_player.Dump().Contains("Lyric (Title)"));
 			Assert.Contains("WaytingLayer [layer 8]", _player.Dump());
+			Assert.Empty(_player.Exceptions);
 		}
 
 		[Fact]
@@ -56,12 +57,16 @@ namespace LyricSpeaker.Tests.Core
 		{
 			_player.Send("/rb/start", "raise-line", "", 30000);
 			_player.Until(() => _player.Dump().Contains("Inst1(Clone)"));
+			// A time with no data file read yet takes the duration from the (empty) current track.
+			_player.Send("/rb/current-time", 1000);
+			_player.Until(() => _player.Log.Contains("First timestamp"));
 
 			_player.Send("/rb/start", "no-such-motion", _player.DataFile(Lyrics.CharacterSync(new Lyrics.Line(1000, 2000, "a line")).WithMotion("x")), 30000);
 			_player.Until(() => _player.Log.Contains("Show: Title"));
 			var dump = _player.Dump();
 			Assert.Single(dump.Split('\n'), l => l.Contains("Inst1(Clone)"));
 			Assert.DoesNotContain("Lyric (Title)", dump);
+			Assert.Empty(_player.Exceptions);
 		}
 	}
 }

@@ -33,6 +33,9 @@ namespace LyricSpeaker.Tests
 
 		public ConcurrentQueue<string> Received { get; } = new ConcurrentQueue<string>();
 
+		/// <summary>The first lines of the exceptions the program logged (Debug.LogException writes them to stderr).</summary>
+		public ConcurrentQueue<string> Exceptions { get; } = new ConcurrentQueue<string>();
+
 		public Player()
 		{
 			string repo = Path.GetDirectoryName(Application.dataPath);
@@ -49,7 +52,11 @@ namespace LyricSpeaker.Tests
 				start.ArgumentList.Add(arg);
 			_process = Process.Start(start);
 			_process.OutputDataReceived += (s, e) => { };
-			_process.ErrorDataReceived += (s, e) => { };
+			_process.ErrorDataReceived += (s, e) =>
+			{
+				if (e.Data != null && System.Text.RegularExpressions.Regex.IsMatch(e.Data, @"^[\w.]+Exception: "))
+					Exceptions.Enqueue(e.Data);
+			};
 			_process.BeginOutputReadLine();
 			_process.BeginErrorReadLine();
 			_heartbeat = new System.Threading.Timer(_ => Send("/rb/heartbeat"), null, 0, 1000);
