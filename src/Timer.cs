@@ -21,35 +21,21 @@ namespace LyricSpeaker
         {
             void Update()
             {
-                List<KeyValuePair<int, Entry>> due;
-                lock (_entries)
-                {
-                    due = new List<KeyValuePair<int, Entry>>();
-                    foreach (var pair in _entries)
-                        if (pair.Value.Due <= Time.time)
-                            due.Add(pair);
-                }
+                var due = new List<KeyValuePair<int, Entry>>();
+                foreach (var pair in _entries)
+                    if (pair.Value.Due <= Time.time)
+                        due.Add(pair);
                 due.Sort((a, b) => a.Value.Due != b.Value.Due ? a.Value.Due.CompareTo(b.Value.Due) : a.Key.CompareTo(b.Key));
                 foreach (var pair in due)
                 {
-                    lock (_entries)
-                    {
-                        // A callback that ran before may have cleared this one.
-                        if (!_entries.ContainsKey(pair.Key))
-                            continue;
-                        if (pair.Value.Interval > 0f)
-                            pair.Value.Due += pair.Value.Interval;
-                        else
-                            _entries.Remove(pair.Key);
-                    }
-                    try
-                    {
-                        pair.Value.Callback();
-                    }
-                    catch (Exception e)
-                    {
-                        Debug.LogException(e);
-                    }
+                    // A callback that ran before may have cleared this one.
+                    if (!_entries.ContainsKey(pair.Key))
+                        continue;
+                    if (pair.Value.Interval > 0f)
+                        pair.Value.Due += pair.Value.Interval;
+                    else
+                        _entries.Remove(pair.Key);
+                    pair.Value.Callback();
                 }
             }
         }
@@ -73,8 +59,7 @@ namespace LyricSpeaker
 
         public static void ClearTimeout(int id)
         {
-            lock (_entries)
-                _entries.Remove(id);
+            _entries.Remove(id);
         }
 
         public static void ClearInterval(int id)
@@ -84,18 +69,15 @@ namespace LyricSpeaker
 
         private static int Add(float seconds, float interval, Action callback)
         {
-            lock (_entries)
+            if (_ticker == null)
             {
-                if (_ticker == null)
-                {
-                    // First use, or the scene was torn down: timers of the old one went with it.
-                    _entries.Clear();
-                    var go = new GameObject("Timer");
-                    _ticker = go.AddComponent<Ticker>();
-                }
-                _entries[_nextId] = new Entry { Due = Time.time + seconds, Interval = interval, Callback = callback };
-                return _nextId++;
+                // First use, or the scene was torn down: timers of the old one went with it.
+                _entries.Clear();
+                var go = new GameObject("Timer");
+                _ticker = go.AddComponent<Ticker>();
             }
+            _entries[_nextId] = new Entry { Due = Time.time + seconds, Interval = interval, Callback = callback };
+            return _nextId++;
         }
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using UnityEngine.Rendering;
 
@@ -11,13 +10,7 @@ namespace LyricSpeaker.Graphics
     {
         public static int GetMask(this Material material)
         {
-            float mask;
-            try {
-                mask = material.GetFloat("_Stencil");
-            } catch (Exception) {
-                mask = 0;
-            }
-            return (int) mask;
+            return (int) material.GetFloat("_Stencil");
         }
 
         public static void SetMask(this Material material, int mask)

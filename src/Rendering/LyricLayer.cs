@@ -12,8 +12,6 @@ namespace LyricSpeaker.Rendering
 		/// </summary>
 		protected bool _pausing;
 
-		private float _currentTime;
-
 		public virtual void Init(LyricData data)
 		{
 			Init();
@@ -24,8 +22,7 @@ namespace LyricSpeaker.Rendering
 		/// </summary>
 		public virtual float CurrentTime
 		{
-			get { return _currentTime; }
-			set { _currentTime = value; }
+			set { }
 		}
 
 		public void Pause()

@@ -155,7 +155,6 @@ namespace LyricSpeaker.Text {
 
             var fonts = _buildOptions.FontAtlas.Fonts;
             var fontOptions = _buildOptions.FontAtlas.FontOptions;
-            var charFontMap = _buildOptions.FontAtlas.CharFontOptionMap;
 
             float baseAscender = _buildOptions.FontAtlas.Ascender * _buildOptions.Size;
             float baseDescender = _buildOptions.FontAtlas.Descender * _buildOptions.Size;

@@ -134,10 +134,10 @@ namespace LyricSpeaker.Text
 				bool found = fonts[ fontId ].CharMap.TryGetValue( chars[charIndex], out glyphIndex );
 
 				//char type指定のフォントに含まれない場合はDefaultのフォントからリソース読み込み
-				if(!found && SDFFontCache.GetFont(systemFont.FontName) != null)
+				if(!found)
 				{
-					// If the class font lacks the glyph, the char is retried in the system font (if its
-					// file exists), which is loaded and appended on demand when no option names it yet.
+					// If the class font lacks the glyph, the char is retried in the system font,
+					// which is loaded and appended on demand when no option names it yet.
 					int specFontOptionIndex = fontOptions.FindIndex (x => x.FontName == systemFont.FontName);
 					int specFontIndex;
 

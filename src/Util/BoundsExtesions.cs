@@ -15,7 +15,8 @@ namespace LyricSpeaker.Util
         public static Vector3 GetOrigin(this Bounds bounds, LyricTextMeshOrigin origin)
         {
             Vector3 min = bounds.min, max = bounds.max, center = bounds.center;
-            switch (origin) {
+            switch (origin)
+            {
                 case LyricTextMeshOrigin.TopLeft:
                     return new Vector3(min.x, max.y, center.z);
                 case LyricTextMeshOrigin.TopRight:
@@ -43,7 +44,8 @@ namespace LyricSpeaker.Util
             var matrix = to.worldToLocalMatrix * from.localToWorldMatrix;
             Vector3 min = bounds.min, max = bounds.max;
             var result = new Bounds(matrix.MultiplyPoint(min), Vector3.zero);
-            for (int i = 1; i < 8; i++) {
+            for (int i = 1; i < 8; i++)
+            {
                 result.Encapsulate(matrix.MultiplyPoint(new Vector3((i & 1) == 0 ? min.x : max.x, (i & 2) == 0 ? min.y : max.y, (i & 4) == 0 ? min.z : max.z)));
             }
             return result;
