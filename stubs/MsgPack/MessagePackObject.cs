@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Globalization;
 using System.Text;
 
 namespace MsgPack
@@ -44,10 +43,6 @@ namespace MsgPack
 		}
 
 		public MessagePackObject(bool value) : this(Kind.Boolean, value ? 1 : 0, 0, null)
-		{
-		}
-
-		public MessagePackObject(int value) : this(Kind.Signed, value, 0, null)
 		{
 		}
 
@@ -94,31 +89,6 @@ namespace MsgPack
 			get { return _kind == Kind.Nil; }
 		}
 
-		public bool IsList
-		{
-			get { return _kind == Kind.Array; }
-		}
-
-		public bool IsArray
-		{
-			get { return _kind == Kind.Array; }
-		}
-
-		public bool IsDictionary
-		{
-			get { return _kind == Kind.Map; }
-		}
-
-		public bool IsMap
-		{
-			get { return _kind == Kind.Map; }
-		}
-
-		public bool IsRaw
-		{
-			get { return _kind == Kind.String || _kind == Kind.Binary; }
-		}
-
 		private InvalidOperationException WrongType(string wanted)
 		{
 			return new InvalidOperationException(string.Format("Do not convert {0} MessagePackObject to {1}.", _kind, wanted));
@@ -133,24 +103,6 @@ namespace MsgPack
 			return _integer != 0;
 		}
 
-		public long AsInt64()
-		{
-			if (_kind == Kind.Signed)
-			{
-				return _integer;
-			}
-			throw WrongType("System.Int64");
-		}
-
-		public ulong AsUInt64()
-		{
-			if (_kind == Kind.Unsigned || (_kind == Kind.Signed && _integer >= 0))
-			{
-				return unchecked((ulong)_integer);
-			}
-			throw WrongType("System.UInt64");
-		}
-
 		public int AsInt32()
 		{
 			if (_kind == Kind.Signed && _integer >= int.MinValue && _integer <= int.MaxValue)
@@ -160,7 +112,7 @@ namespace MsgPack
 			throw WrongType("System.Int32");
 		}
 
-		public double AsDouble()
+		private double AsDouble()
 		{
 			switch (_kind)
 			{
@@ -206,22 +158,6 @@ namespace MsgPack
 			}
 		}
 
-		/// <summary>The bytes of a str (UTF-8) or bin value; null for nil.</summary>
-		public byte[] AsBinary()
-		{
-			switch (_kind)
-			{
-				case Kind.Nil:
-					return null;
-				case Kind.String:
-					return Encoding.UTF8.GetBytes((string)_reference);
-				case Kind.Binary:
-					return (byte[])((byte[])_reference).Clone();
-				default:
-					throw WrongType("System.Byte[]");
-			}
-		}
-
 		public IList<MessagePackObject> AsList()
 		{
 			if (_kind != Kind.Array)
@@ -240,74 +176,14 @@ namespace MsgPack
 			return (MessagePackObjectDictionary)_reference;
 		}
 
-		public static implicit operator MessagePackObject(string value)
-		{
-			return new MessagePackObject(value);
-		}
-
-		public static implicit operator MessagePackObject(bool value)
-		{
-			return new MessagePackObject(value);
-		}
-
-		public static implicit operator MessagePackObject(int value)
-		{
-			return new MessagePackObject(value);
-		}
-
-		public static implicit operator MessagePackObject(long value)
-		{
-			return new MessagePackObject(value);
-		}
-
-		public static implicit operator MessagePackObject(float value)
-		{
-			return new MessagePackObject(value);
-		}
-
-		public static implicit operator MessagePackObject(double value)
-		{
-			return new MessagePackObject(value);
-		}
-
 		public static explicit operator int(MessagePackObject value)
 		{
 			return value.AsInt32();
 		}
 
-		public static explicit operator long(MessagePackObject value)
+		private bool IsRaw
 		{
-			return value.AsInt64();
-		}
-
-		public static explicit operator float(MessagePackObject value)
-		{
-			return value.AsSingle();
-		}
-
-		public static explicit operator double(MessagePackObject value)
-		{
-			return value.AsDouble();
-		}
-
-		public static explicit operator bool(MessagePackObject value)
-		{
-			return value.AsBoolean();
-		}
-
-		public static explicit operator string(MessagePackObject value)
-		{
-			return value.AsString();
-		}
-
-		public static bool operator ==(MessagePackObject left, MessagePackObject right)
-		{
-			return left.Equals(right);
-		}
-
-		public static bool operator !=(MessagePackObject left, MessagePackObject right)
-		{
-			return !left.Equals(right);
+			get { return _kind == Kind.String || _kind == Kind.Binary; }
 		}
 
 		private bool IsNumber
@@ -413,85 +289,6 @@ namespace MsgPack
 					return AsDictionary().Count;
 				default:
 					return _integer.GetHashCode();
-			}
-		}
-
-		public override string ToString()
-		{
-			StringBuilder builder = new StringBuilder();
-			Append(builder, false);
-			return builder.ToString();
-		}
-
-		private void Append(StringBuilder builder, bool quoteStrings)
-		{
-			switch (_kind)
-			{
-				case Kind.Nil:
-					builder.Append("null");
-					break;
-				case Kind.Boolean:
-					builder.Append(_integer != 0 ? "true" : "false");
-					break;
-				case Kind.Signed:
-					builder.Append(_integer.ToString(CultureInfo.InvariantCulture));
-					break;
-				case Kind.Unsigned:
-					builder.Append(unchecked((ulong)_integer).ToString(CultureInfo.InvariantCulture));
-					break;
-				case Kind.Single:
-					builder.Append(((float)_float).ToString("R", CultureInfo.InvariantCulture));
-					break;
-				case Kind.Double:
-					builder.Append(_float.ToString("R", CultureInfo.InvariantCulture));
-					break;
-				case Kind.String:
-				case Kind.Binary:
-					if (quoteStrings)
-					{
-						builder.Append('"').Append(AsString().Replace("\\", "\\\\").Replace("\"", "\\\"")).Append('"');
-					}
-					else
-					{
-						builder.Append(AsString());
-					}
-					break;
-				case Kind.Array:
-					{
-						builder.Append('[');
-						IList<MessagePackObject> list = AsList();
-						for (int i = 0; i < list.Count; i++)
-						{
-							if (i > 0)
-							{
-								builder.Append(", ");
-							}
-							list[i].Append(builder, true);
-						}
-						builder.Append(']');
-						break;
-					}
-				case Kind.Map:
-					{
-						builder.Append('{');
-						bool first = true;
-						foreach (KeyValuePair<MessagePackObject, MessagePackObject> pair in AsDictionary())
-						{
-							if (!first)
-							{
-								builder.Append(", ");
-							}
-							first = false;
-							pair.Key.Append(builder, true);
-							builder.Append(" : ");
-							pair.Value.Append(builder, true);
-						}
-						builder.Append('}');
-						break;
-					}
-				case Kind.Extension:
-					builder.Append("[").Append(_integer.ToString(CultureInfo.InvariantCulture)).Append("]0x").Append(Convert.ToHexString((byte[])_reference));
-					break;
 			}
 		}
 	}

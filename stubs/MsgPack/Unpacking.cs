@@ -17,16 +17,12 @@ namespace MsgPack
 
 	public struct UnpackingResult<T>
 	{
-		public UnpackingResult(T value, int readCount)
+		public UnpackingResult(T value)
 		{
 			Value = value;
-			ReadCount = readCount;
 		}
 
 		public T Value { get; }
-
-		/// <summary>Bytes taken by the object.</summary>
-		public int ReadCount { get; }
 	}
 
 	public static class Unpacking
@@ -39,24 +35,10 @@ namespace MsgPack
 			{
 				throw new ArgumentNullException("source");
 			}
-			return UnpackObject(source, 0);
-		}
-
-		public static UnpackingResult<MessagePackObject> UnpackObject(byte[] source, int offset)
-		{
-			if (source == null)
-			{
-				throw new ArgumentNullException("source");
-			}
-			if (offset < 0 || offset > source.Length)
-			{
-				throw new ArgumentOutOfRangeException("offset");
-			}
-			MessagePackReader reader = new MessagePackReader(new ReadOnlyMemory<byte>(source, offset, source.Length - offset));
+			MessagePackReader reader = new MessagePackReader(source);
 			try
 			{
-				MessagePackObject value = Read(ref reader, 0);
-				return new UnpackingResult<MessagePackObject>(value, (int)reader.Consumed);
+				return new UnpackingResult<MessagePackObject>(Read(ref reader, 0));
 			}
 			catch (UnpackException)
 			{
