@@ -1,4 +1,4 @@
-// Stand-in for UnityOSC (namespace UnityOSC): OSCClient sends OSC packets as UDP datagrams to one
+// Stand-in for UnityOSC (namespace UnityOSC): OSCClient sends OSC messages as UDP datagrams to one
 // address and port.
 using System;
 using System.Net;
@@ -21,31 +21,21 @@ namespace UnityOSC
 			_udp = new UdpClient(address.AddressFamily);
 		}
 
-		public IPAddress ClientIPAddress
-		{
-			get { return _target.Address; }
-		}
-
-		public int Port
-		{
-			get { return _target.Port; }
-		}
-
-		/// <summary>Sends the packet's bytes. UDP gives no delivery guarantee: network errors
+		/// <summary>Sends the message's bytes. UDP gives no delivery guarantee: network errors
 		/// (nobody listening, for example) are ignored. After Close it throws
 		/// ObjectDisposedException.</summary>
-		public void Send(OSCPacket packet)
+		public void Send(OSCMessage message)
 		{
-			if (packet == null)
+			if (message == null)
 			{
-				throw new ArgumentNullException("packet");
+				throw new ArgumentNullException("message");
 			}
 			UdpClient udp = _udp;
 			if (udp == null)
 			{
 				throw new ObjectDisposedException("OSCClient");
 			}
-			byte[] data = packet.BinaryData;
+			byte[] data = message.Pack();
 			try
 			{
 				udp.Send(data, data.Length, _target);

@@ -1,6 +1,6 @@
 // Stand-in for UnityOSC (namespace UnityOSC): OSC 1.0 packets. OSCPacket is the common base with
-// the big-endian, 4-byte-aligned encoding helpers; OSCMessage and OSCBundle pack to and unpack from
-// real OSC bytes.
+// the big-endian, 4-byte-aligned encoding helpers; OSCMessage packs to and unpacks from real OSC
+// bytes, OSCBundle only unpacks (bundles are received, never sent).
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -12,13 +12,11 @@ namespace UnityOSC
 	{
 		protected string _address;
 		protected List<object> _data = new List<object>();
-		protected byte[] _binaryData;
 
 		/// <summary>The OSC address; "#bundle" for a bundle.</summary>
 		public string Address
 		{
 			get { return _address; }
-			set { _address = value; }
 		}
 
 		/// <summary>A message's arguments, or a bundle's messages.</summary>
@@ -28,24 +26,9 @@ namespace UnityOSC
 		}
 
 		/// <summary>The sender; set on packets an OSCServer receives.</summary>
-		public IPEndPoint From { get; set; }
-
-		/// <summary>The packet encoded as OSC bytes.</summary>
-		public byte[] BinaryData
-		{
-			get
-			{
-				Pack();
-				return _binaryData;
-			}
-		}
+		public IPEndPoint From { get; internal set; }
 
 		public abstract bool IsBundle();
-
-		/// <summary>Encodes the packet into BinaryData.</summary>
-		public abstract void Pack();
-
-		public abstract void Append<T>(T value);
 
 		/// <summary>Decodes one OSC message or bundle; throws FormatException on malformed bytes.</summary>
 		public static OSCPacket Unpack(byte[] data)
@@ -191,13 +174,8 @@ namespace UnityOSC
 			return false;
 		}
 
-		public override void Append<T>(T value)
-		{
-			Append((object)value);
-		}
-
 		/// <summary>Adds an argument; an unsupported type throws ArgumentException.</summary>
-		public void Append(object value)
+		public void Append<T>(T value)
 		{
 			TypeTag(value);
 			_data.Add(value);
@@ -244,7 +222,8 @@ namespace UnityOSC
 			throw new ArgumentException("OSC has no type for " + value.GetType() + ".");
 		}
 
-		public override void Pack()
+		/// <summary>The message encoded as OSC bytes.</summary>
+		internal byte[] Pack()
 		{
 			List<byte> output = new List<byte>();
 			WriteString(output, _address);
@@ -281,7 +260,7 @@ namespace UnityOSC
 						break;
 				}
 			}
-			_binaryData = output.ToArray();
+			return output.ToArray();
 		}
 
 		internal static new OSCMessage Unpack(byte[] data, int start, int end)
@@ -370,56 +349,20 @@ namespace UnityOSC
 		}
 	}
 
-	/// <summary>An OSC bundle: a time tag and elements. Data holds the messages (and bundles)
-	/// appended to it; a received bundle's Data holds the messages of any nested bundles in
-	/// order, flattened.</summary>
+	/// <summary>A received OSC bundle: Data holds its messages, those of nested bundles in order,
+	/// flattened. The time tag is not kept.</summary>
 	public class OSCBundle : OSCPacket
 	{
-		public const string BUNDLE = "#bundle";
+		private const string BUNDLE = "#bundle";
 
-		/// <summary>The OSC time tag that means "immediately".</summary>
-		public const long Immediately = 1;
-
-		public OSCBundle() : this(Immediately)
-		{
-		}
-
-		public OSCBundle(long timeStamp)
+		private OSCBundle()
 		{
 			_address = BUNDLE;
-			TimeStamp = timeStamp;
 		}
-
-		/// <summary>The NTP-format time tag (seconds since 1900 in the high 32 bits).</summary>
-		public long TimeStamp { get; set; }
 
 		public override bool IsBundle()
 		{
 			return true;
-		}
-
-		/// <summary>Adds an OSCMessage or an OSCBundle; anything else throws ArgumentException.</summary>
-		public override void Append<T>(T value)
-		{
-			if (!(value is OSCMessage) && !(value is OSCBundle))
-			{
-				throw new ArgumentException("An OSC bundle holds only messages and bundles.");
-			}
-			_data.Add(value);
-		}
-
-		public override void Pack()
-		{
-			List<byte> output = new List<byte>();
-			WriteString(output, BUNDLE);
-			WriteInt64(output, TimeStamp);
-			foreach (object element in _data)
-			{
-				byte[] bytes = ((OSCPacket)element).BinaryData;
-				WriteInt32(output, bytes.Length);
-				output.AddRange(bytes);
-			}
-			_binaryData = output.ToArray();
 		}
 
 		internal static new OSCBundle Unpack(byte[] data, int start, int end)
@@ -429,7 +372,8 @@ namespace UnityOSC
 			{
 				throw new FormatException("Not an OSC bundle.");
 			}
-			OSCBundle bundle = new OSCBundle(ReadInt64(data, ref position, end));
+			ReadInt64(data, ref position, end);
+			OSCBundle bundle = new OSCBundle();
 			while (position < end)
 			{
 				int size = ReadInt32(data, ref position, end);

@@ -19,28 +19,16 @@ namespace UnityOSC
 		/// <summary>Raised on the receive thread for every packet received.</summary>
 		public event PacketReceivedEventHandler PacketReceivedEvent;
 
-		/// <summary>Binds UDP on port (0 takes any free port, see LocalPort) on every local address
-		/// and starts receiving.</summary>
+		/// <summary>Binds UDP on port on every local address and starts receiving.</summary>
 		public OSCServer(int port)
 		{
 			_udp = new UdpClient(new IPEndPoint(IPAddress.Any, port));
-			LocalPort = ((IPEndPoint)_udp.Client.LocalEndPoint).Port;
 			_running = true;
 			_thread = new Thread(Receive);
 			_thread.IsBackground = true;
-			_thread.Name = "OSCServer:" + LocalPort;
+			_thread.Name = "OSCServer:" + port;
 			_thread.Start();
 		}
-
-		/// <summary>The port actually bound.</summary>
-		public int LocalPort { get; private set; }
-
-		public bool IsRunning
-		{
-			get { return _running; }
-		}
-
-		public OSCPacket LastReceivedPacket { get; private set; }
 
 		private void Receive()
 		{
@@ -83,7 +71,6 @@ namespace UnityOSC
 						((OSCPacket)element).From = remote;
 					}
 				}
-				LastReceivedPacket = packet;
 
 				PacketReceivedEventHandler handler = PacketReceivedEvent;
 				if (handler == null || !_running)
