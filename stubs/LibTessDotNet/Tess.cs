@@ -4,9 +4,9 @@
 // is cut into vertical slabs at every vertex and edge crossing; inside a slab no edges cross, so the
 // edges are ordered by y and each gap between neighbours has a winding number (the sum of the
 // directions of the edges below it). Runs of kept gaps become trapezoids, which are joined across
-// slabs while they keep the same bounding edges, then split into triangles (or given as quads when
-// polySize allows). Vertices are shared between elements, Z is 0, and zero-area triangles are
-// dropped. Tessellate consumes the contours added so far.
+// slabs while they keep the same bounding edges, then split into triangles. Vertices are shared
+// between elements, Z is 0, and zero-area triangles are dropped. Tessellate consumes the contours
+// added so far.
 using System;
 using System.Collections.Generic;
 
@@ -14,9 +14,6 @@ namespace LibTessDotNet
 {
 	public class Tess
 	{
-		/// <summary>Pads elements with fewer corners than polySize.</summary>
-		public const int Undef = -1;
-
 		private struct Edge
 		{
 			// Left and right end (lx < rx); Dir is +1 when the contour runs towards +x.
@@ -52,7 +49,6 @@ namespace LibTessDotNet
 		}
 
 		private readonly List<double[]> _contours = new List<double[]>();
-		private readonly Dictionary<(float, float), object> _inputData = new Dictionary<(float, float), object>();
 
 		private Edge[] _edges;
 		private double[] _breaks;
@@ -61,7 +57,6 @@ namespace LibTessDotNet
 		private List<ContourVertex> _outVertices;
 		private Dictionary<(float, float), int> _vertexIndex;
 		private List<int> _outElements;
-		private int _polySize;
 
 		public Tess()
 		{
@@ -72,20 +67,10 @@ namespace LibTessDotNet
 		/// <summary>Output vertices (Z = 0).</summary>
 		public ContourVertex[] Vertices { get; private set; }
 
-		/// <summary>Output elements: polySize indices into Vertices each, padded with Undef.</summary>
+		/// <summary>Output elements: three indices into Vertices each.</summary>
 		public int[] Elements { get; private set; }
 
-		public int VertexCount
-		{
-			get { return Vertices.Length; }
-		}
-
 		public int ElementCount { get; private set; }
-
-		public void AddContour(ContourVertex[] vertices)
-		{
-			AddContour(vertices, ContourOrientation.Original);
-		}
 
 		/// <summary>Adds a closed contour (X and Y are used), turned to the requested orientation.
 		/// Repeated points are dropped; contours of fewer than three points add nothing.</summary>
@@ -111,10 +96,6 @@ namespace LibTessDotNet
 				}
 				points.Add(x);
 				points.Add(y);
-				if (vertex.Data != null && !_inputData.ContainsKey((Clean(x), Clean(y))))
-				{
-					_inputData[(Clean(x), Clean(y))] = vertex.Data;
-				}
 			}
 			while (points.Count >= 4 && points[0] == points[points.Count - 2] && points[1] == points[points.Count - 1])
 			{
@@ -126,7 +107,7 @@ namespace LibTessDotNet
 			}
 			double[] contour = points.ToArray();
 			double area = SignedArea(contour);
-			if ((orientation == ContourOrientation.CounterClockwise && area < 0) || (orientation == ContourOrientation.Clockwise && area > 0))
+			if (area < 0)
 			{
 				Reverse(contour);
 			}
@@ -185,33 +166,23 @@ namespace LibTessDotNet
 		}
 
 		/// <summary>Tessellates the contours added since the last call and then forgets them.
-		/// Degenerate input gives no elements. Only ElementType.Polygons is supported.</summary>
+		/// Degenerate input gives no elements. Elements are triangles whatever polySize says.</summary>
 		public void Tessellate(WindingRule windingRule = WindingRule.EvenOdd, ElementType elementType = ElementType.Polygons, int polySize = 3)
 		{
 			try
 			{
-				if (elementType != ElementType.Polygons)
-				{
-					throw new NotSupportedException("Only ElementType.Polygons is supported.");
-				}
-				if (polySize < 3)
-				{
-					throw new ArgumentOutOfRangeException("polySize", "polySize must be at least 3.");
-				}
 				Inside(windingRule, 0);
-				_polySize = polySize;
 				_outVertices = new List<ContourVertex>();
 				_vertexIndex = new Dictionary<(float, float), int>();
 				_outElements = new List<int>();
 				Run(windingRule);
 				Vertices = _outVertices.ToArray();
 				Elements = _outElements.ToArray();
-				ElementCount = Elements.Length / polySize;
+				ElementCount = Elements.Length / 3;
 			}
 			finally
 			{
 				_contours.Clear();
-				_inputData.Clear();
 				_edges = null;
 				_breaks = null;
 				_outVertices = null;
@@ -586,10 +557,6 @@ namespace LibTessDotNet
 			{
 				AddTriangle(cx, cy, 0, 1, 3);
 			}
-			else if (_polySize >= 4)
-			{
-				AddQuad(cx, cy);
-			}
 			else
 			{
 				double ac = Sq(cx[2] - cx[0]) + Sq(cy[2] - cy[0]);
@@ -629,26 +596,6 @@ namespace LibTessDotNet
 			_outElements.Add(ia);
 			_outElements.Add(ib);
 			_outElements.Add(ic);
-			for (int i = 3; i < _polySize; i++)
-			{
-				_outElements.Add(Undef);
-			}
-		}
-
-		private void AddQuad(float[] cx, float[] cy)
-		{
-			if (Area2(cx, cy, 0, 1, 2) + Area2(cx, cy, 0, 2, 3) <= _areaEpsilon)
-			{
-				return;
-			}
-			for (int i = 0; i < 4; i++)
-			{
-				_outElements.Add(VertexIndex(cx[i], cy[i]));
-			}
-			for (int i = 4; i < _polySize; i++)
-			{
-				_outElements.Add(Undef);
-			}
 		}
 
 		private int VertexIndex(float x, float y)
@@ -659,10 +606,8 @@ namespace LibTessDotNet
 			{
 				return index;
 			}
-			object data;
-			_inputData.TryGetValue(key, out data);
 			index = _outVertices.Count;
-			_outVertices.Add(new ContourVertex(new Vec3(key.Item1, key.Item2, 0f), data));
+			_outVertices.Add(new ContourVertex { Position = new Vec3 { X = key.Item1, Y = key.Item2, Z = 0f } });
 			_vertexIndex[key] = index;
 			return index;
 		}
