@@ -9,12 +9,7 @@ namespace BestHTTP.Caching
 	{
 		public HTTPCacheMaintananceParams(TimeSpan deleteOlder, ulong maxCacheSize)
 		{
-			DeleteOlder = deleteOlder;
-			MaxCacheSize = maxCacheSize;
 		}
-
-		public TimeSpan DeleteOlder { get; private set; }
-		public ulong MaxCacheSize { get; private set; }
 	}
 
 	public static class HTTPCacheService

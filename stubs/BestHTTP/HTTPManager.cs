@@ -17,7 +17,7 @@ namespace BestHTTP
 			Address = address;
 		}
 
-		public Uri Address { get; private set; }
+		internal Uri Address { get; private set; }
 
 		/// <summary>Only stored: HttpClient sends plain requests to the proxy and tunnels https through it either way.</summary>
 		public bool IsTransparent { get; set; }
@@ -38,7 +38,8 @@ namespace BestHTTP
 		/// <summary>Only stored: no cache is kept (see HTTPCacheService).</summary>
 		public static bool IsCachingDisabled { get; set; }
 		public static HTTPProxy Proxy { get; set; }
-		public static ILogger Logger { get; set; } = new DefaultLogger();
+		/// <summary>None at first: nothing is logged.</summary>
+		public static ILogger Logger { get; set; }
 
 		/// <summary>The client for the current settings; a new one is made when ConnectTimeout, MaxConnectionPerServer or Proxy change.</summary>
 		internal static HttpClient Client

@@ -15,17 +15,11 @@ namespace BestHTTP
 	public enum HTTPMethods
 	{
 		Get,
-		Head,
-		Post,
-		Put,
-		Delete,
-		Patch
+		Post
 	}
 
 	public enum HTTPRequestStates
 	{
-		Initial,
-		Queued,
 		Processing,
 		Finished,
 		Error,
@@ -41,7 +35,11 @@ namespace BestHTTP
 		readonly Dictionary<string, string> _headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 		readonly CancellationTokenSource _abort = new CancellationTokenSource();
 		readonly object _lock = new object();
+		readonly Uri _uri;
+		readonly HTTPMethods _methodType;
+		readonly OnRequestFinishedDelegate _callback;
 		List<KeyValuePair<string, string>> _fields;
+		HTTPResponse _response;
 		HTTPRequestStates? _outcome;
 		Exception _error;
 
@@ -51,33 +49,27 @@ namespace BestHTTP
 
 		public HTTPRequest(Uri uri, HTTPMethods methodType, OnRequestFinishedDelegate callback)
 		{
-			Uri = uri;
-			MethodType = methodType;
-			Callback = callback;
+			_uri = uri;
+			_methodType = methodType;
+			_callback = callback;
 		}
 
-		public Uri Uri { get; private set; }
-		public HTTPMethods MethodType { get; set; }
-		public OnRequestFinishedDelegate Callback { get; set; }
 		/// <summary>The body sent; when null, the fields added with AddField are sent form-urlencoded.</summary>
 		public byte[] RawData { get; set; }
 		public bool UseStreaming { get; set; }
 		public int StreamFragmentSize { get; set; } = 4 * 1024;
 		public HTTPRequestStates State { get; private set; }
-		public HTTPResponse Response { get; private set; }
 		public Exception Exception { get; private set; }
 
 		public void SetHeader(string name, string value) => _headers[name] = value;
 
 		public void AddField(string fieldName, string value) => (_fields ??= new List<KeyValuePair<string, string>>()).Add(new KeyValuePair<string, string>(fieldName, value));
 
-		public HTTPRequest Send()
+		public void Send()
 		{
-			State = HTTPRequestStates.Queued;
 			HTTPManager.Queue(this);
-			HTTPManager.Log(Loglevels.All, "Sending " + MethodType + " " + Uri);
+			HTTPManager.Log(Loglevels.All, "Sending " + _methodType + " " + _uri);
 			Task.Run(RunAsync);
-			return this;
 		}
 
 		/// <summary>Stops the request; its callback still runs once, with state Aborted. Does nothing once the request is over.</summary>
@@ -100,7 +92,7 @@ namespace BestHTTP
 			using var token = CancellationTokenSource.CreateLinkedTokenSource(timeout.Token, _abort.Token);
 			try
 			{
-				using var message = new HttpRequestMessage(new HttpMethod(MethodType.ToString().ToUpperInvariant()), Uri);
+				using var message = new HttpRequestMessage(new HttpMethod(_methodType.ToString().ToUpperInvariant()), _uri);
 				if (RawData != null)
 					message.Content = new ByteArrayContent(RawData);
 				else if (_fields != null)
@@ -115,7 +107,7 @@ namespace BestHTTP
 					message.Headers.ConnectionClose = true;
 
 				using var res = await HTTPManager.Client.SendAsync(message, HttpCompletionOption.ResponseHeadersRead, token.Token);
-				var response = Response = new HTTPResponse((int)res.StatusCode, res.ReasonPhrase);
+				var response = _response = new HTTPResponse((int)res.StatusCode, res.ReasonPhrase);
 				using var body = await res.Content.ReadAsStreamAsync(token.Token);
 				if (UseStreaming && response.IsSuccess)
 				{
@@ -171,7 +163,7 @@ namespace BestHTTP
 				outcome = _outcome;
 			if (outcome == null)
 			{
-				if (Response != null && Response.HasFragments)
+				if (_response != null && _response.HasFragments)
 				{
 					State = HTTPRequestStates.Processing;
 					Invoke();
@@ -180,9 +172,9 @@ namespace BestHTTP
 			}
 			State = outcome.Value;
 			Exception = _error;
-			var text = State + " " + MethodType + " " + Uri;
+			var text = State + " " + _methodType + " " + _uri;
 			if (State == HTTPRequestStates.Finished)
-				HTTPManager.Log(Loglevels.Information, text + ": " + Response.StatusCode + " " + Response.Message);
+				HTTPManager.Log(Loglevels.Information, text + ": " + _response.StatusCode + " " + _response.Message);
 			else if (State == HTTPRequestStates.Error)
 				HTTPManager.Log(Loglevels.Exception, text, Exception);
 			else
@@ -195,11 +187,11 @@ namespace BestHTTP
 		{
 			try
 			{
-				Callback?.Invoke(this, Response);
+				_callback?.Invoke(this, _response);
 			}
 			catch (Exception e)
 			{
-				HTTPManager.Log(Loglevels.Exception, "Callback of " + Uri, e);
+				HTTPManager.Log(Loglevels.Exception, "Callback of " + _uri, e);
 				UnityEngine.Debug.LogException(e);
 			}
 		}
