@@ -8,8 +8,6 @@ public static class iTunesHelper
 	/// <summary>Raised with "Playing" or "Paused" by the real plug-in; never raised here.</summary>
 	public static event Action<string> OnStatusChanged;
 
-	public static bool IsInitialized { get; private set; }
-
 	public static string CurrentArtist
 	{
 		get { return string.Empty; }
@@ -39,11 +37,9 @@ public static class iTunesHelper
 
 	public static void Init()
 	{
-		IsInitialized = true;
 	}
 
 	public static void Cleanup()
 	{
-		IsInitialized = false;
 	}
 }

@@ -8,10 +8,10 @@ using System.IO.Compression;
 public static class lzip
 {
 	/// <summary>
-	/// Extracts every entry of zipArchive (or of FileBuffer, when given, as an in-memory archive)
-	/// under outPath, creating it and overwriting existing files. progress[0] counts the files
-	/// extracted so far. Returns 1 on success, -1 when the archive is missing, -2 when it is not a
-	/// valid zip, -3 when an entry would land outside outPath, -4 when writing fails.
+	/// Extracts every entry of zipArchive under outPath, creating it and overwriting existing files
+	/// (FileBuffer, null from the caller, is not read). progress[0] counts the files extracted so
+	/// far. Returns 1 on success, -1 when the archive is missing, -2 when it is not a valid zip, -3
+	/// when an entry would land outside outPath, -4 when writing fails.
 	/// </summary>
 	public static int decompress_File(string zipArchive, string outPath, int[] progress, byte[] FileBuffer = null)
 	{
@@ -19,25 +19,18 @@ public static class lzip
 		{
 			return -4;
 		}
-		Stream source;
-		if (FileBuffer != null)
+		if (string.IsNullOrEmpty(zipArchive) || !File.Exists(zipArchive))
 		{
-			source = new MemoryStream(FileBuffer, false);
+			return -1;
 		}
-		else
+		Stream source;
+		try
 		{
-			if (string.IsNullOrEmpty(zipArchive) || !File.Exists(zipArchive))
-			{
-				return -1;
-			}
-			try
-			{
-				source = File.OpenRead(zipArchive);
-			}
-			catch (Exception)
-			{
-				return -1;
-			}
+			source = File.OpenRead(zipArchive);
+		}
+		catch (Exception)
+		{
+			return -1;
 		}
 
 		using (source)
