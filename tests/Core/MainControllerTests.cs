@@ -35,15 +35,16 @@ namespace LyricSpeaker.Tests.Core
 		[Fact]
 		public void RekordboxStartsMovesAndStopsTheMotionLayer()
 		{
-			var data = Lyrics.CharacterSync(new Lyrics.Line(1000, 2000, "first line"), new Lyrics.Line(20000, 2000, "much later line")).WithMotion("raise-line");
-			_player.Send("/rb/start", "raise-line", _player.DataFile(data), 30000);
+			var data = Lyrics.CharacterSync(new Lyrics.Line(1000, 2000, "first line"), new Lyrics.Line(200000, 5000, "much later line")).WithMotion("raise-line");
+			_player.Send("/rb/start", "raise-line", _player.DataFile(data), 300000);
 			_player.Until(() => _player.Log.Contains("Start built-in motion RaiseLine"));
 			_player.Until(() => _player.Log.Contains("Show: Title"));
 			_player.Until(() => _player.Dump().Contains("WaytingLayer (inactive)"));
 			Assert.Contains("Lyric (Title)", _player.Dump());
 			Assert.DoesNotContain("much later line", _player.Dump());
 
-			_player.Send("/rb/current-time", 19800);
+			// A seek: the line shows long before the motion's own clock could reach it (the wait fails after 20 s).
+			_player.Send("/rb/current-time", 199800);
 			_player.Until(() => _player.Dump().Contains("much later line"));
 
 			_player.Send("/rb/stop");
@@ -60,6 +61,9 @@ namespace LyricSpeaker.Tests.Core
 			// A time with no data file read yet takes the duration from the (empty) current track.
 			_player.Send("/rb/current-time", 1000);
 			_player.Until(() => _player.Log.Contains("First timestamp"));
+			// The dump comes on a later frame than the time, so a throw after its log line is in by then.
+			_player.Dump();
+			Assert.Empty(_player.Exceptions);
 
 			_player.Send("/rb/start", "no-such-motion", _player.DataFile(Lyrics.CharacterSync(new Lyrics.Line(1000, 2000, "a line")).WithMotion("x")), 30000);
 			_player.Until(() => _player.Log.Contains("Show: Title"));
@@ -67,6 +71,25 @@ namespace LyricSpeaker.Tests.Core
 			Assert.Single(dump.Split('\n'), l => l.Contains("Inst1(Clone)"));
 			Assert.DoesNotContain("Lyric (Title)", dump);
 			Assert.Empty(_player.Exceptions);
+		}
+
+		[Fact]
+		public void KeysToggleTheDebugOverlaySetAndClearTheMotionOverrideAndEndThePlayer()
+		{
+			Assert.Contains(" DebugInfo (inactive) [layer 5]", _player.Dump());
+			_player.Press("Space");
+			Assert.Contains(" DebugInfo [layer 5]", _player.Dump());
+			_player.Press("Space");
+			Assert.Contains(" DebugInfo (inactive) [layer 5]", _player.Dump());
+
+			// The override is logged as LyricLoader holds it once set.
+			_player.Press("Alpha5");
+			_player.Until(() => _player.Log.Contains("Override motion type to [MotionInfo Version=, TypeName=sad, Uri=]"));
+			_player.Press("Alpha0");
+			_player.Until(() => _player.Log.Contains("Disable overriding motion type"));
+
+			_player.Press("Escape");
+			Assert.True(_player.Ended());
 		}
 	}
 }

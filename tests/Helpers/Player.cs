@@ -52,13 +52,15 @@ namespace LyricSpeaker.Tests
 				start.ArgumentList.Add(arg);
 			_process = Process.Start(start);
 			_process.OutputDataReceived += (s, e) => { };
-			_process.ErrorDataReceived += (s, e) =>
-			{
-				if (e.Data != null && System.Text.RegularExpressions.Regex.IsMatch(e.Data, @"^[\w.]+Exception: "))
-					Exceptions.Enqueue(e.Data);
-			};
 			_process.BeginOutputReadLine();
-			_process.BeginErrorReadLine();
+			// Read on a thread of its own, not the thread pool, so an exception is in as soon as a later log line is.
+			new Thread(() =>
+			{
+				string line;
+				while ((line = _process.StandardError.ReadLine()) != null)
+					if (System.Text.RegularExpressions.Regex.IsMatch(line, @"^[\w.]+Exception: "))
+						Exceptions.Enqueue(line);
+			}) { IsBackground = true }.Start();
 			_heartbeat = new System.Threading.Timer(_ => Send("/rb/heartbeat"), null, 0, 1000);
 		}
 
@@ -113,6 +115,9 @@ namespace LyricSpeaker.Tests
 				Thread.Sleep(50);
 			}
 		}
+
+		/// <summary>Waits up to 20 s for the program to end; true when it has.</summary>
+		public bool Ended() => _process.WaitForExit(20000);
 
 		public void Dispose()
 		{
