@@ -3,13 +3,14 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 
 namespace LyricSpeaker.Tests
 {
 	/// <summary>
 	/// A loopback HTTP server on a free port: answers each request with respond(path) (status, body)
-	/// and keeps what it was sent (path, body, User-Agent).
+	/// and keeps what it was sent (path, body, User-Agent; and each body as bytes).
 	/// </summary>
 	public sealed class Http : IDisposable
 	{
@@ -18,6 +19,7 @@ namespace LyricSpeaker.Tests
 
 		public string Url { get; }
 		public List<string> Requests { get; } = new List<string>();
+		public List<byte[]> Bodies { get; } = new List<byte[]>();
 
 		public Http(Func<string, Task<(int, byte[])>> respond)
 		{
@@ -56,8 +58,13 @@ namespace LyricSpeaker.Tests
 					return;
 				}
 				var path = context.Request.Url.AbsolutePath;
+				var raw = new MemoryStream();
+				context.Request.InputStream.CopyTo(raw);
 				lock (Requests)
-					Requests.Add(path + " " + new StreamReader(context.Request.InputStream).ReadToEnd() + " " + context.Request.UserAgent);
+				{
+					Requests.Add(path + " " + Encoding.UTF8.GetString(raw.ToArray()) + " " + context.Request.UserAgent);
+					Bodies.Add(raw.ToArray());
+				}
 				var (status, body) = await _respond(path);
 				try
 				{
