@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using LyricSpeaker.Audio;
 using UnityEngine;
 using Xunit;
@@ -18,12 +17,12 @@ namespace LyricSpeaker.Tests.Audio
 			Buffer.BlockCopy(bytes, 0, spectrum, 0, bytes.Length);
 			new GameObject("Audio").AddComponent<MicrophoneInput>();
 
-			Frames.Once();
+			// 0.075 s at 60 recorded frames a second is frame 4 (4.5), the only one whose first bin is 1.
+			EngineLoop.Step(0.075f);
 
 			// The lowest of the 31 bands reads the first bin of the current frame alone.
 			Assert.Equal(31, MicrophoneInput.Levels.Length);
-			Assert.True(MicrophoneInput.Levels[0] > 0f);
-			Assert.Contains(MicrophoneInput.Levels[0], Enumerable.Range(0, spectrum.Length / 1024).Select(f => spectrum[f * 1024]));
+			Assert.Equal(spectrum[4 * 1024], MicrophoneInput.Levels[0]);
 		}
 	}
 }

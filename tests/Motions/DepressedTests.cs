@@ -34,7 +34,7 @@ namespace LyricSpeaker.Tests.Motions
 		}
 
 		/// <summary>
-		/// Plays the song to its end; returns the words ("line: word") that no frame shown within
+		/// Plays the song to its end; returns the words ("line: word") that no frame showed whole within
 		/// their line's time (from 0.5 s before its start, as events come early, to its end).
 		/// </summary>
 		internal static List<string> Unshown(MotionRun run, LyricData data, Func<IEnumerable<string>> texts, Action<float> eachFrame = null)
@@ -42,7 +42,7 @@ namespace LyricSpeaker.Tests.Motions
 			var unseen = data.Lines.SelectMany(l => l.Children.Select(w => Tuple.Create(l, w.Data.Trim()))).ToList();
 			run.Play(data.Lines.Last().End + 1f, t =>
 			{
-				var shown = string.Concat(texts());
+				var shown = new HashSet<string>(texts().SelectMany(s => s.Split((char[])null, StringSplitOptions.RemoveEmptyEntries)));
 				unseen.RemoveAll(u => t >= u.Item1.Start - 0.5f && t <= u.Item1.End && shown.Contains(u.Item2));
 				eachFrame?.Invoke(t);
 			});

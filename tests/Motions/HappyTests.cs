@@ -25,8 +25,10 @@ namespace LyricSpeaker.Tests.Motions
 			using (var run = new MotionRun(typeof(Happy), data))
 			{
 				var happy = (Happy)run.Layer;
-				// Motions A, H and I draw their text with SDFTextMesh, one per word or character.
-				var unshown = DepressedTests.Unshown(run, data, () => MotionRun.Texts().Concat(Object.FindObjectsOfType<SDFTextMesh>().Select(m => m.Text)),
+				// Motions A, H and I draw their text with SDFTextMesh, one per word or character: the
+				// characters under one parent are read together, without the copies I trails at 0.15 alpha.
+				var unshown = DepressedTests.Unshown(run, data, () => Object.FindObjectsOfType<SDFTextMesh>().Where(m => m.SharedMaterial.GetFloat("_Alpha") != 0.15f)
+					.GroupBy(m => m.Text.Length > 1 ? m : (object)m.transform.parent).Select(g => string.Concat(g.Select(m => m.Text))).Concat(MotionRun.Texts()),
 					t => types.Add(Tuple.Create(t, happy.nowMotionType)));
 				Assert.Empty(run.Exceptions);
 				Assert.Empty(unshown);
