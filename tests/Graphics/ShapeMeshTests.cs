@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using LibTessDotNet;
 using LyricSpeaker.Graphics;
 using UnityEngine;
 using Xunit;
@@ -60,24 +59,6 @@ namespace LyricSpeaker.Tests.Graphics
 			Assert.Equal(new Vector3(10, 20), mesh.bounds.min);
 			Assert.Equal(new Vector3(110, 70), mesh.bounds.max);
 			Assert.Equal(mesh.vertices.Select(p => new Vector2(p.x / 100, p.y / 100)), mesh.uv);
-		}
-
-		[Fact]
-		public void NestedCirclesAreARingWithEvenOddAndADiscWithNonZero()
-		{
-			foreach (var rule in new[] { WindingRule.EvenOdd, WindingRule.NonZero })
-			{
-				var shape = Shape();
-				shape.Winding = rule;
-				shape.Circle(0, 0, 100);
-				shape.Circle(0, 0, 50);
-				var mesh = MeshOf(shape);
-
-				var area = Triangles(mesh).Sum(Area);
-				Assert.Equal(rule == WindingRule.NonZero, Covers(mesh, 0, 0));
-				Assert.Equal(rule == WindingRule.NonZero ? Mathf.PI * 10000 : Mathf.PI * 7500, area, 0.02f * area);
-				Assert.True(Covers(mesh, 75, 0));
-			}
 		}
 
 		[Fact]

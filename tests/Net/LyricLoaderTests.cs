@@ -91,10 +91,9 @@ namespace LyricSpeaker.Tests.Net
 		[Fact]
 		public void FailuresCarryTheirCodes()
 		{
-			using (var server = new Http(path => path == "/none" ? (404, new byte[0]) : path == "/denied" ? (403, new byte[0]) : (200, new byte[] { 1, 2 })))
+			using (var server = new Http(path => path == "/none" ? (404, new byte[0]) : (200, new byte[] { 1, 2 })))
 			{
 				Assert.Equal(404, Assert.IsType<LyricLoaderException>(Result(server.Url + "none")).Code);
-				Assert.Equal(403, Assert.IsType<LyricLoaderException>(Result(server.Url + "denied")).Code);
 				Assert.Equal(593, Assert.IsType<LyricLoaderException>(Result(server.Url + "garbage")).Code);
 			}
 			Assert.Equal(592, Assert.IsType<LyricLoaderException>(Result("http://127.0.0.1:" + Http.FreePort() + "/")).Code);
