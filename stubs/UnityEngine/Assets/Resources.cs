@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Resources. There are no Unity assets: Load reads placeholder files under
 // <repo>/Assets/Resources/ — "<path>.prefab.json" gives a GameObject template, "<path>.png" a Texture2D sized from its header.
+// LoadAll gives the files in the folder <path> there as TextAssets (none when it does not exist).
 //
 // Prefab JSON: { "name": "...", "layer": 0, "active": true, "transform": { "localPosition": [x,y,z], ... },
 //   "components": [ { "type": "<full or simple type name>", "<member>": <value>, ... } ], "children": [ <same shape> ] }
@@ -42,6 +43,16 @@ namespace UnityEngine
 			if (systemTypeInstance.IsAssignableFrom(typeof(Texture2D)) && File.Exists(file + ".png"))
 				return Cached(file + ".png", f => Texture2D.FromImageBytes(File.ReadAllBytes(f), Path.GetFileNameWithoutExtension(path)));
 			return null;
+		}
+
+		public static Object[] LoadAll(string path, Type systemTypeInstance)
+		{
+			string dir = Path.Combine(Application.dataPath, "Resources", path);
+			var found = new List<Object>();
+			if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)) && Directory.Exists(dir))
+				foreach (var f in Directory.GetFiles(dir))
+					found.Add(new TextAsset(File.ReadAllText(f)) { name = Path.GetFileNameWithoutExtension(f) });
+			return found.ToArray();
 		}
 
 		static Object Cached(string file, Func<string, Object> load)
