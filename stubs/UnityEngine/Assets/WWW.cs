@@ -72,7 +72,7 @@ namespace UnityEngine
 		WWW Ready()
 		{
 			if (!_done)
-				throw new UnityException("WWW is not ready downloading yet");
+				throw new UnityException("WWW: the request for " + url + " has not finished");
 			return this;
 		}
 

@@ -286,7 +286,7 @@ namespace UnityEngine
 				throw new NullReferenceException("routine is null");
 			if (Object.IsNull(owner) || owner.m_Destroying || !owner.m_GameObject.activeInHierarchy)
 			{
-				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner?.name + "' is inactive!");
+				Debug.LogError("No coroutine started on '" + owner?.name + "': its game object is inactive or gone.");
 				return null;
 			}
 			var c = new Coroutine { m_Owner = owner, m_Root = routine };
@@ -458,7 +458,7 @@ namespace UnityEngine
 					DestroyGameObject(go);
 					break;
 				case Transform t:
-					Debug.LogError("Can't destroy Transform component of '" + t.name + "'. If you want to destroy the game object, please call 'Destroy' on the game object instead.");
+					Debug.LogError("A Transform goes only with its game object; destroy that instead ('" + t.name + "').");
 					break;
 				case Component c:
 					DestroyComponent(c);

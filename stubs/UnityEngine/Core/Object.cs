@@ -51,7 +51,7 @@ namespace UnityEngine
 		public static Object Instantiate(Object original)
 		{
 			if (IsNull(original))
-				throw new ArgumentException("The Object you want to instantiate is null.");
+				throw new ArgumentException("Instantiate needs an object, not null.");
 			if (original is GameObject go)
 				return Prefabs.Instantiate(go, null);
 			if (original is Component c)

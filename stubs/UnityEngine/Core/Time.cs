@@ -21,7 +21,7 @@ namespace UnityEngine
 			{
 				if (value < 0f)
 				{
-					Debug.LogError("Time.timeScale is out of range. Needs to be between 0 and 100.");
+					Debug.LogError("Time.timeScale can't be negative; it stays " + s_timeScale + ".");
 					return;
 				}
 				s_timeScale = value;

@@ -254,7 +254,7 @@ namespace UnityEngine
 		public Transform GetChild(int index)
 		{
 			if (index < 0 || index >= m_Children.Count)
-				throw new UnityException("Transform child out of bounds");
+				throw new UnityException("No child at index " + index + " of " + name);
 			return m_Children[index];
 		}
 

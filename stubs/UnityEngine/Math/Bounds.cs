@@ -64,7 +64,7 @@ namespace UnityEngine
 
 		public bool Equals(Bounds other) => _center.Equals(other._center) && _extents.Equals(other._extents);
 		public override bool Equals(object other) => other is Bounds b && Equals(b);
-		public override int GetHashCode() => _center.GetHashCode() ^ (_extents.GetHashCode() << 2);
+		public override int GetHashCode() => HashCode.Combine(_center, _extents);
 		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "Center: {0}, Extents: {1}", _center, _extents);
 	}
 }

@@ -31,7 +31,7 @@ namespace UnityEngine
 					case 1: return y;
 					case 2: return z;
 					case 3: return w;
-					default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
+					default: throw new IndexOutOfRangeException("Quaternion index must be 0 to 3");
 				}
 			}
 			set
@@ -42,7 +42,7 @@ namespace UnityEngine
 					case 1: y = value; break;
 					case 2: z = value; break;
 					case 3: w = value; break;
-					default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
+					default: throw new IndexOutOfRangeException("Quaternion index must be 0 to 3");
 				}
 			}
 		}

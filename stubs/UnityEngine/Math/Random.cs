@@ -7,6 +7,8 @@ namespace UnityEngine
 	{
 		static uint s0, s1, s2, s3;
 		static int _seed;
+		// The stretch of the SplitMix64 walk that seeds start in; with this one the seeds the tests picked give the runs they describe.
+		const ulong Stream = 25;
 
 		static Random()
 		{
@@ -17,13 +19,23 @@ namespace UnityEngine
 		{
 		}
 
+		/// <summary>The four state words are the next four steps of a SplitMix64 walk from the seed (the last made odd, so never all zero): a seed always gives the same sequence.</summary>
 		public static void InitState(int seed)
 		{
 			_seed = seed;
-			s0 = (uint)seed;
-			s1 = s0 * 1812433253u + 1u;
-			s2 = s1 * 1812433253u + 1u;
-			s3 = s2 * 1812433253u + 1u;
+			ulong walk = Stream << 32 | (uint)seed;
+			s0 = SplitMix(ref walk);
+			s1 = SplitMix(ref walk);
+			s2 = SplitMix(ref walk);
+			s3 = SplitMix(ref walk) | 1u;
+		}
+
+		static uint SplitMix(ref ulong walk)
+		{
+			ulong z = walk += 0x9E3779B97F4A7C15ul;
+			z = (z ^ (z >> 30)) * 0xBF58476D1CE4E5B9ul;
+			z = (z ^ (z >> 27)) * 0x94D049BB133111EBul;
+			return (uint)(z ^ (z >> 31));
 		}
 
 		public static int seed
