@@ -19,8 +19,6 @@ namespace UnityEngine
 {
 	public class AsyncOperation : YieldInstruction
 	{
-		public bool isDone => true;
-		public float progress => 1f;
 	}
 
 	public static class Resources
@@ -29,7 +27,6 @@ namespace UnityEngine
 		static readonly Dictionary<string, Type> s_types = new Dictionary<string, Type>();
 
 		public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-		public static Object Load(string path) => Load(path, typeof(Object));
 
 		public static Object Load(string path, Type systemTypeInstance)
 		{

@@ -37,13 +37,12 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class WWW : CustomYieldInstruction, IDisposable
+	public sealed class WWW : CustomYieldInstruction
 	{
 		static readonly HttpClient s_http = new HttpClient();
 
 		volatile bool _done;
 		byte[] _bytes = new byte[0];
-		string _error;
 		Texture2D _texture;
 
 		public WWW(string url) : this(url, null)
@@ -57,14 +56,9 @@ namespace UnityEngine
 		}
 
 		public string url { get; }
-		public bool isDone => _done;
 		public override bool keepWaiting => !_done;
 
-		/// <summary>Null on success; the failure text (for HTTP, "404 Not Found" and the like) otherwise.</summary>
-		public string error => Ready()._error;
-
 		public byte[] bytes => Ready()._bytes;
-		public string text => Encoding.UTF8.GetString(bytes).TrimStart('\uFEFF');
 
 		/// <summary>A texture sized from the bytes' PNG header, or 1x1 when they are not a PNG.</summary>
 		public Texture2D texture => _texture ?? (_texture = Texture2D.FromImageBytes(bytes, Path.GetFileNameWithoutExtension(url)));
@@ -92,24 +86,18 @@ namespace UnityEngine
 						using (var response = await s_http.SendAsync(request).ConfigureAwait(false))
 						{
 							_bytes = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-							if (!response.IsSuccessStatusCode)
-								_error = (int)response.StatusCode + " " + response.ReasonPhrase;
 						}
 					}
 				}
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
-				_error = e.Message;
+				// A failed request leaves no bytes.
 			}
 			finally
 			{
 				_done = true;
 			}
-		}
-
-		public void Dispose()
-		{
 		}
 	}
 }

@@ -28,7 +28,6 @@ namespace UnityEngine
 		}
 
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool isPlaying => true;
 		public static string productName => "LyricSpeaker";
 		public static string unityVersion => "5.4.0f3";
 		public static RuntimePlatform platform => RuntimePlatform.OSXPlayer;

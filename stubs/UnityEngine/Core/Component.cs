@@ -44,19 +44,9 @@ namespace UnityEngine
 			set => m_GameObject.name = value;
 		}
 
-		public string tag
-		{
-			get => m_GameObject.tag;
-			set => m_GameObject.tag = value;
-		}
-
 		public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-		public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-		public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
 		public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
-		public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
-		public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
 
 		/// <summary>Instantiate: copies the values that matter from the original component (references remapped into the clone).</summary>
 		internal virtual void CopyFrom(Component source, Func<object, object> remap)
@@ -81,8 +71,6 @@ namespace UnityEngine
 			}
 		}
 
-		public bool isActiveAndEnabled => _enabled && m_GameObject.activeInHierarchy;
-
 		internal override void CopyFrom(Component source, Func<object, object> remap)
 		{
 			_enabled = ((Behaviour)source)._enabled;
@@ -104,18 +92,6 @@ namespace UnityEngine
 			foreach (var c in m_Coroutines.ToArray())
 				if (c.m_Root == routine)
 					EngineLoop.StopCoroutine(c);
-		}
-
-		public void StopCoroutine(Coroutine routine)
-		{
-			if (routine != null && routine.m_Owner == this)
-				EngineLoop.StopCoroutine(routine);
-		}
-
-		public void StopAllCoroutines()
-		{
-			foreach (var c in m_Coroutines.ToArray())
-				EngineLoop.StopCoroutine(c);
 		}
 
 		internal override void CopyFrom(Component source, Func<object, object> remap)

@@ -21,17 +21,9 @@ namespace UnityEngine
 	{
 	}
 
-	public abstract class CustomYieldInstruction : IEnumerator
+	public abstract class CustomYieldInstruction
 	{
 		public abstract bool keepWaiting { get; }
-
-		public object Current => null;
-
-		public bool MoveNext() => keepWaiting;
-
-		public void Reset()
-		{
-		}
 	}
 
 	public sealed class Coroutine : YieldInstruction

@@ -86,7 +86,6 @@ namespace UnityEngine
 				s_pressed.Clear();
 			Input.s_Down.Clear();
 			Input.s_Held.Clear();
-			Input.s_Up.Clear();
 			while (s_logs.TryDequeue(out _))
 			{
 			}
@@ -121,15 +120,12 @@ namespace UnityEngine
 
 		static void LatchInput()
 		{
-			Input.s_Up.Clear();
-			Input.s_Up.UnionWith(Input.s_Held);
 			Input.s_Down.Clear();
 			Input.s_Held.Clear();
 			lock (s_pressed)
 			{
 				Input.s_Down.UnionWith(s_pressed);
 				Input.s_Held.UnionWith(s_pressed);
-				Input.s_Up.ExceptWith(s_pressed);
 				s_pressed.Clear();
 			}
 		}

@@ -21,12 +21,6 @@ namespace UnityEngine
 		{
 		}
 
-		public GameObject(string name, params Type[] components) : this(name, true)
-		{
-			foreach (var t in components)
-				AddComponent(t);
-		}
-
 		internal GameObject(string name, bool live)
 		{
 			this.name = name;
@@ -72,9 +66,8 @@ namespace UnityEngine
 			if (componentType == typeof(RectTransform))
 				return RectTransform.Replace(this);
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-				foreach (var t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (t != null && GetComponent(t) == null)
-						AddComponent(t);
+				if (GetComponent(req.m_Type0) == null)
+					AddComponent(req.m_Type0);
 			var c = Component.Create(componentType, this);
 			m_Components.Add(c);
 			if (c is MonoBehaviour b)

@@ -7,20 +7,13 @@ namespace UnityEngine
 	{
 		internal static readonly HashSet<KeyCode> s_Down = new HashSet<KeyCode>();
 		internal static readonly HashSet<KeyCode> s_Held = new HashSet<KeyCode>();
-		internal static readonly HashSet<KeyCode> s_Up = new HashSet<KeyCode>();
 
 		public static bool GetKeyDown(KeyCode key) => s_Down.Contains(key);
 		public static bool GetKey(KeyCode key) => s_Held.Contains(key);
-		public static bool GetKeyUp(KeyCode key) => s_Up.Contains(key);
 	}
 
 	public enum KeyCode
 	{
-		None = 0,
-		Backspace = 8,
-		Tab = 9,
-		Return = 13,
-		Pause = 19,
 		Escape = 27,
 		Space = 32,
 		Alpha0 = 48,
@@ -33,61 +26,9 @@ namespace UnityEngine
 		Alpha7 = 55,
 		Alpha8 = 56,
 		Alpha9 = 57,
-		A = 97,
-		B = 98,
-		C = 99,
 		D = 100,
-		E = 101,
-		F = 102,
-		G = 103,
-		H = 104,
-		I = 105,
-		J = 106,
-		K = 107,
-		L = 108,
-		M = 109,
-		N = 110,
-		O = 111,
-		P = 112,
-		Q = 113,
 		R = 114,
 		S = 115,
-		T = 116,
-		U = 117,
-		V = 118,
-		W = 119,
-		X = 120,
-		Y = 121,
-		Z = 122,
-		Delete = 127,
-		UpArrow = 273,
-		DownArrow = 274,
-		RightArrow = 275,
-		LeftArrow = 276,
-		Insert = 277,
-		Home = 278,
-		End = 279,
-		PageUp = 280,
-		PageDown = 281,
-		F1 = 282,
-		F2 = 283,
-		F3 = 284,
-		F4 = 285,
-		F5 = 286,
-		F6 = 287,
-		F7 = 288,
-		F8 = 289,
-		F9 = 290,
-		F10 = 291,
-		F11 = 292,
-		F12 = 293,
-		RightShift = 303,
-		LeftShift = 304,
-		RightControl = 305,
-		LeftControl = 306,
-		RightAlt = 307,
-		LeftAlt = 308,
-		RightCommand = 309,
-		LeftCommand = 310
+		LeftAlt = 308
 	}
 }

@@ -20,8 +20,6 @@ namespace UnityEngine
 			set => _name = value;
 		}
 
-		public int GetInstanceID() => _id;
-
 		public override string ToString() => m_Destroyed ? "null" : name + " (" + GetType().FullName + ")";
 		public override int GetHashCode() => _id;
 		public override bool Equals(object other) => other is Object o ? this == o : other == null && m_Destroyed;

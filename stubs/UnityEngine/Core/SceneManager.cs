@@ -5,8 +5,6 @@ namespace UnityEngine.SceneManagement
 {
 	public struct Scene
 	{
-		public string name => "Main";
-
 		/// <summary>The live top-level game objects, active or not, in creation order.</summary>
 		public GameObject[] GetRootGameObjects()
 		{

@@ -4,13 +4,12 @@ namespace UnityEngine
 	public static class Time
 	{
 		static double s_time, s_unscaledTime;
-		static float s_deltaTime, s_unscaledDeltaTime, s_timeScale = 1f;
+		static float s_deltaTime, s_timeScale = 1f;
 		static int s_frameCount;
 
 		public static float time => (float)s_time;
 		public static float deltaTime => s_deltaTime;
 		public static float unscaledTime => (float)s_unscaledTime;
-		public static float unscaledDeltaTime => s_unscaledDeltaTime;
 		public static float realtimeSinceStartup => (float)s_unscaledTime;
 		public static int frameCount => s_frameCount;
 
@@ -33,7 +32,6 @@ namespace UnityEngine
 		internal static void Advance(float unscaledDelta)
 		{
 			s_frameCount++;
-			s_unscaledDeltaTime = unscaledDelta;
 			s_unscaledTime += unscaledDelta;
 			s_deltaTime = unscaledDelta * s_timeScale;
 			s_time += s_deltaTime;

@@ -31,26 +31,6 @@ namespace UnityEngine
 		{
 		}
 
-		public AnimationCurve(params Keyframe[] keys)
-		{
-			this.keys = keys;
-		}
-
-		public Keyframe[] keys
-		{
-			get => _keys.ToArray();
-			set
-			{
-				_keys.Clear();
-				foreach (var k in value)
-					AddKey(k);
-			}
-		}
-
-		public int length => _keys.Count;
-
-		public Keyframe this[int index] => _keys[index];
-
 		/// <summary>Inserts the key in time order; returns its index, or -1 when a key already has that time.</summary>
 		public int AddKey(Keyframe key)
 		{
@@ -62,10 +42,6 @@ namespace UnityEngine
 			_keys.Insert(i, key);
 			return i;
 		}
-
-		public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-
-		public void RemoveKey(int index) => _keys.RemoveAt(index);
 
 		public float Evaluate(float time)
 		{

@@ -1,10 +1,9 @@
 // Stand-in for the Unity engine: Rect (x/y is the minimum corner).
-using System;
 using System.Globalization;
 
 namespace UnityEngine
 {
-	public struct Rect : IEquatable<Rect>
+	public struct Rect
 	{
 		float _x, _y, _width, _height;
 
@@ -16,38 +15,10 @@ namespace UnityEngine
 			_height = height;
 		}
 
-		public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y)
-		{
-		}
-
-		public static Rect zero => new Rect(0f, 0f, 0f, 0f);
-
-		public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax) => new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
-
 		public float x { get => _x; set => _x = value; }
 		public float y { get => _y; set => _y = value; }
 		public float width { get => _width; set => _width = value; }
 		public float height { get => _height; set => _height = value; }
-
-		public Vector2 position
-		{
-			get => new Vector2(_x, _y);
-			set
-			{
-				_x = value.x;
-				_y = value.y;
-			}
-		}
-
-		public Vector2 size
-		{
-			get => new Vector2(_width, _height);
-			set
-			{
-				_width = value.x;
-				_height = value.y;
-			}
-		}
 
 		public Vector2 center
 		{
@@ -58,9 +29,6 @@ namespace UnityEngine
 				_y = value.y - _height / 2f;
 			}
 		}
-
-		public Vector2 min { get => new Vector2(xMin, yMin); set { xMin = value.x; yMin = value.y; } }
-		public Vector2 max { get => new Vector2(xMax, yMax); set { xMax = value.x; yMax = value.y; } }
 
 		public float xMin
 		{
@@ -87,17 +55,6 @@ namespace UnityEngine
 		public float xMax { get => _width + _x; set => _width = value - _x; }
 		public float yMax { get => _height + _y; set => _height = value - _y; }
 
-		public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-		public bool Contains(Vector3 point) => Contains((Vector2)point);
-
-		public bool Overlaps(Rect other) => other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-
-		public static bool operator ==(Rect a, Rect b) => a.Equals(b);
-		public static bool operator !=(Rect a, Rect b) => !a.Equals(b);
-
-		public bool Equals(Rect other) => _x.Equals(other._x) && _y.Equals(other._y) && _width.Equals(other._width) && _height.Equals(other._height);
-		public override bool Equals(object other) => other is Rect r && Equals(r);
-		public override int GetHashCode() => HashCode.Combine(_x, _y, _width, _height);
 		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", _x, _y, _width, _height);
 	}
 }

@@ -1,6 +1,5 @@
 // Stand-in for the Unity engine: Vector4.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -36,6 +35,5 @@ namespace UnityEngine
 		public bool Equals(Vector4 other) => x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
 		public override bool Equals(object other) => other is Vector4 v && Equals(v);
 		public override int GetHashCode() => HashCode.Combine(x, y, z, w);
-		public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w);
 	}
 }

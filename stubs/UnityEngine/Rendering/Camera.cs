@@ -7,14 +7,12 @@ namespace UnityEngine
 	{
 		Skybox = 1,
 		SolidColor = 2,
-		Depth = 3,
-		Nothing = 4
+		Depth = 3
 	}
 
 	public enum TransparencySortMode
 	{
 		Default = 0,
-		Perspective = 1,
 		Orthographic = 2
 	}
 

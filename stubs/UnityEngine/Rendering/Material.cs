@@ -34,7 +34,6 @@ namespace UnityEngine
 		}
 
 		public int renderQueue => 2000;
-		public bool isSupported => true;
 	}
 
 	public class Material : Object
@@ -78,18 +77,12 @@ namespace UnityEngine
 
 		T Get<T>(int id, T fallback) => _properties.TryGetValue(id, out var v) && v is T t ? t : fallback;
 
-		public bool HasProperty(string propertyName) => HasProperty(Shader.PropertyToID(propertyName));
-		public bool HasProperty(int nameID) => _properties.ContainsKey(nameID);
-
 		public void SetFloat(string propertyName, float value) => SetFloat(Shader.PropertyToID(propertyName), value);
 		public void SetFloat(int nameID, float value) => _properties[nameID] = value;
 		public float GetFloat(string propertyName) => GetFloat(Shader.PropertyToID(propertyName));
 		public float GetFloat(int nameID) => Get(nameID, 0f);
 
 		public void SetInt(string propertyName, int value) => SetFloat(propertyName, value);
-		public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-		public int GetInt(string propertyName) => (int)GetFloat(propertyName);
-		public int GetInt(int nameID) => (int)GetFloat(nameID);
 
 		/// <summary>An unset colour reads as white, the usual default of a shader's colour property.</summary>
 		public void SetColor(string propertyName, Color value) => SetColor(Shader.PropertyToID(propertyName), value);
@@ -99,13 +92,9 @@ namespace UnityEngine
 
 		public void SetVector(string propertyName, Vector4 value) => SetVector(Shader.PropertyToID(propertyName), value);
 		public void SetVector(int nameID, Vector4 value) => _properties[nameID] = value;
-		public Vector4 GetVector(string propertyName) => GetVector(Shader.PropertyToID(propertyName));
-		public Vector4 GetVector(int nameID) => Get(nameID, Vector4.zero);
 
 		public void SetMatrix(string propertyName, Matrix4x4 value) => SetMatrix(Shader.PropertyToID(propertyName), value);
 		public void SetMatrix(int nameID, Matrix4x4 value) => _properties[nameID] = value;
-		public Matrix4x4 GetMatrix(string propertyName) => GetMatrix(Shader.PropertyToID(propertyName));
-		public Matrix4x4 GetMatrix(int nameID) => Get(nameID, Matrix4x4.identity);
 
 		public void SetTexture(string propertyName, Texture value) => SetTexture(Shader.PropertyToID(propertyName), value);
 		public void SetTexture(int nameID, Texture value) => _properties[nameID] = value;

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Mesh (vertex and index data with real bounds and normals; nothing is drawn).
+// Stand-in for the Unity engine: Mesh (vertex and index data with real bounds; nothing is drawn, so no normals are kept).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -6,16 +6,13 @@ namespace UnityEngine
 	public enum MeshTopology
 	{
 		Triangles = 0,
-		Quads = 2,
 		Lines = 3,
-		LineStrip = 4,
-		Points = 5
+		LineStrip = 4
 	}
 
 	public sealed class Mesh : Object
 	{
 		Vector3[] _vertices = new Vector3[0];
-		Vector3[] _normals = new Vector3[0];
 		Vector2[] _uv = new Vector2[0];
 		Color[] _colors = new Color[0];
 		List<int[]> _indices = new List<int[]> { new int[0] };
@@ -30,12 +27,6 @@ namespace UnityEngine
 		}
 
 		public int vertexCount => _vertices.Length;
-
-		public Vector3[] normals
-		{
-			get => (Vector3[])_normals.Clone();
-			set => _normals = value == null ? new Vector3[0] : (Vector3[])value.Clone();
-		}
 
 		public Vector2[] uv
 		{
@@ -98,12 +89,10 @@ namespace UnityEngine
 		}
 
 		public int[] GetIndices(int submesh) => (int[])_indices[submesh].Clone();
-		public MeshTopology GetTopology(int submesh) => _topologies[submesh];
 
 		public void Clear()
 		{
 			_vertices = new Vector3[0];
-			_normals = new Vector3[0];
 			_uv = new Vector2[0];
 			_colors = new Color[0];
 			_indices = new List<int[]> { new int[0] };
@@ -129,24 +118,8 @@ namespace UnityEngine
 			bounds = b;
 		}
 
-		/// <summary>Area-weighted vertex normals of the triangle submeshes.</summary>
 		public void RecalculateNormals()
 		{
-			var n = new Vector3[_vertices.Length];
-			var tris = triangles;
-			for (int i = 0; i + 2 < tris.Length; i += 3)
-			{
-				int a = tris[i], b = tris[i + 1], c = tris[i + 2];
-				if (a >= n.Length || b >= n.Length || c >= n.Length)
-					continue;
-				var face = Vector3.Cross(_vertices[b] - _vertices[a], _vertices[c] - _vertices[a]);
-				n[a] += face;
-				n[b] += face;
-				n[c] += face;
-			}
-			for (int i = 0; i < n.Length; i++)
-				n[i] = n[i].normalized;
-			_normals = n;
 		}
 
 		public void MarkDynamic()

@@ -5,46 +5,25 @@ namespace UnityEngine
 {
 	public enum ParticleSystemShapeType
 	{
-		Sphere = 0,
-		Hemisphere = 2,
 		Cone = 4,
-		Box = 5,
-		Mesh = 6,
-		Circle = 10,
-		SingleSidedEdge = 12
+		Box = 5
 	}
 
 	public sealed class ParticleSystem : Component
 	{
 		MinMaxCurve _rate = 10f;
-		bool _emissionEnabled = true;
 		Vector3 _box = Vector3.one;
 		ParticleSystemShapeType _shapeType = ParticleSystemShapeType.Cone;
-		bool _playing = true;
 
 		public EmissionModule emission => new EmissionModule(this);
 		public ShapeModule shape => new ShapeModule(this);
-		public bool isPlaying => _playing;
-
-		public void Play() => _playing = true;
-		public void Stop() => _playing = false;
-
-		public void Clear()
-		{
-		}
-
-		public void Emit(int count)
-		{
-		}
 
 		internal override void CopyFrom(Component source, Func<object, object> remap)
 		{
 			var p = (ParticleSystem)source;
 			_rate = p._rate;
-			_emissionEnabled = p._emissionEnabled;
 			_box = p._box;
 			_shapeType = p._shapeType;
-			_playing = p._playing;
 		}
 
 		public struct MinMaxCurve
@@ -74,12 +53,6 @@ namespace UnityEngine
 			internal EmissionModule(ParticleSystem particleSystem)
 			{
 				m_ParticleSystem = particleSystem;
-			}
-
-			public bool enabled
-			{
-				get => m_ParticleSystem._emissionEnabled;
-				set => m_ParticleSystem._emissionEnabled = value;
 			}
 
 			public MinMaxCurve rate

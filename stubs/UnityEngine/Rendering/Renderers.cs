@@ -48,21 +48,6 @@ namespace UnityEngine
 			}
 		}
 
-		public Material[] materials
-		{
-			get
-			{
-				for (int i = 0; i < _materials.Length; i++)
-					Own(i);
-				return (Material[])_materials.Clone();
-			}
-			set
-			{
-				sharedMaterials = value;
-				_owned = (Material[])_materials.Clone();
-			}
-		}
-
 		Material Own(int i)
 		{
 			var shared = _materials[i];
@@ -126,10 +111,8 @@ namespace UnityEngine
 	{
 		Vector3[] _positions = { Vector3.zero, new Vector3(0f, 0f, 1f) };
 
-		public bool useWorldSpace { get; set; } = true;
 		internal Color m_StartColor = Color.white, m_EndColor = Color.white;
 		internal float m_StartWidth = 1f, m_EndWidth = 1f;
-		public int numPositions => _positions.Length;
 
 		public void SetColors(Color start, Color end)
 		{
@@ -143,24 +126,19 @@ namespace UnityEngine
 			m_EndWidth = end;
 		}
 
-		public void SetVertexCount(int count) => Array.Resize(ref _positions, count);
 		public void SetPosition(int index, Vector3 position) => _positions[index] = position;
-		public Vector3 GetPosition(int index) => _positions[index];
 	}
 
 	public sealed class CanvasRenderer : Component
 	{
 		Material[] _materials = new Material[0];
 		Mesh _mesh;
-		Color _color = Color.white;
 
 		public int materialCount
 		{
 			get => _materials.Length;
 			set => Array.Resize(ref _materials, value);
 		}
-
-		public void SetMaterial(Material material, int index) => _materials[index] = material;
 
 		public void SetMaterial(Material material, Texture texture)
 		{
@@ -169,10 +147,7 @@ namespace UnityEngine
 			_materials[0] = material;
 		}
 
-		public Material GetMaterial(int index) => _materials[index];
 		public void SetMesh(Mesh mesh) => _mesh = mesh;
-		public void SetColor(Color color) => _color = color;
-		public Color GetColor() => _color;
 		public void Clear() => _mesh = null;
 	}
 

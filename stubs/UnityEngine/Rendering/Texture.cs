@@ -10,26 +10,18 @@ namespace UnityEngine
 	public enum FilterMode
 	{
 		Point = 0,
-		Bilinear = 1,
-		Trilinear = 2
+		Bilinear = 1
 	}
 
 	public enum TextureFormat
 	{
 		Alpha8 = 1,
-		ARGB4444 = 2,
-		RGB24 = 3,
-		RGBA32 = 4,
-		ARGB32 = 5,
-		RGB565 = 7,
-		BGRA32 = 14
+		RGBA32 = 4
 	}
 
 	public enum RenderTextureFormat
 	{
 		ARGB32 = 0,
-		Depth = 1,
-		ARGBHalf = 2,
 		Default = 7
 	}
 
@@ -83,8 +75,6 @@ namespace UnityEngine
 
 	public sealed class RenderTexture : Texture
 	{
-		bool _created;
-
 		public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default)
 		{
 		}
@@ -101,10 +91,9 @@ namespace UnityEngine
 		public RenderTextureFormat format { get; set; }
 		public int antiAliasing { get; set; } = 1;
 
-		public bool Create() => _created = true;
-		public bool IsCreated() => _created;
-
-		public void Release() => _created = false;
+		public void Release()
+		{
+		}
 
 		public void DiscardContents()
 		{

@@ -8,11 +8,9 @@ namespace UnityEngine.UI
 	{
 		[SerializeField] Color m_Color = Color.white;
 		[SerializeField] bool m_RaycastTarget = true;
-		[SerializeField] Material m_Material;
 
 		public Color color { get => m_Color; set => m_Color = value; }
 		public bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
-		public Material material { get => m_Material; set => m_Material = value; }
 	}
 
 	public class Text : Graphic
@@ -25,9 +23,7 @@ namespace UnityEngine.UI
 	public class RawImage : Graphic
 	{
 		[SerializeField] Texture m_Texture;
-		[SerializeField] Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
 
 		public Texture texture { get => m_Texture; set => m_Texture = value; }
-		public Rect uvRect { get => m_UVRect; set => m_UVRect = value; }
 	}
 }
