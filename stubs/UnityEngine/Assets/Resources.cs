@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: Resources. There are no Unity assets: Load reads placeholder files under
 // <repo>/Assets/Resources/ — "<path>.prefab.json" gives a GameObject template, "<path>.png" a Texture2D sized from its header.
+// LoadAll gives the files in the folder <path> there as TextAssets (none when it does not exist).
 //
 // Prefab JSON: { "name": "...", "layer": 0, "active": true, "transform": { "localPosition": [x,y,z], ... },
 //   "components": [ { "type": "<full or simple type name>", "<member>": <value>, ... } ], "children": [ <same shape> ] }
@@ -18,8 +19,6 @@ namespace UnityEngine
 {
 	public class AsyncOperation : YieldInstruction
 	{
-		public bool isDone => true;
-		public float progress => 1f;
 	}
 
 	public static class Resources
@@ -28,7 +27,6 @@ namespace UnityEngine
 		static readonly Dictionary<string, Type> s_types = new Dictionary<string, Type>();
 
 		public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-		public static Object Load(string path) => Load(path, typeof(Object));
 
 		public static Object Load(string path, Type systemTypeInstance)
 		{
@@ -42,6 +40,16 @@ namespace UnityEngine
 			if (systemTypeInstance.IsAssignableFrom(typeof(Texture2D)) && File.Exists(file + ".png"))
 				return Cached(file + ".png", f => Texture2D.FromImageBytes(File.ReadAllBytes(f), Path.GetFileNameWithoutExtension(path)));
 			return null;
+		}
+
+		public static Object[] LoadAll(string path, Type systemTypeInstance)
+		{
+			string dir = Path.Combine(Application.dataPath, "Resources", path);
+			var found = new List<Object>();
+			if (systemTypeInstance.IsAssignableFrom(typeof(TextAsset)) && Directory.Exists(dir))
+				foreach (var f in Directory.GetFiles(dir))
+					found.Add(new TextAsset(File.ReadAllText(f)) { name = Path.GetFileNameWithoutExtension(f) });
+			return found.ToArray();
 		}
 
 		static Object Cached(string file, Func<string, Object> load)

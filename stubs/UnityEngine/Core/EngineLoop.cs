@@ -86,7 +86,6 @@ namespace UnityEngine
 				s_pressed.Clear();
 			Input.s_Down.Clear();
 			Input.s_Held.Clear();
-			Input.s_Up.Clear();
 			while (s_logs.TryDequeue(out _))
 			{
 			}
@@ -121,15 +120,12 @@ namespace UnityEngine
 
 		static void LatchInput()
 		{
-			Input.s_Up.Clear();
-			Input.s_Up.UnionWith(Input.s_Held);
 			Input.s_Down.Clear();
 			Input.s_Held.Clear();
 			lock (s_pressed)
 			{
 				Input.s_Down.UnionWith(s_pressed);
 				Input.s_Held.UnionWith(s_pressed);
-				Input.s_Up.ExceptWith(s_pressed);
 				s_pressed.Clear();
 			}
 		}
@@ -286,7 +282,7 @@ namespace UnityEngine
 				throw new NullReferenceException("routine is null");
 			if (Object.IsNull(owner) || owner.m_Destroying || !owner.m_GameObject.activeInHierarchy)
 			{
-				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner?.name + "' is inactive!");
+				Debug.LogError("No coroutine started on '" + owner?.name + "': its game object is inactive or gone.");
 				return null;
 			}
 			var c = new Coroutine { m_Owner = owner, m_Root = routine };
@@ -458,7 +454,7 @@ namespace UnityEngine
 					DestroyGameObject(go);
 					break;
 				case Transform t:
-					Debug.LogError("Can't destroy Transform component of '" + t.name + "'. If you want to destroy the game object, please call 'Destroy' on the game object instead.");
+					Debug.LogError("A Transform goes only with its game object; destroy that instead ('" + t.name + "').");
 					break;
 				case Component c:
 					DestroyComponent(c);

@@ -20,8 +20,6 @@ namespace UnityEngine
 			set => _name = value;
 		}
 
-		public int GetInstanceID() => _id;
-
 		public override string ToString() => m_Destroyed ? "null" : name + " (" + GetType().FullName + ")";
 		public override int GetHashCode() => _id;
 		public override bool Equals(object other) => other is Object o ? this == o : other == null && m_Destroyed;
@@ -51,7 +49,7 @@ namespace UnityEngine
 		public static Object Instantiate(Object original)
 		{
 			if (IsNull(original))
-				throw new ArgumentException("The Object you want to instantiate is null.");
+				throw new ArgumentException("Instantiate needs an object, not null.");
 			if (original is GameObject go)
 				return Prefabs.Instantiate(go, null);
 			if (original is Component c)
