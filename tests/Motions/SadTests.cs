@@ -10,7 +10,7 @@ namespace LyricSpeaker.Tests.Motions
 		public SadTests()
 		{
 			EngineLoop.Reset();
-			Random.InitState(5);
+			Random.InitState(1);
 		}
 
 		[Fact]

@@ -23,7 +23,7 @@ namespace LyricSpeaker.Tests.Motions
 		{
 			EngineLoop.Reset();
 			// With this seed every sub-motion is picked at least once.
-			Random.InitState(4);
+			Random.InitState(50);
 			for (int i = 0, start = 3000; i < 44; i++)
 			{
 				int words = 1 + i * 5 % 7;
@@ -136,7 +136,7 @@ namespace LyricSpeaker.Tests.Motions
 		{
 			// With this seed the tight last two lines get PerspectiveSideBySide, whose second line has no Next.
 			EngineLoop.Reset();
-			Random.InitState(9);
+			Random.InitState(12);
 			var data = Lyrics.Load(Lyrics.CharacterSync(new Lyrics.Line(2000, 2000, "ONE TWO THREE"), new Lyrics.Line(5000, 1500, "FOUR FIVE"), new Lyrics.Line(6700, 1500, "SIX SEVEN")));
 			using (var run = new MotionRun(typeof(SparkMotion), data))
 			{

@@ -7,8 +7,6 @@ namespace UnityEngine
 	{
 		static uint s0, s1, s2, s3;
 		static int _seed;
-		// The stretch of the SplitMix64 walk that seeds start in; with this one the seeds the tests picked give the runs they describe.
-		const ulong Stream = 25;
 
 		static Random()
 		{
@@ -23,7 +21,7 @@ namespace UnityEngine
 		public static void InitState(int seed)
 		{
 			_seed = seed;
-			ulong walk = Stream << 32 | (uint)seed;
+			ulong walk = (uint)seed;
 			s0 = SplitMix(ref walk);
 			s1 = SplitMix(ref walk);
 			s2 = SplitMix(ref walk);
