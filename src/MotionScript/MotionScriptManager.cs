@@ -97,8 +97,12 @@ namespace LyricSpeaker.MotionScript {
 
             log.InfoFormat("Hash updated({0}). Download new motion scripts", motion.Version);
             return Download(motion.Uri).Transform(zipPath => {
-                var extractedPath = Extract(zipPath, motion.TypeName);
-                File.Delete(zipPath);
+                string extractedPath;
+                try {
+                    extractedPath = Extract(zipPath, motion.TypeName);
+                } finally {
+                    File.Delete(zipPath);
+                }
                 File.Create(Path.Combine(extractedPath, motion.Version)).Close(); // mark version
                 motion.Directory = extractedPath;
                 return extractedPath;

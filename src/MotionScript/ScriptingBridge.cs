@@ -405,14 +405,20 @@ namespace LyricSpeaker.MotionScript
 
         /// <summary>
         /// The facade is returned at once, but its atlas is only set when loading completes.
-        /// Creating a TextMesh from it before the callback runs uses a null atlas. Any completed
-        /// load sets IsFontLoaded for the whole bridge.
+        /// Creating a TextMesh from it before the callback runs uses a null atlas. Any load completed
+        /// before Cleanup sets IsFontLoaded for the whole bridge.
         /// </summary>
         private FontFacade NewCompositeFont(List<CompositeFontOption> options, string charset, Closure callback)
         {
             FontFacade font = new FontFacade();
             SDFFontLoader.Load(options, charset, (SDFFontSubsetAtlas atlas) =>
             {
+                // After Cleanup the script is gone, so the atlas is only destroyed.
+                if (_createdObjects == null)
+                {
+                    atlas.Destroy();
+                    return;
+                }
                 IsFontLoaded = true;
                 // The atlas is tracked so Cleanup destroys it together with the script's other
                 // objects.
@@ -435,6 +441,12 @@ namespace LyricSpeaker.MotionScript
             FontFacade font = new FontFacade();
             SDFFontLoader.Load(fontName, charset, (SDFFontSubsetAtlas atlas) =>
             {
+                // After Cleanup the script is gone, so the atlas is only destroyed.
+                if (_createdObjects == null)
+                {
+                    atlas.Destroy();
+                    return;
+                }
                 IsFontLoaded = true;
                 _createdObjects.Add(atlas);
                 font._atlas = atlas;
@@ -610,9 +622,10 @@ namespace LyricSpeaker.MotionScript
             Process proc = new Process();
             proc.StartInfo.FileName = "/usr/local/bin/moonc";
             // moonc runs directly rather than through a shell, with -X so it prints its
-            // Lua-to-MoonScript line mapping. The directory is wrapped in single quotes and each
-            // embedded quote becomes '\'' so a path containing quotes stays one argument.
-            proc.StartInfo.Arguments = string.Format("-X '{0}/main.moon'", _scriptDirectoryPath.Replace("'", "'\\''"));
+            // Lua-to-MoonScript line mapping. The path is passed as one argument of the list, so a
+            // path containing quotes or spaces stays one argument.
+            proc.StartInfo.ArgumentList.Add("-X");
+            proc.StartInfo.ArgumentList.Add(_scriptDirectoryPath + "/main.moon");
             proc.StartInfo.RedirectStandardError = true;
             proc.StartInfo.RedirectStandardOutput = true;
             proc.StartInfo.CreateNoWindow = true;
@@ -621,6 +634,8 @@ namespace LyricSpeaker.MotionScript
             proc.Start();
 
             string error = proc.StandardOutput.ReadToEnd();
+            proc.WaitForExit();
+            proc.Dispose();
 
             // a corresponding moon script line number include a lua error line
             // Ex) `97:[  ] >>  14:[ if subscript.is_file? "line#{@} = #{line}\\n#{script}" then`

@@ -135,6 +135,7 @@ namespace LyricSpeaker.MotionScript {
 
         public void SetTexture(string textureFilePath) {
             StartCoroutine(LoadTexture(textureFilePath, texture => {
+                Destroy(_material.GetTexture("_MainTex"));
                 _material.SetTexture("_MainTex", texture);
             }));
         }
@@ -216,6 +217,7 @@ namespace LyricSpeaker.MotionScript {
             Destroy(_builder.Mesh);
             _builder = null;
 
+            Destroy(_material.GetTexture("_MainTex"));
             Destroy(_material);
             _material = null;
         }

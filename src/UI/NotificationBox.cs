@@ -37,11 +37,11 @@ namespace LyricSpeaker.UI {
         }
 
         public string Text {
-            get { return _lines[0].Text ?? string.Empty; }
+            get { return _lines[0] != null ? _lines[0].Text ?? string.Empty : string.Empty; }
             // Only the first line can change after showing, and only when it already has text. An
             // equal value is not reassigned.
             set {
-                if (_lines[0].Text != null && _lines[0].Text != value) {
+                if (_lines[0] != null && _lines[0].Text != null && _lines[0].Text != value) {
                     _lines[0].Text = value;
                 }
             }

@@ -4,8 +4,8 @@ using System;
 using System.Collections.Generic;
 namespace LyricSpeaker.UI {
     /// <summary>
-    /// Start is an absolute Time.time. Duration is used only at enqueue time, to add a matching
-    /// Hide.
+    /// Start is an absolute Time.time. Duration is used at enqueue time, to add the matching Hide,
+    /// and again when the show is deferred, to move that Hide with it.
     /// </summary>
     class NotificationCommand {
         public NotificationCommandType Type { get; set; }
@@ -16,6 +16,7 @@ namespace LyricSpeaker.UI {
         public string Text { get; set; }
         public string SecondText { get; set; }
         public string ThirdText { get; set; }
+        public NotificationCommand MatchingHide { get; set; }
 
         public override string ToString() {
             return string.Format("[Command Type={0}, Start={1}, Duration={2}, Underline={3}, Text={4}]", Type, Start, Duration, Underline, Text);
@@ -105,9 +106,13 @@ namespace LyricSpeaker.UI {
                             return;
                         }
                         // Only a status over a shown status goes straight in. Anything else is put
-                        // back at the front, due 2 s from now, and a Hide runs first.
+                        // back at the front, due 2 s from now, and a Hide runs first. Its own Hide
+                        // moves with it.
                         if (!StatusBox.IsShown || _runningCommand.Type != NotificationCommandType.ShowStatus) {
                             _runningCommand.Start = Time.time + 2f;
+                            if (_runningCommand.MatchingHide != null) {
+                                _runningCommand.MatchingHide.Start = _runningCommand.Start + _runningCommand.Duration;
+                            }
                             _commands.Insert(0, _runningCommand);
                             _runningCommand = new NotificationCommand { Type = NotificationCommandType.Hide };
                         }
@@ -217,6 +222,7 @@ namespace LyricSpeaker.UI {
                 // With delay 1 and duration 5, the message shows from now + 1 and the Hide is due
                 // at now + 6.
                 AddHideCommand(delay + duration);
+                _commands[_commands.Count - 2].MatchingHide = _commands[_commands.Count - 1];
             }
         }
 
@@ -240,6 +246,7 @@ namespace LyricSpeaker.UI {
             });
             if (duration > 0f) {
                 AddHideCommand(delay + duration);
+                _commands[_commands.Count - 2].MatchingHide = _commands[_commands.Count - 1];
             }
         }
 

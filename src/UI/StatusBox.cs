@@ -48,12 +48,12 @@ namespace LyricSpeaker.UI
 		{
 			get
 			{
-				return _lines[0].Text ?? string.Empty;
+				return _lines[0] != null ? _lines[0].Text ?? string.Empty : string.Empty;
 			}
 			set
 			{
 				// Replaces only when the first line already has text and the new value differs.
-				if (_lines[0].Text != null && _lines[0].Text != value)
+				if (_lines[0] != null && _lines[0].Text != null && _lines[0].Text != value)
 				{
 					_lines[0].Replace(value);
 				}

@@ -92,6 +92,24 @@ namespace LyricSpeaker.Tests.MotionScript
 		}
 
 		[Fact]
+		public void LayerRemovedWhileItsFontLoadsLeavesNoError()
+		{
+			var compositor = new GameObject("Main").AddComponent<Compositor>();
+			var layer = compositor.Add<ScriptingLyricLayer>("Lyric (x)", -1, 0);
+			layer.Init(Lyrics.Load(Lyrics.CharacterSync(Song.Lines(1))), Path.Combine(Application.streamingAssetsPath, "shout"));
+			compositor.Remove(layer);
+			UnityEngine.Object.Destroy(layer.gameObject);
+			for (int i = 0; i < 1000 && UnityEngine.Object.FindObjectsOfType<SDFFontLoader>().Length > 0; i++)
+			{
+				EngineLoop.Step(0f);
+				Thread.Sleep(5);
+			}
+
+			Assert.DoesNotContain(_log.GetEvents(), e => e.Level >= log4net.Core.Level.Error);
+			Assert.Empty(_exceptions);
+		}
+
+		[Fact]
 		public void ScriptErrorsAreLoggedAndPlayGoesOn()
 		{
 			var dir = Directory.CreateTempSubdirectory().FullName;

@@ -60,6 +60,7 @@ namespace LyricSpeaker.Tests.UI
 		[Fact]
 		public void StatusIsShownReplacedAndSwappedForTheNext()
 		{
+			Assert.Equal(string.Empty, Status.Text);
 			NotificationManager.ShowStatus("Downloading", "Please wait");
 			Assert.True(Within(2f, () => NotificationManager.IsStatusShown));
 			Assert.Equal("Downloading", Status.Text);
@@ -90,9 +91,11 @@ namespace LyricSpeaker.Tests.UI
 			NotificationManager.ShowStatus("Connecting");
 			Assert.True(Within(2f, () => NotificationManager.IsStatusShown));
 
-			NotificationManager.ShowMessage("Next");
+			// Put off for the status to go; its Hide after 1 s goes with it.
+			NotificationManager.ShowMessage("Next", "", false, 1f);
 			Assert.True(Within(5f, () => Box.IsShown && Box.Text == "Next"));
 			Assert.False(NotificationManager.IsStatusShown);
+			Assert.True(Within(2f, () => !Box.IsShown));
 			Assert.Empty(_errors);
 		}
 

@@ -119,7 +119,7 @@ namespace LyricSpeaker.UI.Element
                     LeanTween.value( this.gameObject, 0.0f, 1.0f, 0.8f )
                         .setEase( LeanTweenType.linear )
                         .setOnUpdate( ( float value ) => {
-                            if ( value < 0.4f )
+                            if ( value < 0.5f )
                             {
                                 var fadeOut = value * 2.0f;
                                 _textMesh.Color = new Color( 0.0f, 0.0f, 0.0f, 1.0f - fadeOut );
@@ -146,7 +146,8 @@ namespace LyricSpeaker.UI.Element
             _textMesh = null;
 
             // Dispose Stencil
-            Destroy( _stencilBackMesh.Mesh );
+            if ( _stencilBackMesh != null )
+                Destroy( _stencilBackMesh.Mesh );
             _stencilBackMesh = null;
             Destroy( _stencilBackMaterial );
             _stencilBackMaterial = null;
@@ -225,6 +226,7 @@ namespace LyricSpeaker.UI.Element
         /// </summary>
         public void Replace( string text, float offsetY = 0.0f )
         {
+            _offsetY = offsetY;
             _textMesh.Text = text;
             _textMesh.BuildMesh();
             _textMesh.transform.localPosition = new Vector3( 0.0f, -( _textMesh.LineHeight * _textMesh.Atlas.LineHeight * _textMesh.Size + _vMargin + _offsetY ), 0.0f );
