@@ -193,7 +193,7 @@ namespace LyricSpeaker.Text {
                         // values are defined per font.
                         if (prevFontID == fontID) {
                             float kernValue = font.GetKerningValue(prevCode, index);
-                            pos.x += kernValue * _buildOptions.Size;
+                            pos.x += kernValue * optScale * opt.HorizontalScale;
                         }
                         glyphStartPos = pos;
                         // Bitmap size minus padding on both sides, turned from atlas pixels into

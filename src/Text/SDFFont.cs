@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using log4net;
 using LyricSpeaker.Core;
@@ -9,8 +10,8 @@ using UnityEngine;
 namespace LyricSpeaker.Text
 {
     /// <summary>
-    /// Loads font headers once, keyed by font name. The dictionary is not locked, and GetFont can
-    /// run on the loader thread.
+    /// Loads font headers once, keyed by font name. GetFont runs on the loader threads, so it and
+    /// HasCache hold the class's lock while they use the dictionary.
     /// </summary>
     public static class SDFFontCache
     {
@@ -40,25 +41,30 @@ namespace LyricSpeaker.Text
             };
             foreach (var fontName in fonts) {
                 SDFFont font;
+                // A missing file or a bad format version skips that font only.
                 try {
                     font = new SDFFont(fontName);
+                    font.LoadHeader();
                 }
                 catch (ArgumentException ex) {
                     log.Error("Init", ex);
                     continue;
                 }
-                // A bad format version throws NotSupportedException. Only a missing file is
-                // caught, so Init stops at the first bad header.
-                font.LoadHeader();
+                catch (NotSupportedException ex) {
+                    log.Error("Init", ex);
+                    continue;
+                }
                 _cache.Add(fontName, font);
             }
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static bool HasCache(string fontName)
         {
             return _cache.ContainsKey(fontName);
         }
 
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static SDFFont GetFont(string fontName)
         {
             SDFFont font;

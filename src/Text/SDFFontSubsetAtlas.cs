@@ -143,6 +143,11 @@ namespace LyricSpeaker.Text
 
 					if (specFontOptionIndex < 0) {
 						var loadedFont = SDFFont.Load (systemFont.FontName, chars);
+						// Without the system font the char stays with its class font and no glyph.
+						if (null == loadedFont) {
+							charFontOptionMap.Add (chars [charIndex], optionIndex);
+							continue;
+						}
 						fontOptions.Add (systemFont);
 						fonts.Add (loadedFont);
 

@@ -22,10 +22,9 @@ namespace LyricSpeaker.Text
 		public Dictionary<uint, short> Kernings { get; private set; }
 
 		/// <summary>
-		/// This returns true only for glyphs narrower than one pixel, the opposite of what the name
-		/// suggests.
+		/// True for glyphs with a bitmap at least one pixel wide.
 		/// </summary>
-		public bool IsVisible { get { return BitmapRect.width < 1f; } }
+		public bool IsVisible { get { return BitmapRect.width >= 1f; } }
 		
 		/// <summary>
 		/// The field order must match the binary layout: index, kerning count and pairs, five
@@ -57,10 +56,8 @@ namespace LyricSpeaker.Text
 			BitmapRect = new Rect(reader.ReadInt16(), reader.ReadInt16(), reader.ReadUInt16(), reader.ReadUInt16());
 
 			int bmpSize = (int)(BitmapRect.width * BitmapRect.height);
-			RawBitmap = new byte[bmpSize];
-			// A single Stream.Read may return fewer bytes than requested; the remainder stays
-			// zero.
-			reader.BaseStream.Read(RawBitmap, 0, bmpSize);
+			// ReadBytes reads on until it has bmpSize bytes or the stream ends.
+			RawBitmap = reader.ReadBytes(bmpSize);
 		}
 		
 		public override string ToString()

@@ -104,7 +104,7 @@ namespace LyricSpeaker.Text {
             get { return _text; }
             set {
                 // Null is accepted here; BuildMesh treats it as empty text.
-                if (_text.Equals(value)) return;
+                if (string.Equals(_text, value)) return;
                 _text = value;
                 _needsUpdateMesh = true;
             }
@@ -248,6 +248,7 @@ namespace LyricSpeaker.Text {
 
             uint lastGlyphIndex = 0;
             int lastFontId = 0;
+            float lastTracking = 0f;
             int currentLine = 0;
             int currentVertex = 0;
             int currentTriangle = 0;
@@ -259,9 +260,11 @@ namespace LyricSpeaker.Text {
                 _vertexIndex[i] = -1;
 
                 if (c[i] == '\n') {
+                    // No kerning pairs the next line's first glyph with this line's last.
+                    lastGlyphIndex = 0;
                     cursor.y -= _lineHeight * _atlas.LineHeight * _size;
                     if (cursor.x.Equals(0f)) continue; // skip empty line.
-                    _maxWidth = Mathf.Max(_maxWidth, cursor.x);
+                    _maxWidth = Mathf.Max(_maxWidth, cursor.x - lastTracking);
                     _lineWidth[currentLine] = cursor.x;
                     // Stores the last vertex index of the finished line; centre alignment compares
                     // vertex indices against it to find line boundaries.
@@ -289,7 +292,7 @@ namespace LyricSpeaker.Text {
                 // change.
                 if (fontId == lastFontId) {
                     float kv = font.GetKerningValue(lastGlyphIndex, glyphIndex);
-                    cursor.x += kv * _size;
+                    cursor.x += kv * s * option.HorizontalScale;
                 }
 
                 lastFontId = fontId;
@@ -347,7 +350,8 @@ namespace LyricSpeaker.Text {
                 cursor.x += (glyph.AdvanceX + tracking) * s * option.HorizontalScale;
                 // The width excludes the tracking after the last glyph, so it ends at that glyph's
                 // advance.
-                _maxWidth = Mathf.Max(_maxWidth, cursor.x - tracking*s*option.HorizontalScale);
+                lastTracking = tracking*s*option.HorizontalScale;
+                _maxWidth = Mathf.Max(_maxWidth, cursor.x - lastTracking);
                 _lineWidth[currentLine] = cursor.x;
 
                 currentVertex += 4;

@@ -27,6 +27,7 @@ namespace LyricSpeaker.Tests.Text
 				var option = atlas.FontOptions[atlas.CharFontOptionMap[c]];
 				var font = atlas.Fonts[option.FontID];
 				var glyph = font.GetGlyph(c);
+				Assert.True(glyph.IsVisible);
 				var uv = atlas.UVs[option.FontID][font.CharMap[c]];
 				// The UV rect covers the glyph's ink, its padding left out, and that ink is in the atlas.
 				Assert.Equal(glyph.BitmapRect.width - 2 * font.Padding, uv.width * 1024, 3);

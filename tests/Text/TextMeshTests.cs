@@ -41,6 +41,13 @@ namespace LyricSpeaker.Tests.Text
 				Assert.Equal(new[] { (float)c[2], (float)c[3], (float)c[4], (float)c[5] }, new[] { b.min.x, b.max.x, b.min.y, b.max.y });
 				Assert.Equal((float)c[6], text.GetComponent<MeshFilter>().sharedMesh.vertices[8].x, 3);
 			}
+
+			// Null text draws nothing; a text set after it is drawn again.
+			text.Text = null;
+			Frames.Once();
+			text.Text = "A";
+			Frames.Once();
+			Assert.Equal(4, text.GetComponent<MeshFilter>().sharedMesh.vertexCount);
 		}
 
 		[Fact]
