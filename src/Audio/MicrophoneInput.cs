@@ -237,7 +237,7 @@ namespace LyricSpeaker.Audio
 			}
 
 			// Approximation of perceived loudness
-			loudness = loudnessRecorded[Time.frameCount % NUM_FRAMES];
+			loudness = loudnessRecorded[frame];
 		}
 
 

@@ -40,14 +40,12 @@ namespace LyricSpeaker.Connectors
         {
             log.InfoFormat("Server started with port {0}", receiveFromPort);
 
+            _messageQueue = new List<ReceivedMessage>();
+
             _server = new OSCServer(receiveFromPort);
-            // The handler is attached before the queue is created, so a packet arriving in that
-            // gap would find _messageQueue still null.
             _server.PacketReceivedEvent += OnPacketReceived;
 
             _client = new OSCClient(IPAddress.Parse(sendToHost), sendToPort);
-
-            _messageQueue = new List<ReceivedMessage>();
 
             // Awake disables the component, so Update runs only from here on, after the queue
             // exists.

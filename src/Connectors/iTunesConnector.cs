@@ -64,15 +64,15 @@ namespace LyricSpeaker.Connectors
                 }
             }
 
-            // Left Alt with S or R sends a shutdown or reboot notification; S wins if both are
-            // held.
+            // Left Alt with S or R sends a shutdown or reboot notification once per press; S wins
+            // if both are pressed in the same frame.
             if (Input.GetKey(KeyCode.LeftAlt))
             {
-                if (Input.GetKey(KeyCode.S))
+                if (Input.GetKeyDown(KeyCode.S))
                 {
                     NotifyOnShutdown();
                 }
-                else if (Input.GetKey(KeyCode.R))
+                else if (Input.GetKeyDown(KeyCode.R))
                 {
                     NotifyOnReboot();
                 }

@@ -41,7 +41,7 @@ namespace LyricSpeaker.Core
         /// </summary>
         public static void Load(string path)
         {
-            var reader = new StreamReader(path, Encoding.UTF8);
+            using var reader = new StreamReader(path, Encoding.UTF8);
             // Underscored naming maps properties like LogLevel to keys like log_level unless an
             // alias is given.
             var deserializer = new Deserializer(namingConvention: new UnderscoredNamingConvention());

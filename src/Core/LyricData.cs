@@ -79,9 +79,9 @@ namespace LyricSpeaker.Core {
 				}
 				if (!structureData ["repetitive_segment"].IsNil) {
 					ret.Segments = UnpackSegments (structureData ["repetitive_segment"]);
-					// Line-sync data is excluded here; in text data, lines have no times or
+					// Line-sync and text data are excluded here; in text data, lines have no times or
 					// children, so chorus marking only fits character-timed data.
-					if (ret.Type != LyricType.LineSync)
+					if (ret.Type == LyricType.CharacterSync)
 						MarkChorusElements (ret);
 				}
 			}
@@ -491,9 +491,9 @@ namespace LyricSpeaker.Core {
 				return true;
 			if (next.Children[0].Data.Trim() == "I") {
 				string str2 = prev.Children.Last ().Data.Trim ();
-				// A previous last word that is blank after trimming would make the comma check
-				// throw on an empty array.
-				if (Array.IndexOf (CONJUNCTIONS, str2) != -1 || str2.ToCharArray ().Last () == ',')
+				// A previous last word that is blank after trimming has no last character, so it
+				// fails the comma check.
+				if (Array.IndexOf (CONJUNCTIONS, str2) != -1 || str2.ToCharArray ().LastOrDefault () == ',')
 					return true;
 			}
 			return false;

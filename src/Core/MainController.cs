@@ -817,7 +817,7 @@ namespace LyricSpeaker.Core
 		{
 			// A new layer starts at the extrapolated current position, or at 0 if no timestamp has
 			// arrived since the last search.
-			float t = !_firstTimestamp ? _lastTimestamp + Time.time - _lastTimestampReceived + _timestampOffset : 0;
+			float t = !_firstTimestamp ? _lastTimestamp + Time.time - _lastTimestampReceived : 0;
 			log.DebugFormat("StartLayer: _lastTimestampReceived={0}, _lastTimestamp={1}, _timestampOffset={2}, t={3}", _lastTimestampReceived, _lastTimestamp, _timestampOffset, t);
 			if (layer as LyricLayer != null)
 			{

@@ -273,9 +273,8 @@ namespace LyricSpeaker.Core
 						beatEvents.Add(new LyricEventArgs { Type = LyricEventType.SegmentEnd, Time = segment.End, Segment = segment });
 					}
 				}
-				// Equal times sort by event type order; otherwise by difference in milliseconds,
-				// so events under 1 ms apart compare equal and keep no set order.
-				beatEvents.Sort((a, b) => a.Time.Equals(b.Time) ? (int) (a.Type - b.Type) : (int) ((a.Time - b.Time) * 1000));
+				// Equal times sort by event type order; otherwise by time.
+				beatEvents.Sort((a, b) => a.Time.Equals(b.Time) ? (int) (a.Type - b.Type) : a.Time.CompareTo(b.Time));
 			}
 
 			var merged = new List<LyricEventArgs>();

@@ -23,6 +23,7 @@ namespace LyricSpeaker.Net
 
     private bool _completed;
     private List<string> _messageQueue = new List<string>();
+    private Process _process;
 
     #endregion
 
@@ -48,7 +49,7 @@ namespace LyricSpeaker.Net
     /// <param name="deviceID">Device ID.</param>
     public void CheckUpdate(string deviceID)
     {
-      var cmd = new Process();
+      var cmd = _process = new Process();
       cmd.StartInfo = new ProcessStartInfo();
       cmd.StartInfo.FileName = "/usr/bin/python";
       // Backslashes and quotes are escaped so the ID stays one quoted argument; the ID ab"c is
@@ -166,7 +167,14 @@ namespace LyricSpeaker.Net
 
     private void OnDestroy()
     {
-      _messageQueue = null;
+      // The updater may still be running; the queue is kept, since a callback under way locks it.
+      if (_process != null)
+      {
+        _process.OutputDataReceived -= OnDataReceived;
+        _process.Exited -= OnExited;
+        _process.Dispose();
+      }
+      lock (_messageQueue) _messageQueue.Clear();
     }
 
     #endregion

@@ -9,7 +9,7 @@ namespace LyricSpeaker.Tests.Audio
 	public class MicrophoneInputTests
 	{
 		[Fact]
-		public void LevelsComeFromTheShippedSpectrum()
+		public void LevelsAndLoudnessComeFromTheSameRecordedFrame()
 		{
 			EngineLoop.Reset();
 			var bytes = File.ReadAllBytes(Path.Combine(Application.streamingAssetsPath, "spectrum.bin"));
@@ -23,6 +23,8 @@ namespace LyricSpeaker.Tests.Audio
 			// The lowest of the 31 bands reads the first bin of the current frame alone.
 			Assert.Equal(31, MicrophoneInput.Levels.Length);
 			Assert.Equal(spectrum[4 * 1024], MicrophoneInput.Levels[0]);
+			// Frame 4 of the shipped loudness.bin is its peak, 1.
+			Assert.Equal(1f, MicrophoneInput.Loudness);
 		}
 	}
 }

@@ -10,7 +10,8 @@ namespace LyricSpeaker.Tests.Core
 		[Fact]
 		public void TextDataKeepsLinesInOrderWithoutTimes()
 		{
-			var data = Load(Lyrics.Text("first line", "second line").WithMotion("spark"));
+			// A chorus from 0 s holds the untimed lines' midpoints, yet text lines have no words to mark.
+			var data = Load(Lyrics.Text("first line", "second line").WithMotion("spark").WithStructure(500, 0, new[] { 0, 5000 }));
 
 			Assert.Equal(LyricType.Text, data.Type);
 			Assert.Equal(new[] { "first line", "second line" }, data.Lines.Select(l => l.Data));
