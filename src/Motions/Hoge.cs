@@ -46,6 +46,8 @@ namespace LyricSpeaker.Motions
 
     private void OnFontLoaded(SDFFontSubsetAtlas atlas)
     {
+      // A layer destroyed while the font loaded frees the atlas at once.
+      if (this == null) { atlas.Destroy(); return; }
       _atlas = atlas;
     }
 

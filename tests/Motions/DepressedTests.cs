@@ -81,5 +81,26 @@ namespace LyricSpeaker.Tests.Motions
 			Assert.Contains("MotionChorus", picks.Select(p => p.Item2));
 			Assert.Equal("MotionInterlude", picks.Last().Item2);
 		}
+
+		[Fact]
+		public void TheInterludeHidesTheChorusParticlesAfterAPauseOutlastedTheChorusLineFadeOut()
+		{
+			// The chorus line is followed 5.5 s later, so the interlude takes over at its end.
+			var data = Lyrics.Load(Lyrics.CharacterSync(new Lyrics.Line(2000, 2000, "Hold on to the light"), new Lyrics.Line(9500, 2000, "Rain falls"))
+				.WithStructure(500, 30, new[] { 1500, 3000 }));
+			using (var run = new MotionRun(typeof(Depressed), data))
+			{
+				run.Play(3f);
+				var particles = ((Depressed)run.Layer).Particles.gameObject;
+				Assert.True(particles.activeSelf);
+				run.Layer.Pause();
+				Frames.Run(7f);
+				run.Layer.CurrentTime = run.SongTime;
+				run.Layer.Unpause();
+				run.Play(2f);
+				Assert.Empty(run.Exceptions);
+				Assert.False(particles.activeSelf);
+			}
+		}
 	}
 }

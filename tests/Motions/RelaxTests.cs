@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using LyricSpeaker.Audio;
 using LyricSpeaker.Core;
 using LyricSpeaker.Motions.Relax;
@@ -62,6 +63,25 @@ namespace LyricSpeaker.Tests.Motions
 			var shown = Play(typeof(RelaxLine), data, 0.5f);
 
 			Assert.Subset(shown, new HashSet<string>(Words(data)));
+		}
+
+		[Fact]
+		public void MotionUpFlipsTheInvertEffectForEachLineThatStartsAfterTheOneBeforeHasFadedOut()
+		{
+			// One group (gaps under 3 s); each line has faded 1 s after its end, before the next starts.
+			var data = Lyrics.Load(Lyrics.CharacterSync(new Lyrics.Line(2000, 1500, "One two"), new Lyrics.Line(5500, 1500, "Three four"),
+				new Lyrics.Line(9000, 1500, "Five six")));
+			Random.InitState(4); // the group plays MotionUp
+			int flips = 0;
+			using (var run = new MotionRun(typeof(Relax), data))
+			{
+				var invert = ((RelaxBase)run.Layer).InvertEffect;
+				bool enabled = invert.enabled;
+				run.Play(12f, t => { if (invert.enabled != enabled) { flips++; enabled = invert.enabled; } });
+				Assert.IsType<MotionUp>(typeof(RelaxBase).GetField("_motion", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(run.Layer));
+				Assert.Empty(run.Exceptions);
+			}
+			Assert.Equal(3, flips);
 		}
 	}
 }

@@ -33,6 +33,7 @@ namespace LyricSpeaker.Motions.Depressed
 		#region 背景モチーフ
 		SubMotion _motion;
 		System.Type _lastMotion;
+		IEnumerator _nextMotion; // pending delayed switch
 		Invert _invertEffect; // 反転エフェクト
 		ParticleSystem _particles; // 粒子エフェクト
 		public ParticleSystem Particles
@@ -75,8 +76,9 @@ namespace LyricSpeaker.Motions.Depressed
 			SDFFontLoader.Load(_data.Language == "ja" ? FontNames.A_OTF_A1_MINCHO_STD_BOLD : FontNames.HOEFLER_TXT_ROMAN, _data.AllText, (atlas) =>
 			{
 				// The atlas arrives through this callback; Update skips the sequencer until it is
-				// set, so no lyric event fires before glyphs exist.
-				_atlas = atlas;
+				// set, so no lyric event fires before glyphs exist. A layer destroyed meanwhile frees
+				// it at once.
+				if (this == null) atlas.Destroy(); else _atlas = atlas;
 			});
 
 			#region 初期化
@@ -110,8 +112,8 @@ namespace LyricSpeaker.Motions.Depressed
 		}
 
 		/// <summary>
-		/// Expects Init and Start to have run and the atlas to have loaded, since _sequencer,
-		/// _motion and _atlas are used without null checks.
+		/// Expects Init and Start to have run, since _sequencer and _motion are used without null
+		/// checks; the atlas is null when the font never finished loading.
 		/// </summary>
 		public override void OnDestroy()
 		{
@@ -129,7 +131,7 @@ namespace LyricSpeaker.Motions.Depressed
 			_invertEffect = null;
 			_particles = null;
 			_interlude = null;
-			_atlas.Destroy();
+			if (_atlas != null) _atlas.Destroy();
 			_atlas = null;
 
 			base.OnDestroy();
@@ -180,8 +182,9 @@ namespace LyricSpeaker.Motions.Depressed
 				// NextMotion the interlude branch takes priority over it.
 				_isChorus = !_isChorus;
 
-				StopCoroutine(NextMotion(0.15f, _isChorus, true));
-				StartCoroutine(NextMotion(0.15f, _isChorus, true));
+				if (_nextMotion != null) StopCoroutine(_nextMotion);
+				_nextMotion = NextMotion(0.15f, _isChorus, true);
+				StartCoroutine(_nextMotion);
 			}
 		}
 

@@ -52,9 +52,6 @@ namespace LyricSpeaker.Motions.Depressed
 			{
 				for (int i = 0; i < meshes.Count; i++)
 					MonoBehaviour.Destroy(meshes[i].gameObject);
-				// Clearing _parent stops any pending fragment callbacks from moving the camera
-				// after the line is gone.
-				_parent = null;
 			});
 		}
 

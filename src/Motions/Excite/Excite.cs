@@ -38,6 +38,8 @@ namespace LyricSpeaker.Motions.Excite
 
             SDFFontLoader.Load(FontNames.A_OTF_GOTHIC_MB101_PRO_B, _data.AllText, atlas =>
             {
+                // A layer destroyed while the font loaded frees the atlas at once.
+                if (this == null) { atlas.Destroy(); return; }
                 _atlas = atlas;
 
                 LyricEventArgs ev = new LyricEventArgs();
@@ -157,7 +159,7 @@ namespace LyricSpeaker.Motions.Excite
             _sequencer.LineStart -= OnLineStart;
             _sequencer.WordStart -= OnWordStart;
             _sequencer = null;
-            _atlas.Destroy();
+            if (_atlas != null) _atlas.Destroy();
             _atlas = null;
             _currentLine = null;
 

@@ -246,7 +246,7 @@ namespace LyricSpeaker.Motions.FactoryTest
 
         void ShowResult(string text)
         {
-            if (gameObject == null) return;
+            if (this == null) return;
             SDFTextMesh.Build(FontNames.WHITNEY_SEMIBOLD, text, (textmesh) =>
             {
                 _text = textmesh;

@@ -86,9 +86,10 @@ namespace LyricSpeaker.Motions.Relax
             particles.transform.SetParent(_camera.transform, false);
             BeatPartice.Create(particles);
 
-            // Update waits for the atlas, so no line starts before glyphs exist.
+            // Update waits for the atlas, so no line starts before glyphs exist. A layer destroyed
+            // while the font loaded frees the atlas at once.
             SDFFontLoader.Load(IsJapanese ? FontNames.A_OTF_A1_MINCHO_STD_BOLD : FontNames.HOEFLER_TXT_ROMAN,
-                _data.AllText, atlas => _atlas = atlas);
+                _data.AllText, atlas => { if (this == null) atlas.Destroy(); else _atlas = atlas; });
         }
 
         protected virtual void OnLineStart(object sender, LyricEventArgs ev)

@@ -169,10 +169,10 @@ namespace LyricSpeaker.Motions.Relax
                 m.Alpha = 0.0f;
             }
             LeanTween.moveLocal(text.gameObject, endPos, time);
-            // Fades out over one second once the line ends, then destroys the object; this motion
-            // never removes it from _texts.
+            // Fades out over one second once the line ends, then removes it from _texts and
+            // destroys the object.
             LeanTween.value(text.gameObject, 1.0f, 0.0f, 1.0f).setDelay(line.Duration).setEase(LeanTweenType.easeInOutSine).
-                setOnUpdate((value) => text.Alpha = value).setDestroyOnComplete(true);
+                setOnUpdate((value) => text.Alpha = value).setOnComplete(() => _texts?.Remove(text)).setDestroyOnComplete(true);
             
             base.OnLineStart(line,text);
         }

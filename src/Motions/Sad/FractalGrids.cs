@@ -117,10 +117,10 @@ namespace LyricSpeaker.Motions.Sad
 
 		private bool IsBlank(int x, int y, int size)
 		{
-			// Rejects blocks that reach the last column or row, so with width 12 and size 3, x
-			// only goes up to 8.
-			if (x + size >= width) return false;
-			if (y + size >= heihgt) return false;
+			// Rejects blocks that run past the last column or row, so with width 12 and size 3, x
+			// only goes up to 9.
+			if (x + size > width) return false;
+			if (y + size > heihgt) return false;
 			for (int i = x; i < x + size; i++)
 			{
 				for (int j = y; j < y + size; j++)

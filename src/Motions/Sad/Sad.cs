@@ -47,9 +47,10 @@ namespace LyricSpeaker.Motions.Sad
 			_cameraZ = Screen.height * 0.5f / Mathf.Tan(_camera.fieldOfView * 0.5f * Mathf.Deg2Rad);
 			_camera.transform.localPosition = new Vector3(0, 0, -_cameraZ);
 
-			// Update waits for the atlas, so no line starts before glyphs exist.
+			// Update waits for the atlas, so no line starts before glyphs exist. A layer destroyed
+			// while the font loaded frees the atlas at once.
 			SDFFontLoader.Load(_data.Language == "ja" ? FontNames.A_OTF_A1_MINCHO_STD_BOLD : FontNames.HOEFLER_TXT_ROMAN,
-				_data.AllText, atlas => _atlas = atlas);
+				_data.AllText, atlas => { if (this == null) atlas.Destroy(); else _atlas = atlas; });
 		}
 
 		void OnLineStart(object sender, LyricEventArgs ev)

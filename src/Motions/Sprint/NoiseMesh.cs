@@ -105,6 +105,10 @@ namespace LyricSpeaker.Motions.Sprint {
       _mesh.SetColors(_colors);
       _mesh.MarkDynamic();
       _mesh.Optimize();
+      // Optimize may reorder the vertices; the rest shape and colours take the mesh's order so
+      // Update's writes by index land on the same vertices.
+      _originalVertices = new List<Vector3>(_mesh.vertices);
+      _colors = new List<Color>(_mesh.colors);
       _mesh.RecalculateBounds();
       _mesh.RecalculateNormals();
 

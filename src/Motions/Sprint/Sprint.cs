@@ -58,6 +58,8 @@ namespace LyricSpeaker.Motions.Sprint
                 },
                 _data.AllText,
                 (atlas)=>{
+                    // A layer destroyed while the font loaded frees the atlas at once.
+                    if (this == null) { atlas.Destroy(); return; }
                     _atlas = atlas;
                 });
             var go = NewGameObject("Modifier");
@@ -468,7 +470,7 @@ namespace LyricSpeaker.Motions.Sprint
             _sequencer.LineEnd -= OnLineEnd;
             _sequencer = null;
             // The atlas and the render texture are released here explicitly.
-            _atlas.Destroy();
+            if (_atlas != null) _atlas.Destroy();
             _atlas = null;
             _mirrorTexture.DiscardContents();
             _mirrorTexture.Release();
