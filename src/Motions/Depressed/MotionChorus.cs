@@ -11,6 +11,8 @@ namespace LyricSpeaker.Motions.Depressed
 	/// </summary>
 	class MotionChorus : SubMotion
 	{
+		ParticleSystem _particles; // kept for Dispose, as a finished fade-out clears _parent
+
 		#region SubMotion
 		/// <summary>
 		/// Particles are shown only while the chorus motion is active.
@@ -18,13 +20,14 @@ namespace LyricSpeaker.Motions.Depressed
 		public override void Init(Depressed parent, Vector2 prevDirection)
 		{
 			base.Init(parent, prevDirection);
-			_parent.Particles.gameObject.SetActive(true);
+			_particles = _parent.Particles;
+			_particles.gameObject.SetActive(true);
 		}
 
 		public override void Dispose()
 		{
-			if (_parent != null)
-				_parent.Particles.gameObject.SetActive(false);
+			if (_particles != null)
+				_particles.gameObject.SetActive(false);
 
 			base.Dispose();
 		}
@@ -52,6 +55,9 @@ namespace LyricSpeaker.Motions.Depressed
 			{
 				for (int i = 0; i < meshes.Count; i++)
 					MonoBehaviour.Destroy(meshes[i].gameObject);
+				// Clearing _parent stops any pending fragment callbacks from moving the camera
+				// after the line is gone.
+				_parent = null;
 			});
 		}
 
