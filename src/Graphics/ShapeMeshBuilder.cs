@@ -24,6 +24,7 @@ namespace LyricSpeaker.Graphics {
         protected WindingRule _windingMode = WindingRule.Positive;
         protected float _miterLimit = 2f;
         protected LineJoins _lineJoin = LineJoins.Miter;
+        protected float[] _lineDash;
 
 
         public ShapeMeshBuilder(Mesh mesh = null) {
@@ -90,6 +91,7 @@ namespace LyricSpeaker.Graphics {
                 // Zero or negative values are ignored and the previous limit is kept.
                 if(0 < value) {
                     _miterLimit = value;
+                    _needsRedraw = true;
                 }
             }
         }
@@ -97,19 +99,27 @@ namespace LyricSpeaker.Graphics {
             get { return _lineJoin; }
             set {
                 _lineJoin = value;
+                _needsRedraw = true;
             }
         }
         public LineCaps LineCap {
             get { return _lineCap; }
             set {
                 _lineCap = value;
+                _needsRedraw = true;
             }
         }
         /// <summary>
         /// Alternating dash and gap lengths, starting with a dash. Null or empty means solid
         /// strokes; only used when Filled is false.
         /// </summary>
-        public float[] LineDash {get; set;}
+        public float[] LineDash {
+            get { return _lineDash; }
+            set {
+                _lineDash = value;
+                _needsRedraw = true;
+            }
+        }
 
         // Reset
         public void Clear() {
@@ -273,6 +283,7 @@ namespace LyricSpeaker.Graphics {
                 // Points are copied out first because the polyline is cleared here while the loop
                 // still needs them.
                 _polylines[i].Clear();
+                if(numPoints < 2) { continue; }
 
                 Vector2? p2c = null;
                 Vector2? p2b = null;
@@ -348,7 +359,7 @@ namespace LyricSpeaker.Graphics {
                                     // 共有した時計回り三角分割で埋めていったほうが効率がいいような？
                                     // 片方の始点と終点p1, p2を固定
                                     float prevDeg = GetAngle(c, p);
-                                    float degStep = 360 / _circleResolution;
+                                    float degStep = Mathf.Max(1, 360 / _circleResolution);
                                     Vector2 pp = new Vector2();
                                     // Fans a half circle from -90 to +90 degrees around the end
                                     // point; the first step only sets pp, so no triangle is made
@@ -475,7 +486,7 @@ namespace LyricSpeaker.Graphics {
                             // round join sweeps the short way between the two edges.
                             if(angleEnd < 0 && angleEnd + 360 < angleBegin) { angleEnd += 360; }
                             int dirR = angleBegin <= angleEnd ? 1 : -1;
-                            float deltaR = (360 / _circleResolution) * dirR;
+                            float deltaR = Mathf.Max(1, 360 / _circleResolution) * dirR;
                             Vector2 pp2 = prevInner;
                             for(float r = angleBegin;
                                     (dirR == 1 && r < angleEnd) || (dirR == -1 && angleEnd < r);

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using LyricSpeaker.Graphics;
 using UnityEngine;
 using Xunit;
@@ -97,6 +98,34 @@ namespace LyricSpeaker.Tests.Graphics
 			sharp.LineTo(100, 0);
 			sharp.LineTo(0, 30);
 			Assert.Equal(120.1f, MeshOf(sharp).bounds.max.x, 0.05f);
+
+			// A circle resolution past 360 still rounds the caps and the join.
+			var fine = Shape();
+			fine.Filled = false;
+			fine.CircleResolution = 400;
+			fine.LineJoin = LineJoins.Round;
+			fine.LineCap = LineCaps.Round;
+			fine.MoveTo(0, 0);
+			fine.LineTo(100, 0);
+			fine.LineTo(100, 100);
+			Assert.True(Task.Run(fine.UpdateShape).Wait(10000), "hangs");
+			var fineMesh = MeshOf(fine);
+			Assert.True(Covers(fineMesh, 103, -3));
+			Assert.Equal(-5, fineMesh.bounds.min.x, 2);
+			Assert.Equal(105, fineMesh.bounds.max.y, 2);
+		}
+
+		[Fact]
+		public void StrokesAnArcAfterAMoveTo()
+		{
+			var shape = Shape();
+			shape.Filled = false;
+			shape.MoveTo(0, 0);
+			shape.Arc(0, 0, 50, 50, 0, 90, true);
+			var mesh = MeshOf(shape);
+
+			Assert.True(Covers(mesh, 35.36f * 1.08f, 35.36f * 1.08f) && Covers(mesh, 35.36f * 0.92f, 35.36f * 0.92f));
+			Assert.False(Covers(mesh, 0, 0));
 		}
 	}
 }
