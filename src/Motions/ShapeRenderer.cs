@@ -149,7 +149,7 @@ namespace LyricSpeaker.Motions
 		public void UpdateShapes()
 		{
 			var patterns = System.Enum.GetValues(typeof(ShapePattern)).Cast<ShapePattern>().ToArray();
-			var pattern = patterns[(int)(patterns.Length * Random.value)];
+			var pattern = patterns[Random.Range(0, patterns.Length)];
 			UpdateShapes(pattern);
 		}
 
@@ -165,6 +165,7 @@ namespace LyricSpeaker.Motions
 
 			foreach (var shape in _builers)
 			{
+				shape.Clear();
 				if (pattern == ShapePattern.Triangles1)
 				{
 					// Duplicates act as weights: 3/5 small outline triangles, 2/5 large filled
@@ -248,6 +249,8 @@ namespace LyricSpeaker.Motions
 				Destroy(obj.GetComponent<MeshFilter>().sharedMesh);
 				Destroy(obj.GetComponent<MeshRenderer>().sharedMaterial);
 			}
+			_renderTexture.Release();
+			Destroy(_renderTexture);
 		}
 
 		/// <summary>

@@ -1,5 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
+using LyricSpeaker.Motions.TextSprint;
+using LyricSpeaker.Motions.Tough;
+using LyricSpeaker.Rendering;
 using UnityEngine;
 using Xunit;
 using SparkMotion = LyricSpeaker.Motions.Spark.Spark;
@@ -17,6 +20,8 @@ namespace LyricSpeaker.Tests.Motions
 		public readonly Dictionary<(int line, string when), string[]> Seen = new Dictionary<(int, string), string[]>();
 		public readonly List<(int line, string type)> Picks = new List<(int, string)>();
 		public readonly HashSet<string> Made = new HashSet<string>();
+		/// <summary>For each BlackBlockCircleMask, the smallest circle scale in the last frame it was alive.</summary>
+		public readonly Dictionary<GameObject, float> CircleCover = new Dictionary<GameObject, float>();
 		public List<string> Exceptions, Left;
 
 		public SparkRun()
@@ -52,6 +57,8 @@ namespace LyricSpeaker.Tests.Motions
 						if (child.name != "Interlude")
 							Picks.Add((Enumerable.Range(0, Lines.Count).OrderBy(i => Mathf.Abs(Start(i) - 0.7f - t)).First(), child.name));
 					}
+					foreach (Transform mask in run.Layer.transform.Cast<Transform>().Where(m => m.name == "BlackBlockCircleMask"))
+						CircleCover[mask.gameObject] = mask.Cast<Transform>().Where(c => c.name == "Circle(Clone)").Select(c => c.localScale.x).DefaultIfEmpty(0f).Min();
 					foreach (var c in checks.Where(c => c.time <= t && c.time > t - Frames.Step))
 						Seen[(c.line, c.when)] = MotionRun.Texts().Select(s => s.Trim()).ToArray();
 				});
@@ -104,6 +111,9 @@ namespace LyricSpeaker.Tests.Motions
 			Assert.Empty(_run.Left);
 			// Every sub-motion and the interlude were played.
 			Assert.Equal(17, _run.Made.Count);
+			// BlackBlockCircleMask (followed here by motions with a Pre of 0.3) goes only once its circles have grown over the text.
+			Assert.NotEmpty(_run.CircleCover);
+			Assert.All(_run.CircleCover.Values, s => Assert.InRange(s, 1.25f, 1.3f));
 		}
 
 		[Fact]
@@ -146,6 +156,28 @@ namespace LyricSpeaker.Tests.Motions
 				Assert.Empty(run.Exceptions);
 				Assert.Empty(MotionRun.Texts());
 			}
+		}
+
+		[Theory]
+		[InlineData(typeof(SparkMotion))]
+		[InlineData(typeof(Tough))]
+		[InlineData(typeof(TextSprintDarkside))]
+		public void LayerStoppedBeforeItsFontHasLoadedGoesWithoutError(System.Type type)
+		{
+			EngineLoop.Reset();
+			Fonts.Init();
+			var exceptions = new List<string>();
+			Application.LogCallback log = (condition, stackTrace, logType) => { if (logType == LogType.Exception) exceptions.Add(condition); };
+			Application.logMessageReceived += log;
+			var compositor = new GameObject("Main").AddComponent<Compositor>();
+			var layer = (LyricLayer)compositor.Add(type, "Lyric");
+			layer.Init(Lyrics.Load(Lyrics.CharacterSync(new Lyrics.Line(2000, 2000, "ONE TWO"))));
+			// Stopped as MainController stops a layer, but at once, so the font loader has not called back yet.
+			compositor.Remove(layer);
+			Object.DestroyImmediate(layer.gameObject);
+			Frames.Once();
+			Application.logMessageReceived -= log;
+			Assert.Empty(exceptions);
 		}
 	}
 }

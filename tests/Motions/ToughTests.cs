@@ -69,5 +69,25 @@ namespace LyricSpeaker.Tests.Motions
 			// The gap before line three starts a chorus: FlyDown.
 			Assert.Contains("FlyDownMotion", made);
 		}
+
+		[Fact]
+		public void ToughLineFliesEachWordInOnceAlsoWithCharacterSyncedData()
+		{
+			var data = Lyrics.Load(Lyrics.CharacterSync(new Lyrics.Line(3000, 3000, "line one here")));
+			// A word flies in from the right: its x jumps up once, then eases back.
+			var flights = new int[3];
+			float[] xs = null;
+			var exceptions = LineTimes.Play(typeof(ToughLine), data, null, null, (run, t) =>
+			{
+				var words = Object.FindObjectsOfType<LyricTextMesh>().SingleOrDefault()?.Select(w => w.transform.localPosition.x).ToArray();
+				for (int i = 0; words != null && xs != null && i < words.Length; i++)
+					flights[i] += words[i] > xs[i] + 100f ? 1 : 0;
+				xs = words;
+			}).exceptions;
+
+			Assert.Empty(exceptions);
+			// The first word may fly in the frame its line is set, so only the later ones are counted.
+			Assert.Equal(new[] { 1, 1 }, flights.Skip(1));
+		}
 	}
 }

@@ -161,7 +161,8 @@ namespace LyricSpeaker.Motions.Spark
 				// 0.55 s covers the longest random delay (0.25) plus the 0.3 s grow.
 				LeanTween.delayedCall(gameObject, 0.55f, () => UnityEngine.Object.Destroy(gameObject));
 			});
-			base.Cleanup(nextMotionInfo);
+			// Without the next motion's Pre, so the base's teardown never cuts the circles short.
+			base.Cleanup();
 		}
 
 		private void Update()

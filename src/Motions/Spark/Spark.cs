@@ -309,7 +309,7 @@ namespace LyricSpeaker.Motions.Spark
             _sequencer.WordStart -= this.OnWordStart;
             _sequencer = null;
 
-            _atlas.Destroy();
+            _atlas?.Destroy();
             _atlas = null;
 
             base.OnDestroy();

@@ -48,9 +48,9 @@ namespace LyricSpeaker.Motions.Spark
             LeanTween.moveLocalY(text0.gameObject, y, 0.1f).setDelay(0.1f);
 
             Vector3 p0 = text0.transform.TransformPoint(text0.MeshBounds.min);
-            p0.y += y;
+            p0.y += maxHeight * scale0;
             Vector3 p1 = text0.transform.TransformPoint(text0.MeshBounds.max);
-            p1.y += y;
+            p1.y += maxHeight * scale0;
             _textBounds = default;
             _textBounds.SetMinMax(p0, p1);
 

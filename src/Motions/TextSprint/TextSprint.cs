@@ -422,6 +422,7 @@ namespace LyricSpeaker.Motions.TextSprint
 				.setOnComplete(() =>
 				{
 					_meteorCount--;
+					Destroy(l.sharedMaterial);
 					Destroy(go);
 				});
 		}
@@ -541,7 +542,7 @@ namespace LyricSpeaker.Motions.TextSprint
 
 			_data = null;
 
-			_atlas.Destroy();
+			_atlas?.Destroy();
 			_atlas = null;
 
 			// WARN: do not destroy fonts, because fonts are shared

@@ -198,7 +198,7 @@ namespace LyricSpeaker.Motions.TextTriangle
 				LeanTween.cancel(word.gameObject);
 
 				var wordAnimator = word.gameObject.GetComponent<WordAnimator>();
-				Destroy(wordAnimator);
+				DestroyImmediate(wordAnimator);
 
 				if (withoutTween)
 				{

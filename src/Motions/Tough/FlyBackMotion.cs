@@ -23,6 +23,8 @@ namespace LyricSpeaker.Motions.Tough
 
 		Material _bgMaterial;
 
+		Mesh _maskMesh, _bgMesh;
+
 		MaskFrame _frame;
 
 		GameObject _textBase;
@@ -76,7 +78,7 @@ namespace LyricSpeaker.Motions.Tough
 			_mask = NewGameObject("Mask");
 
 			var mf = _mask.AddComponent<MeshFilter>();
-			mf.sharedMesh = maskMesh.Mesh;
+			mf.sharedMesh = _maskMesh = maskMesh.Mesh;
 
 			var mr = _mask.AddComponent<MeshRenderer>();
 			_maskMaterial = new Material(Shader.Find("Lyric Speaker/Mask"));
@@ -113,7 +115,7 @@ namespace LyricSpeaker.Motions.Tough
 			var bg = NewGameObject("White");
 
 			mf = bg.AddComponent<MeshFilter>();
-			mf.sharedMesh = bgMesh.Mesh;
+			mf.sharedMesh = _bgMesh = bgMesh.Mesh;
 
 			mr = bg.AddComponent<MeshRenderer>();
 			_bgMaterial = new Material(Shader.Find("Lyric Speaker/Color"));
@@ -265,6 +267,9 @@ namespace LyricSpeaker.Motions.Tough
 
 			Object.Destroy(_bgMaterial);
 			_bgMaterial = null;
+
+			Object.Destroy(_maskMesh);
+			Object.Destroy(_bgMesh);
 		}
 	}
 }

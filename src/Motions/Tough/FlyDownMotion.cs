@@ -24,6 +24,7 @@ namespace LyricSpeaker.Motions.Tough
 		GameObject _mask;
 		Material _maskMaterial;
 		Material _bgMaterial;
+		Mesh _maskMesh, _bgMesh;
 		MaskFrame _frame;
 
 		public FlyDownMotion ()
@@ -72,7 +73,7 @@ namespace LyricSpeaker.Motions.Tough
 			maskMesh.Update ();
 
 			_mask = NewGameObject ("Mask");
-			_mask.AddComponent <MeshFilter> ().sharedMesh = maskMesh.Mesh;
+			_mask.AddComponent <MeshFilter> ().sharedMesh = _maskMesh = maskMesh.Mesh;
 			var maskRenderer = _mask.AddComponent <MeshRenderer> ();
 			_maskMaterial = new Material (Shader.Find ("Lyric Speaker/Mask"));
 			_maskMaterial.SetFloat ("_Stencil", 1);
@@ -94,7 +95,7 @@ namespace LyricSpeaker.Motions.Tough
 			bgShape.Update ();
 
 			var backgroundObject = NewGameObject ("White");
-			backgroundObject.AddComponent <MeshFilter> ().sharedMesh = bgShape.Mesh;
+			backgroundObject.AddComponent <MeshFilter> ().sharedMesh = _bgMesh = bgShape.Mesh;
 			var bgRenderer = backgroundObject.AddComponent <MeshRenderer> ();
 			_bgMaterial = new Material (Shader.Find ("Lyric Speaker/Color"));
 			_bgMaterial.SetColor ("_Color", Color.white);
@@ -203,7 +204,7 @@ namespace LyricSpeaker.Motions.Tough
 						if (_lines.Count > 2) {
 							var bg = _lines [0];
 							_lines.RemoveAt (0);
-							Destroy (bg);
+							Destroy (bg.gameObject);
 						}
 					});
 				_nextY -= _viewportHeight * 2;
@@ -292,6 +293,8 @@ namespace LyricSpeaker.Motions.Tough
 			_maskMaterial = null;
 			Destroy (_bgMaterial);
 			_bgMaterial = null;
+			Destroy (_maskMesh);
+			Destroy (_bgMesh);
 		}
 	}
 

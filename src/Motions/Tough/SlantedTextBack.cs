@@ -29,6 +29,7 @@ namespace LyricSpeaker.Motions.Tough
 		GameObject _mask;
 		Material _maskMaterial;
 		Material _bgMaterial;
+		Mesh _maskMesh, _bgMesh;
 		MaskFrame _frame;
 		LyricTextMesh _text;
 		int _lineCount;
@@ -77,7 +78,7 @@ namespace LyricSpeaker.Motions.Tough
 			maskMesh.Update ();
 
 			_mask = NewGameObject ("Mask");
-			_mask.AddComponent <MeshFilter>().sharedMesh = maskMesh.Mesh;
+			_mask.AddComponent <MeshFilter>().sharedMesh = _maskMesh = maskMesh.Mesh;
 			var maskRenderer = _mask.AddComponent <MeshRenderer>();
 			_maskMaterial = new Material(Shader.Find("Lyric Speaker/Mask"));
 			_maskMaterial.SetFloat("_Stencil", STENCIL_ID);
@@ -99,7 +100,7 @@ namespace LyricSpeaker.Motions.Tough
             bgShape.Update();
 
             var backgroundObject = NewGameObject ("White");
-            backgroundObject.AddComponent <MeshFilter> ().sharedMesh = bgShape.Mesh;
+            backgroundObject.AddComponent <MeshFilter> ().sharedMesh = _bgMesh = bgShape.Mesh;
 			var bgRenderer = backgroundObject.AddComponent <MeshRenderer> ();
 			_bgMaterial = new Material (Shader.Find ("Lyric Speaker/Color"));
 			_bgMaterial.SetColor ("_Color", Color.white);
@@ -233,6 +234,8 @@ namespace LyricSpeaker.Motions.Tough
             _maskMaterial = null;
             Destroy(_bgMaterial);
             _bgMaterial = null;
+            Destroy(_maskMesh);
+            Destroy(_bgMesh);
         }
     }
 }

@@ -146,7 +146,7 @@ namespace LyricSpeaker.Motions.Tough
 				_tilingMotion.OnLineEnd(ev.Element);
 		}
 
-		protected void OnWordStart(object sender, LyricEventArgs ev)
+		protected virtual void OnWordStart(object sender, LyricEventArgs ev)
 		{
 			if (_overlayMotion != null)
 				_overlayMotion.OnWordStart(ev.Element);
@@ -172,7 +172,7 @@ namespace LyricSpeaker.Motions.Tough
 			_sequencer.WordStart  -= OnWordStart;
 			_sequencer            = null;
 
-			_atlas.Destroy();
+			_atlas?.Destroy();
 			_atlas			= null;
 
 			base.OnDestroy();

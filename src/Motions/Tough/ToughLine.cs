@@ -20,9 +20,16 @@ namespace LyricSpeaker.Motions.Tough
 			}
 		}
 
+		/// <summary>
+		/// The delayed calls above start the words, so the sequencer's word starts are not used.
+		/// </summary>
+		protected override void OnWordStart(object sender, LyricEventArgs ev)
+		{
+		}
+
 		void DelayedOnWordStart(object sender, LyricElement word, float delay)
 		{
-			LeanTween.delayedCall(gameObject, delay, () => OnWordStart(sender, new LyricEventArgs { Element = word }));
+			LeanTween.delayedCall(gameObject, delay, () => base.OnWordStart(sender, new LyricEventArgs { Element = word }));
 		}
 	}
 }
