@@ -114,6 +114,8 @@ namespace LyricSpeaker.Motions.Spark
 
         private void OnFontLoaded(SDFFontSubsetAtlas atlas)
         {
+            // A layer destroyed while the font loaded frees the atlas at once.
+            if (this == null) { atlas.Destroy(); return; }
             _atlas = atlas;
             _sequencer.LineStart += this.OnLineStart;
             _sequencer.LineEnd   += this.OnLineEnd;

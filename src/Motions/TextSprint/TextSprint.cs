@@ -240,6 +240,8 @@ namespace LyricSpeaker.Motions.TextSprint
 
 		private void OnFontLoaded(SDFFontSubsetAtlas atlas)
 		{
+			// A layer destroyed while the font loaded frees the atlas at once.
+			if (this == null) { atlas.Destroy(); return; }
 			_atlas = atlas;
 			LineStart();
 		}

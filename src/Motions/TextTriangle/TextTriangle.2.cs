@@ -100,6 +100,8 @@ namespace LyricSpeaker.Motions.TextTriangle
 			// they are animated.
 			SDFFontLoader.Load(option, _data.AllText, delegate(SDFFontSubsetAtlas atlas)
 			{
+				// A layer destroyed while the font loaded frees the atlas at once.
+				if (this == null) { atlas.Destroy(); return; }
 				_atlas = atlas;
 				_atlas.SharedMaterial.SetColor("_Color", Color.black);
 

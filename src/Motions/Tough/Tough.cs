@@ -43,6 +43,8 @@ namespace LyricSpeaker.Motions.Tough
 
 		void OnFontLoaded(SDFFontSubsetAtlas atlas)
 		{
+			// A layer destroyed while the font loaded frees the atlas at once.
+			if (this == null) { atlas.Destroy(); return; }
 			_atlas = atlas;
 
 			// Subscribed only after the font loads, and Update also waits for _atlas, so no event
