@@ -107,6 +107,11 @@ namespace LyricSpeaker.Motions.Happy
 			}
 		
 			SDFFontLoader.Load(fonts, _data.AllText, delegate (SDFFontSubsetAtlas atlas) {
+				// A layer destroyed while loading has already run OnDestroy, so the atlas is freed here.
+				if (this == null) {
+					atlas.Destroy ();
+					return;
+				}
 				this._atlas = atlas;
 			});
 		}
@@ -209,6 +214,7 @@ namespace LyricSpeaker.Motions.Happy
 
 		private void OnSegmentEnd (object sender, LyricEventArgs ev)
 		{
+			_IsCallSegment = false;
 			_IsChorus = false;
 		}
 

@@ -40,8 +40,9 @@ namespace LyricSpeaker.Motions.Happy
             var x = this._center.x - this._mesh.transform.localPosition.x;
             var y = this._center.y - this._mesh.transform.localPosition.y;
             this._radius = Mathf.Sqrt(x * x + y * y);
-            // Minus 90 because _SetPos takes sin for x and cos for y.
-            var Deg = Mathf.Atan2(y, x) * Mathf.Rad2Deg - 90f;
+            // Negated and minus 90 because _SetPos takes sin for x and cos for y, and x, y point
+            // from the glyph to the centre.
+            var Deg = -Mathf.Atan2(y, x) * Mathf.Rad2Deg - 90f;
             // 540 is one and a half turns, so each character starts opposite its end angle and
             // sweeps back to Deg.
             var rotateDeg = Deg + 540;

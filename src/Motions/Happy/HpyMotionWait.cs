@@ -97,6 +97,8 @@ namespace LyricSpeaker.Motions.Happy {
         }
 
         public void Show() {
+            // A chain still running from an earlier show is stopped, so only one chain moves the bar.
+            LeanTween.cancel(this._shape.gameObject);
             this._isShow = true;
             this._frontContainer.SetActive(true);
             this._SetAnimation();
@@ -122,9 +124,9 @@ namespace LyricSpeaker.Motions.Happy {
             this._speed = UnityEngine.Random.Range(1f, 10f);
             this._shape.gameObject.SetActive(false);
             this._shape.transform.rotation = Quaternion.Euler(0, 0, -25);
-            this._shape.transform.position = defPos;
+            this._shape.transform.localPosition = defPos;
             this._shape.transform.localScale = new Vector3(this._scale, 1f, 1f);
-            LeanTween.moveX(this._shape.gameObject, tg1.x, Mathf.Max(0f, time)).setEase(LeanTweenType.easeInOutExpo).setDelay(delay)
+            LeanTween.moveLocalX(this._shape.gameObject, tg1.x, Mathf.Max(0f, time)).setEase(LeanTweenType.easeInOutExpo).setDelay(delay)
                     .setOnStart(
             () => {
                 this._shape.gameObject.SetActive(true);
@@ -133,7 +135,7 @@ namespace LyricSpeaker.Motions.Happy {
             () => {
                 LeanTween.value(this._shape.gameObject, new Vector2(tg1.x, this._scale), new Vector2(tg2.x, 0f), Mathf.Max(0f, time)).setEase(LeanTweenType.easeInOutExpo).setOnUpdate(
                 (Vector2 value) => {
-                    this._shape.transform.position = new Vector3(value.x, 0f, 0f);
+                    this._shape.transform.localPosition = new Vector3(value.x, 0f, 0f);
                     this._shape.transform.localScale = new Vector3(value.y, 1f, 1f);
                 }).setOnComplete(
                 () => {

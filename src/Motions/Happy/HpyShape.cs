@@ -132,14 +132,14 @@ namespace LyricSpeaker.Motions.Happy
                                new Color(whiteMin * 0.5f, whiteMin * 0.5f, whiteMin * 0.5f, this._alpha),
                                new Color(whiteMin, whiteMin, whiteMin, this._alpha)
                            };
-                case HpyShapeColorType.GRD_BOTTOM_LEFT:
+                case HpyShapeColorType.GRD_BOTTOM_RIGHT:
                     return new Color[]{
                                new Color(whiteMin, whiteMin, whiteMin, this._alpha),
                                new Color(whiteMin * 0.5f, whiteMin * 0.5f, whiteMin * 0.5f, this._alpha),
                                new Color(whiteMin * 0.5f, whiteMin * 0.5f, whiteMin * 0.5f, this._alpha),
                                new Color(0f, 0f, 0f, this._alpha)
                            };
-                case HpyShapeColorType.GRD_BOTTOM_RIGHT:
+                case HpyShapeColorType.GRD_BOTTOM_LEFT:
                     return new Color[]{
                                new Color(whiteMin * 0.5f, whiteMin * 0.5f, whiteMin * 0.5f, this._alpha),
                                new Color(whiteMin, whiteMin, whiteMin, this._alpha),
@@ -168,14 +168,15 @@ namespace LyricSpeaker.Motions.Happy
         }
 
         /// <summary>
-        /// Cancels tweens on the container, where LeanTween calls made through gameObject land,
-        /// before destroying both objects.
+        /// Destroys the mesh, then cancels tweens on the container, where LeanTween calls made
+        /// through gameObject land, before destroying both objects.
         /// </summary>
         public void Dispose()
         {
             if (this._mesh != null)
             {
                 this._mesh.Clear();
+                UnityEngine.Object.Destroy(this._mesh);
                 this._mesh = null;
             }
             if (this._gameObject != null)
