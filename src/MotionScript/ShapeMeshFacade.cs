@@ -144,6 +144,7 @@ namespace LyricSpeaker.MotionScript {
             var www = new WWW("file://" + System.IO.Path.Combine(_scriptDirectory, path));
             yield return www;
             callback(www.texture);
+            www.Dispose();
         }
 
         /** end native interface */

@@ -119,6 +119,7 @@ namespace LyricSpeaker.Net
 
         var www = new WWW(WebhookSettings.ExceptionReportTarget, data);
         yield return www;
+        www.Dispose();
       }
       finally
       {

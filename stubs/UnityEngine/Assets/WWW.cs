@@ -37,7 +37,7 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class WWW : CustomYieldInstruction
+	public sealed class WWW : CustomYieldInstruction, IDisposable
 	{
 		static readonly HttpClient s_http = new HttpClient();
 
@@ -62,6 +62,13 @@ namespace UnityEngine
 
 		/// <summary>A texture sized from the bytes' PNG header, or 1x1 when they are not a PNG.</summary>
 		public Texture2D texture => _texture ?? (_texture = Texture2D.FromImageBytes(bytes, Path.GetFileNameWithoutExtension(url)));
+
+		/// <summary>Drops the downloaded bytes; a texture already handed out stays the caller's.</summary>
+		public void Dispose()
+		{
+			_bytes = new byte[0];
+			_texture = null;
+		}
 
 		WWW Ready()
 		{
