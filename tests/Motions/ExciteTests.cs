@@ -1,6 +1,4 @@
-using System.Collections.Generic;
 using System.Linq;
-using LyricSpeaker.Rendering;
 using LyricSpeaker.Motions.Excite;
 using UnityEngine;
 using Xunit;
@@ -30,25 +28,6 @@ namespace LyricSpeaker.Tests.Motions
 				var goneBy = i + 1 < data.Lines.Length ? data.Lines[i + 1].Start + 2f : float.MaxValue;
 				Assert.InRange(last[i], data.Lines[i].End - 0.2f, goneBy);
 			}
-		}
-
-		[Fact]
-		public void ALayerDestroyedWhileItsFontLoadsTearsDownWithoutAnError()
-		{
-			EngineLoop.Reset();
-			Fonts.Init();
-			var exceptions = new List<string>();
-			Application.LogCallback onLog = (condition, stackTrace, type) => { if (type == LogType.Exception) exceptions.Add(condition); };
-			Application.logMessageReceived += onLog;
-			var compositor = new GameObject("Main").AddComponent<Compositor>();
-			var layer = (LyricLayer)compositor.Add(typeof(Excite), "Lyric (Title)");
-			layer.Init(Lyrics.Load(Lyrics.CharacterSync(new Lyrics.Line(3000, 2000, "Hello Bright World"))));
-			compositor.Remove(layer);
-			Object.Destroy(layer.gameObject);
-			Frames.Once();
-			Application.logMessageReceived -= onLog;
-			EngineLoop.Reset();
-			Assert.Empty(exceptions);
 		}
 	}
 }

@@ -6,6 +6,7 @@ using LyricSpeaker.Rendering;
 using UnityEngine;
 using Xunit;
 using SparkMotion = LyricSpeaker.Motions.Spark.Spark;
+using ExciteMotion = LyricSpeaker.Motions.Excite.Excite;
 
 namespace LyricSpeaker.Tests.Motions
 {
@@ -162,6 +163,7 @@ namespace LyricSpeaker.Tests.Motions
 		[InlineData(typeof(SparkMotion))]
 		[InlineData(typeof(Tough))]
 		[InlineData(typeof(TextSprintDarkside))]
+		[InlineData(typeof(ExciteMotion))]
 		public void LayerStoppedBeforeItsFontHasLoadedGoesWithoutError(System.Type type)
 		{
 			EngineLoop.Reset();
