@@ -97,16 +97,15 @@ namespace LyricSpeaker.Motions.Sprint {
         indices[i] = i;
       }
 
-      // Rest shape. Update always rebuilds from it, so deformations never accumulate.
-      _originalVertices = new List<Vector3>(_vertices);
       _mesh = new Mesh();
       _mesh.SetVertices(_vertices);
       _mesh.SetIndices(indices, MeshTopology.Triangles, 0);
       _mesh.SetColors(_colors);
       _mesh.MarkDynamic();
       _mesh.Optimize();
-      // Optimize may reorder the vertices; the rest shape and colours take the mesh's order so
-      // Update's writes by index land on the same vertices.
+      // Rest shape. Update always rebuilds from it, so deformations never accumulate. It and the
+      // colours are read back after Optimize, which may reorder the vertices, so Update's writes
+      // by index land on the same vertices.
       _originalVertices = new List<Vector3>(_mesh.vertices);
       _colors = new List<Color>(_mesh.colors);
       _mesh.RecalculateBounds();
