@@ -63,7 +63,7 @@ namespace LyricSpeaker.MotionScript
             UserData.RegisterType<Vector3>();
             UserData.RegisterType<Quaternion>();
             UserData.RegisterType<Bounds>();
-            UserData.RegisterExtensionType(typeof(Util.BoundsExtesions));
+            UserData.RegisterExtensionType(typeof(Util.BoundsExtensions));
             UserData.RegisterType<Random>();
             UserData.RegisterType<CameraFacade>();
             UserData.RegisterType<LTDescr>();

@@ -7,7 +7,7 @@ namespace LyricSpeaker.Util
     /// <summary>
     /// Bounds helpers, also registered for Lua scripts as Bounds methods.
     /// </summary>
-    public static class BoundsExtesions
+    public static class BoundsExtensions
     {
         /// <summary>
         /// The anchor point of the box for an origin, at the box's middle depth.
