@@ -542,10 +542,10 @@ namespace LyricSpeaker.Core
 		/// new metadata sets a per-app offset, and each later value is either smoothed or treated
 		/// as a seek.
 		/// </summary>
-		private void OnTimeUpdate(float timeMsecs)
+		private void OnTimeUpdate(float time)
 		{
 			float updated = Time.time;
-			float original = timeMsecs;
+			float original = time;
 			if (_firstTimestamp)
 			{
 				// An offset is chosen only when the first timestamp comes within 1 s of the
@@ -557,30 +557,30 @@ namespace LyricSpeaker.Core
 					{
 						// For AirPlay, a first time strictly between 2 and 5 s is shifted back by
 						// 2 s. For example, 3.1 becomes 1.1, while 1.5 or 6.0 get no shift.
-						_timestampOffset = 2 < timeMsecs && timeMsecs < 5 ? -2 : 0;
+						_timestampOffset = 2 < time && time < 5 ? -2 : 0;
 					}
 					else if (_stateMachine.AppName.IndexOf("iTunes") >= 0)
 					{
 						// For iTunes, the smaller of this value and the previous raw value is
 						// used. If it is under 1 s it is cancelled out, so 0.4 leads to an offset
 						// of -0.4 and the adjusted start is 0.
-						float prev = Mathf.Min(timeMsecs, _lastRawTimestamp);
+						float prev = Mathf.Min(time, _lastRawTimestamp);
 						_timestampOffset = prev < 1.0f ? -prev : 0;
 					}
 				}
 				_firstTimestamp = false;
-				log.InfoFormat("First timestamp: time={0}, offset={1}, adjusted={2}", timeMsecs, _timestampOffset, timeMsecs + _timestampOffset);
+				log.InfoFormat("First timestamp: time={0}, offset={1}, adjusted={2}", time, _timestampOffset, time + _timestampOffset);
 			}
 			else
 			{
 				// A raw value equal to the previous one skips both the seek check and smoothing.
 				// It is still passed on unchanged.
-				if (!timeMsecs.Equals(_lastRawTimestamp))
+				if (!time.Equals(_lastRawTimestamp))
 				{
 					// The expected time is the last adjusted time plus the wall time that has
 					// passed since then. For example, 10.0 plus 0.25 s elapsed gives 10.25.
 					float expected = _lastTimestamp + updated - _lastTimestampReceived;
-					float diff = timeMsecs + _timestampOffset - expected;
+					float diff = time + _timestampOffset - expected;
 					// A gap over 0.5 s counts as a seek. For example, a raw 12.0 against an
 					// expected 10.25 with offset 0 gives a diff of 1.75.
 					if (Mathf.Abs(diff) > 0.5f)
@@ -593,7 +593,7 @@ namespace LyricSpeaker.Core
 							// division by 1000.
 							if (-diff > _stateMachine.CurrentTrack.duration / 1000f - 5)
 							{
-								_timestampOffset = 2 < timeMsecs && timeMsecs < 5 ? -2 : 0;
+								_timestampOffset = 2 < time && time < 5 ? -2 : 0;
 							}
 							else
 							{
@@ -604,29 +604,29 @@ namespace LyricSpeaker.Core
 						{
 							_timestampOffset = -0.345f;
 						}
-						log.InfoFormat("Seek detected: expected={0}, actual={1}, diff={2}, offset={3}", expected, timeMsecs + _timestampOffset, diff, _timestampOffset);
+						log.InfoFormat("Seek detected: expected={0}, actual={1}, diff={2}, offset={3}", expected, time + _timestampOffset, diff, _timestampOffset);
 					}
 					else
 					{
 						// Small drift is replaced by the extrapolated value so the lyric clock
 						// never jitters. For example, a raw 10.3 becomes 10.25 when the offset is
 						// 0.
-						timeMsecs = expected - _timestampOffset;
+						time = expected - _timestampOffset;
 					}
 				}
 			}
 			// The time UI gets the value before the offset is added, and the lyric layer gets it
 			// after.
-			UIManager.Instance.SetTime(timeMsecs, _currentTrackData != null ? _currentTrackData.Duration : _stateMachine.CurrentTrack.duration / 1000f);
-			timeMsecs += _timestampOffset;
+			UIManager.Instance.SetTime(time, _currentTrackData != null ? _currentTrackData.Duration : _stateMachine.CurrentTrack.duration / 1000f);
+			time += _timestampOffset;
 			if (_currentLayer as LyricLayer != null)
 			{
-				((LyricLayer)_currentLayer).CurrentTime = timeMsecs;
+				((LyricLayer)_currentLayer).CurrentTime = time;
 			}
 			// The raw input is stored, not the smoothed one, so the equality check above compares
 			// device values.
 			_lastRawTimestamp = original;
-			_lastTimestamp = timeMsecs;
+			_lastTimestamp = time;
 			_lastTimestampReceived = updated;
 		}
 		
