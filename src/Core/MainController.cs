@@ -264,8 +264,8 @@ namespace LyricSpeaker.Core
 				UIManager.Instance.HideTime();
 			};
 			
-			_stateMachine.OnReboot += rebootSpeaker;
-			_stateMachine.OnShutdown += shutdownSpeaker;
+			_stateMachine.OnReboot += RebootSpeaker;
+			_stateMachine.OnShutdown += ShutdownSpeaker;
 
 			_stateMachine.OnStateChanged += delegate(string state)
 			{
@@ -912,7 +912,7 @@ namespace LyricSpeaker.Core
 			callback();
 		}
 
-		private void rebootSpeaker()
+		private void RebootSpeaker()
 		{
 			if (NotificationManager.IsStatusShown)
 			{
@@ -925,7 +925,7 @@ namespace LyricSpeaker.Core
 			StartCoroutine(Shutdown(_connector.Reboot));
 		}
 
-		private void shutdownSpeaker()
+		private void ShutdownSpeaker()
 		{
 			if (NotificationManager.IsStatusShown)
 			{
