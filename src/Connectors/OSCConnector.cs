@@ -202,7 +202,7 @@ namespace LyricSpeaker.Connectors
                             // Host image writing fills the last 10 percent: 90 plus value/total
                             // scaled to 10, e.g. 512 of 1024 gives 95. A total of zero gives a
                             // float infinity or NaN before rounding.
-                            upgradeInfo.progress = 90 + Mathf.RoundToInt((float)value / (float)total * 10f);
+                            upgradeInfo.progress = 90 + Mathf.RoundToInt((float)value / total * 10f);
                             break;
                         case "error":
                             upgradeInfo.state = UpgradeState.Error;

@@ -651,7 +651,7 @@ namespace LyricSpeaker.Core
 			};
 			updater.OnProgress += delegate(int current, int total)
 			{
-				int v = Mathf.RoundToInt((float)(current * 100 / total));
+				int v = Mathf.RoundToInt(current * 100 / total);
 				// The notification is replaced only when the rounded percentage changes, not on
 				// every progress event.
 				if (prev != v)
@@ -854,7 +854,7 @@ namespace LyricSpeaker.Core
 
 		private void StartVisualizer()
 		{
-			var vis = (GameObject)Instantiate(Resources.Load<GameObject>(string.Format("Motions/{0}/{0}", "Inst1")));
+			var vis = Instantiate(Resources.Load<GameObject>(string.Format("Motions/{0}/{0}", "Inst1")));
 			var layer = vis.GetComponent<Inst1>();
 			_compositor.Add(layer, -1, _nextLayerPriority++);
 			layer.Init();

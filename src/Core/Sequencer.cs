@@ -274,7 +274,7 @@ namespace LyricSpeaker.Core
 					}
 				}
 				// Equal times sort by event type order; otherwise by time.
-				beatEvents.Sort((a, b) => a.Time.Equals(b.Time) ? (int) (a.Type - b.Type) : a.Time.CompareTo(b.Time));
+				beatEvents.Sort((a, b) => a.Time.Equals(b.Time) ? a.Type - b.Type : a.Time.CompareTo(b.Time));
 			}
 
 			var merged = new List<LyricEventArgs>();
