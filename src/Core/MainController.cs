@@ -651,13 +651,13 @@ namespace LyricSpeaker.Core
 			};
 			updater.OnProgress += delegate(int current, int total)
 			{
-				int v = Mathf.RoundToInt(current * 100 / total);
+				int percent = Mathf.RoundToInt(current * 100 / total);
 				// The notification is replaced only when the rounded percentage changes, not on
 				// every progress event.
-				if (prev != v)
+				if (prev != percent)
 				{
-					NotificationManager.Replace(string.Format("Now updating...({0}%)\nDo not power off.", v));
-					prev = v;
+					NotificationManager.Replace(string.Format("Now updating...({0}%)\nDo not power off.", percent));
+					prev = percent;
 				}
 			};
 			updater.OnComplete += delegate(bool needsReboot)
