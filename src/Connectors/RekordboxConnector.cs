@@ -169,11 +169,11 @@ namespace LyricSpeaker.Connectors
             }
             case "/rb/start":
             {
-                string title = packet.Data[0].ToString();
-                string artist = packet.Data[1].ToString();
+                string motionType = packet.Data[0].ToString();
+                string dataPath = packet.Data[1].ToString();
                 int duration = (int)packet.Data[2];
                 // Duration arrives in milliseconds: 215000 becomes 215.0 seconds.
-                this._onStart(title, artist, duration / 1000f);
+                this._onStart(motionType, dataPath, duration / 1000f);
                 break;
             }
             case "/rb/stop":
