@@ -72,7 +72,7 @@ namespace LyricSpeaker.Connectors
         protected void NotifyOnClientInfo(string clientId, string appName) { if (OnClientInfo != null) OnClientInfo(clientId, appName); }
 
         public event Action<string> OnCountryCode;
-        protected void NotifyOnCountryCode(string county) { if (OnCountryCode != null) OnCountryCode(county); }
+        protected void NotifyOnCountryCode(string country) { if (OnCountryCode != null) OnCountryCode(country); }
 
         public event Action<UpgradeInfo> OnUpgradeInfo;
         protected void NotifyOnUpgradeInfo(UpgradeInfo info) { if (OnUpgradeInfo != null) OnUpgradeInfo(info); }

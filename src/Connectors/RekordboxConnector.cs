@@ -183,8 +183,8 @@ namespace LyricSpeaker.Connectors
             }
             case "/rb/current-time":
             {
-                int miliseconds  = (int)packet.Data[0];
-                NotifyOnTimeUpdate( miliseconds / 1000f );
+                int milliseconds  = (int)packet.Data[0];
+                NotifyOnTimeUpdate( milliseconds / 1000f );
                 break;
             }
             case "/rb/fps":
