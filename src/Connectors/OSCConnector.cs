@@ -211,9 +211,9 @@ namespace LyricSpeaker.Connectors
                     NotifyOnUpgradeInfo(upgradeInfo);
                     break;
                 case "/ls/cast-ota-update":
-                    int status1 = (int)msg.Data[0];
+                    int code = (int)msg.Data[0];
                     // Only codes 1, 2 and 4 raise an event; any other code is ignored.
-                    switch (status1)
+                    switch (code)
                     {
                         case 1:
                             var upgradeInfo1 = new UpgradeInfo();
