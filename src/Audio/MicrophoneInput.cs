@@ -205,7 +205,7 @@ namespace LyricSpeaker.Audio
 			float[] middleFrequencies = middleFrequenciesForBands[(int)bandType];
 			float bandwidth = bandwidthForBands[(int)bandType];
 			var fallRate = fallSpeed * Time.deltaTime;  // recompute fallspeed
-			var sampleRate = sensibility * Time.deltaTime;
+			var meanRate = sensibility * Time.deltaTime;
 
 			// Loop through the frequency bands
 			for (var f = 0; f < levels.Length; f++) {
@@ -233,7 +233,7 @@ namespace LyricSpeaker.Audio
 				var levelMean = levelPeak;
 				// Exponential smoothing: with sensibility 12 and a 1/60 s frame, the old mean
 				// keeps exp(-0.2), about 82 percent, of its distance to the new level.
-				meanLevels[f] = levelMean - (levelMean - meanLevels[f]) * Mathf.Exp(-sampleRate);
+				meanLevels[f] = levelMean - (levelMean - meanLevels[f]) * Mathf.Exp(-meanRate);
 			}
 
 			// Approximation of perceived loudness
