@@ -157,11 +157,11 @@ namespace LyricSpeaker.Core {
 							// Word start is an offset in milliseconds from the line start, so a
 							// line starting at 12.5 s with offset 340 gives a word start of 12.84
 							// s.
-							float wIndex = ((int)enumerator.Current) / 1000f;
+							float wStart = ((int)enumerator.Current) / 1000f;
 							LyricElement word = new LyricElement() {
 								Type = LyricElementType.Word,
 								Index = words.Count,
-								Start = lyricLineElement.Start + wIndex,
+								Start = lyricLineElement.Start + wStart,
 								Data = lyricLineElement.Data.Substring(wCharIndex, wLength),
 								Parent = lyricLineElement
 							};
@@ -186,11 +186,11 @@ namespace LyricSpeaker.Core {
 							enumerator.MoveNext ();
 							int charIndex = (int)enumerator.Current;
 							enumerator.MoveNext ();
-							float cIndex = ((int)enumerator.Current) / 1000f;
+							float cStart = ((int)enumerator.Current) / 1000f;
 							var character = new LyricElement () {
 								Type = LyricElementType.Character,
 								Index = characters.Count,
-								Start = lyricLineElement.Start + cIndex,
+								Start = lyricLineElement.Start + cStart,
 								Data = lyricLineElement.Data.Substring (charIndex, 1),
 								Parent = words.Last()
 							};
