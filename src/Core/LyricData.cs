@@ -435,29 +435,29 @@ namespace LyricSpeaker.Core {
 					lastElement.End = element.End;
 					var children = new List<LyricElement> (lastElement.Children);
 					var lastWord = children.Last ();
-					var spaceParentWord = lastWord.Children.Last ();
-					var spelElement = new LyricElement() {
+					var lastCharacter = lastWord.Children.Last ();
+					var spaceElement = new LyricElement() {
 						Type = LyricElementType.Character,
-						Index = spaceParentWord.Index + 1,
-						Start = spaceParentWord.End,
-						End = spaceParentWord.End,
+						Index = lastCharacter.Index + 1,
+						Start = lastCharacter.End,
+						End = lastCharacter.End,
 						Data = " ",
-						IsChorus = spaceParentWord.IsChorus,
+						IsChorus = lastCharacter.IsChorus,
 						Parent = lastWord,
-						Previous = spaceParentWord
+						Previous = lastCharacter
 					};
-					spaceParentWord.Next = spelElement;
-					lastWord.Children = lastWord.Children.Concat (new LyricElement[]{ spelElement }).ToArray ();
+					lastCharacter.Next = spaceElement;
+					lastWord.Children = lastWord.Children.Concat (new LyricElement[]{ spaceElement }).ToArray ();
 					lastWord.Data = lastWord.Data + " ";
 					lastWord.Next = element.Children [0];
 					element.Children [0].Previous = lastWord;
 					for (int c = 0; c < element.Children.Length; c ++) {
-						var phrase = element.Children [c];
+						var word = element.Children [c];
 						// Moved words are renumbered after the existing words, but their own
 						// characters keep their Parent pointing at the word, which stays valid.
-						phrase.Index = children.Count;
-						phrase.Parent = lastElement;
-						children.Add (phrase);
+						word.Index = children.Count;
+						word.Parent = lastElement;
+						children.Add (word);
 					}
 					lastElement.Children = children.ToArray ();
 				} else {
@@ -490,10 +490,10 @@ namespace LyricSpeaker.Core {
 			if (Char.IsLower(next.Data[0]))
 				return true;
 			if (next.Children[0].Data.Trim() == "I") {
-				string str2 = prev.Children.Last ().Data.Trim ();
+				string lastWord = prev.Children.Last ().Data.Trim ();
 				// A previous last word that is blank after trimming has no last character, so it
 				// fails the comma check.
-				if (Array.IndexOf (CONJUNCTIONS, str2) != -1 || str2.ToCharArray ().LastOrDefault () == ',')
+				if (Array.IndexOf (CONJUNCTIONS, lastWord) != -1 || lastWord.ToCharArray ().LastOrDefault () == ',')
 					return true;
 			}
 			return false;
