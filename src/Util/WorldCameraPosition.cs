@@ -4,7 +4,7 @@ namespace LyricSpeaker.Util
 {
     /// <summary>
     /// Places its camera where the z=0 plane fills the view 1080 units high (one unit a pixel of a
-    /// 1920x1080 screen), for the camera's current field of view. Nothing adds it yet; the script
+    /// 1920x1080 screen), for the camera's current field of view. Nothing adds it; the script
     /// camera calls it when present.
     /// </summary>
     public class WorldCameraPosition : MonoBehaviour
