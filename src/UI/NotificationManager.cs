@@ -64,7 +64,7 @@ namespace LyricSpeaker.UI {
         }
 
         public static void Replace(string text) {
-            Instance.AddRelpcaeCommand(text);
+            Instance.AddReplaceCommand(text);
         }
 
         public static bool IsStatusShown {
@@ -257,7 +257,7 @@ namespace LyricSpeaker.UI {
             });
         }
 
-        private void AddRelpcaeCommand(string text) {
+        private void AddReplaceCommand(string text) {
             _commands.Add(new NotificationCommand {
                 Type = NotificationCommandType.Replace,
                 Text = text,
