@@ -170,7 +170,7 @@ namespace LyricSpeaker.UI {
         private NotificationCommand GetNextCommand(bool removeCommand = false) {
             float startTime = 0f;
             NotificationCommand command = null;
-            for (int i = 0, removedCount = 0, num = _commands.Count; i < num; i++) {
+            for (int i = 0, removedCount = 0, count = _commands.Count; i < count; i++) {
                 // j compensates for entries already removed during this scan.
                 int j = i - removedCount;
                 if (_commands[j].Start <= Time.time && startTime <= _commands[j].Start) {
