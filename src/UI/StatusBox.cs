@@ -94,9 +94,9 @@ namespace LyricSpeaker.UI
 		///
 		public IPromise Show(string text, string text2 = "", bool alert = false)
 		{
-			// The first line loads the characters of Ch along with its own text; the second line
-			// loads only its own text.
-			const string Ch = "DownloadingUploading0123456789-.%()";
+			// The first line loads the characters of progressChars along with its own text; the
+			// second line loads only its own text.
+			const string progressChars = "DownloadingUploading0123456789-.%()";
 			Promise promise = new Promise();
 
 			float textHideDuration = 0.0f;
@@ -123,7 +123,7 @@ namespace LyricSpeaker.UI
 					new NotificationTextCreateOption() {
 						FontOption = FONT_OPTIONS,
 						Text = text,
-						LoadText = text + Ch
+						LoadText = text + progressChars
 					},
 					new NotificationTextCreateOption() {
 						FontOption = FONT_OPTIONS,
