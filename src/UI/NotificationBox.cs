@@ -127,8 +127,6 @@ namespace LyricSpeaker.UI {
                 // 46 and 60 are padding. With all three lines, height is 55 + 32.5 + 37.5 + 60 =
                 // 185, and a 775 box gives width 821.
                 float height = line1Height + line2Height + line3Height + 60f;
-                float leftHeight = height;
-                float leftWidth = width;
                 // A negative offsetMin grows the box left and down from its anchor, and the rect3
                 // scale below reads it back.
                 GetComponent<RectTransform>().offsetMin = new Vector2(-width, -height);
@@ -159,8 +157,8 @@ namespace LyricSpeaker.UI {
                                 _underline = obj.AddComponent<Underline>();
                                 // The underline sits 6 units below the box and is as wide as the
                                 // box.
-                                _underline.Y = -(leftHeight + 6f);
-                                _underline.Width = leftWidth;
+                                _underline.Y = -(height + 6f);
+                                _underline.Width = width;
                             }
                         });
                     // テキストを表示させる
