@@ -147,8 +147,8 @@ namespace LyricSpeaker.UI {
                     Vector2 offsetMin = GetComponent<RectTransform>().offsetMin;
                     // This undoes the 40-unit base size. Width 821 and height 185 give a scale of
                     // 20.525 x 4.625.
-                    Vector3 vector = new Vector3(-offsetMin.x / 40f, -offsetMin.y / 40f);
-                    LeanTween.scale(_rect3.gameObject, vector, 0.5f).setEase(LeanTweenType.easeInOutSine).setOnComplete(
+                    Vector3 boxScale = new Vector3(-offsetMin.x / 40f, -offsetMin.y / 40f);
+                    LeanTween.scale(_rect3.gameObject, boxScale, 0.5f).setEase(LeanTweenType.easeInOutSine).setOnComplete(
                         () => {
                             if (showUnderline) {
                                 GameObject obj = new GameObject("Underline");
