@@ -213,7 +213,7 @@ namespace LyricSpeaker.UI.Element
                 _endTextGradation = new GameObject( @"EndTextGradation" );
                 _endTextGradation.layer = 5;  // UI layer
                 var endRt = _endTextGradation.AddComponent<RectTransform>();
-                endRt.localPosition = new Vector3( -128, -( _textMesh.Bounds.size.y * 1.1f + _vMargin + _offsetY ), 0.0f );
+                endRt.localPosition = new Vector3( -_textureWidth, -( _textMesh.Bounds.size.y * 1.1f + _vMargin + _offsetY ), 0.0f );
                 endRt.pivot = new Vector2( 1.0f, 1.0f );
                 endRt.anchorMin = new Vector2( 1.0f, 1.0f );
                 endRt.anchorMax = new Vector2( 1.0f, 1.0f );
