@@ -192,19 +192,19 @@ namespace LyricSpeaker.UI.Element
             // Setup Stencil back
             _stencilBack = new GameObject( @"StencilBack" );
             _stencilBack.layer = 5;  // UI layer
-            var startRt = _stencilBack.AddComponent<RectTransform>();
-            startRt.localPosition = _textMesh.transform.localPosition;
-            startRt.pivot = new Vector2( 0.5f, 0.5f );
-            startRt.anchorMin = new Vector2( 0.5f, 0.5f );
-            startRt.anchorMax = new Vector2( 0.5f, 0.5f );
+            var backRt = _stencilBack.AddComponent<RectTransform>();
+            backRt.localPosition = _textMesh.transform.localPosition;
+            backRt.pivot = new Vector2( 0.5f, 0.5f );
+            backRt.anchorMin = new Vector2( 0.5f, 0.5f );
+            backRt.anchorMax = new Vector2( 0.5f, 0.5f );
             _stencilBackMesh = new ShapeMeshBuilder();
             // The mask is the text's own bounds at the text's position, so the text shows only
             // inside its box.
             _stencilBackMesh.Rectangle( _textMesh.Bounds.min.x, _textMesh.Bounds.min.y,
                 _textMesh.Bounds.size.x, _textMesh.Bounds.size.y );
             _stencilBackMesh.Update();
-            var startMf = _stencilBack.AddComponent<MeshFilter>();
-            startMf.sharedMesh = _stencilBackMesh.Mesh;
+            var backMf = _stencilBack.AddComponent<MeshFilter>();
+            backMf.sharedMesh = _stencilBackMesh.Mesh;
             _stencilBackMaterial = new Material( Shader.Find( @"Lyric Speaker/Alpha Mask" ) );
             _stencilBackMaterial.SetColor( @"_Color", new Color( 1.0f, 1.0f, 1.0f, 0 ) );
             _stencilBackMaterial.SetFloat( @"_ColorMask", (float)ColorWriteMask.All );
@@ -212,12 +212,12 @@ namespace LyricSpeaker.UI.Element
             // Queue 1000 puts the back ahead of the text in draw order.
             _stencilBackMaterial.renderQueue = 1000;
 
-            var startMr = _stencilBack.AddComponent<MeshRenderer>();
-            startMr.sharedMaterial = _stencilBackMaterial;
-            startMr.shadowCastingMode = ShadowCastingMode.Off;
-            startMr.receiveShadows = false;
-            startMr.lightProbeUsage = LightProbeUsage.Off;
-            startMr.reflectionProbeUsage = ReflectionProbeUsage.Off;
+            var backMr = _stencilBack.AddComponent<MeshRenderer>();
+            backMr.sharedMaterial = _stencilBackMaterial;
+            backMr.shadowCastingMode = ShadowCastingMode.Off;
+            backMr.receiveShadows = false;
+            backMr.lightProbeUsage = LightProbeUsage.Off;
+            backMr.reflectionProbeUsage = ReflectionProbeUsage.Off;
             _stencilBack.transform.SetParent( _parent.transform, false );
         }
 
