@@ -633,14 +633,14 @@ namespace LyricSpeaker.MotionScript
             proc.StartInfo.UseShellExecute = false;
             proc.Start();
 
-            string error = proc.StandardOutput.ReadToEnd();
+            string lineMapping = proc.StandardOutput.ReadToEnd();
             proc.WaitForExit();
             proc.Dispose();
 
             // a corresponding moon script line number include a lua error line
             // Ex) `97:[  ] >>  14:[ if subscript.is_file? "line#{@} = #{line}\\n#{script}" then`
             string pattern = string.Format(@"\d+\s+{0}:\[ .+? \] >> (\d+:\[ .+? \])", luaErrorLineNumber);
-            matches = Regex.Matches(error, pattern);
+            matches = Regex.Matches(lineMapping, pattern);
             if (matches.Count == 0)
             {
                 log.WarnFormat("Corresponding MoonScript line not found. (Lua error line number is {0})", luaErrorLineNumber);
