@@ -13,9 +13,8 @@ namespace LyricSpeaker.MotionScript
         private Vector3 _initialPosition;
         private Quaternion _initialRotation;
         private Invert _invert;
-        public     Camera _camera;
-        public CameraFacade
-        ()
+        public Camera _camera;
+        public CameraFacade()
         {
         }
 

@@ -9,8 +9,7 @@ namespace LyricSpeaker.MotionScript
     public class FontFacade
     {
         public SDFFontSubsetAtlas _atlas;
-        public FontFacade
-        ()
+        public FontFacade()
         {
         }
         public float ascender {
