@@ -1,5 +1,4 @@
 using System;
-using log = log4net.LogManager;
 using LyricSpeaker.Connectors;
 using LyricSpeaker.Core;
 using LyricSpeaker.Net;
