@@ -64,7 +64,7 @@ namespace LyricSpeaker.UI {
         }
 
         public static void Replace(string text) {
-            Instance.AddRelpcaeCommand(text);
+            Instance.AddReplaceCommand(text);
         }
 
         public static bool IsStatusShown {
@@ -170,7 +170,7 @@ namespace LyricSpeaker.UI {
         private NotificationCommand GetNextCommand(bool removeCommand = false) {
             float startTime = 0f;
             NotificationCommand command = null;
-            for (int i = 0, removedCount = 0, num = _commands.Count; i < num; i++) {
+            for (int i = 0, removedCount = 0, count = _commands.Count; i < count; i++) {
                 // j compensates for entries already removed during this scan.
                 int j = i - removedCount;
                 if (_commands[j].Start <= Time.time && startTime <= _commands[j].Start) {
@@ -257,7 +257,7 @@ namespace LyricSpeaker.UI {
             });
         }
 
-        private void AddRelpcaeCommand(string text) {
+        private void AddReplaceCommand(string text) {
             _commands.Add(new NotificationCommand {
                 Type = NotificationCommandType.Replace,
                 Text = text,
