@@ -11,7 +11,7 @@ namespace LyricSpeaker.Text
     public class CompositeFontOption
     {
         private CharType _charType;
-        private string _fontPath = FontNames.A_OTF_GOTHIC_MB101_PRO_B;
+        private string _fontName = FontNames.A_OTF_GOTHIC_MB101_PRO_B;
         private float _baseScale = 1f;
         private float _baseLine = 0f;
         private float _verticalScale = 1f;
@@ -28,8 +28,8 @@ namespace LyricSpeaker.Text
         /// </summary>
         public string FontName
         {
-            get { return _fontPath; }
-            set { _fontPath = value; }
+            get { return _fontName; }
+            set { _fontName = value; }
         }
         public float BaseScale
         {
