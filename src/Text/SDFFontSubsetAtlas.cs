@@ -125,7 +125,7 @@ namespace LyricSpeaker.Text
 			{
 				// Each char uses the first option whose CharType matches its class, so for
 				// duplicate types the earlier entry wins.
-				int optionIndex = fontOptions.FindIndex (x => x.CharType == getStringType (chars [charIndex]));
+				int optionIndex = fontOptions.FindIndex (x => x.CharType == GetCharType (chars [charIndex]));
 				//対応するCharTypeが無い場合はDefaultのフォントインデックスを入れる
 				optionIndex = 0 <= optionIndex ? optionIndex : systemFontIndex; 
 				int fontId = fontOptions [optionIndex].FontID;
@@ -352,7 +352,7 @@ namespace LyricSpeaker.Text
 		/// The order matters: IsAlphabet accepts every non-digit char up to 255, so Latin digits
 		/// fall through to Number and all other Latin-1 chars become Alphabet.
 		/// </summary>
-		public static CharType getStringType(char c) {
+		public static CharType GetCharType(char c) {
 			CharType type;
 
 			//数字や記号を除く
