@@ -79,7 +79,7 @@ namespace LyricSpeaker.Graphics
       // A resolution of 0 selects adaptive subdivision instead of fixed steps.
       if (curveResolution.Equals(0))
       {
-        TessalateBezier(new Vector2(x0, y0), cp1, cp2, to, 0, 1);
+        TessellateBezier(new Vector2(x0, y0), cp1, cp2, to, 0, 1);
       }
       else
       {
@@ -111,7 +111,7 @@ namespace LyricSpeaker.Graphics
     /// Halves the curve by de Casteljau midpoints and appends only each flat piece's end point.
     /// Past level 10 a piece adds no point.
     /// </summary>
-    protected void TessalateBezier(Vector2 p1, Vector2 p2, Vector2 p3, Vector2 p4, int level, int type)
+    protected void TessellateBezier(Vector2 p1, Vector2 p2, Vector2 p3, Vector2 p4, int level, int type)
     {
       if (level > 10)
       {
@@ -138,8 +138,8 @@ namespace LyricSpeaker.Graphics
       var p234 = new Vector2((p23.x + p34.x) * 0.5f, (p23.y + p34.y) * 0.5f);
       var p1234 = new Vector2((p123.x + p234.x) * 0.5f, (p123.y + p234.y) * 0.5f);
 
-      TessalateBezier(p1, p12, p123, p1234, level + 1, 0);
-      TessalateBezier(p1234, p234, p34, p4, level + 1, type);
+      TessellateBezier(p1, p12, p123, p1234, level + 1, 0);
+      TessellateBezier(p1234, p234, p34, p4, level + 1, type);
     }
 
     public void QuadBezierTo(Vector2 p1, Vector2 p2, Vector2 p3, int curveResolution)
