@@ -187,17 +187,17 @@ namespace LyricSpeaker.Text {
             var bounds = mesh.VisibleGlyphBounds;
             var aspect = bounds.size.x / bounds.size.y;
             // Score for the current, unbroken layout, which stands for the one-line case.
-            var minAspectDiff = Mathf.Abs(aspect / targetAspectRatio - 1);
-            float minDiff = minAspectDiff;
+            var aspectDiff = Mathf.Abs(aspect / targetAspectRatio - 1);
+            float minDiff = aspectDiff;
             int minLine = 1;
 
             for (int i = 2; i <= mesh.ChildCount; i++) {
                 groupInfo = BreakToLines(mesh, i, lineHeight);
                 bounds = mesh.VisibleGlyphBounds;
                 aspect = bounds.size.x / bounds.size.y;
-                minAspectDiff = Mathf.Abs(aspect / targetAspectRatio - 1);
-                if (minAspectDiff < minDiff) {
-                    minDiff = minAspectDiff;
+                aspectDiff = Mathf.Abs(aspect / targetAspectRatio - 1);
+                if (aspectDiff < minDiff) {
+                    minDiff = aspectDiff;
                     minLine = i;
                 }
             }
