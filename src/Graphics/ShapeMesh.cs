@@ -22,15 +22,15 @@ namespace LyricSpeaker.Graphics
       // AddComponent runs Awake at once on this new active object, creating Builder before its
       // mesh is handed to the MeshFilter below.
       var gameObject = new GameObject("ShapeMesh");
-      var shapeDynamic = gameObject.AddComponent<ShapeMesh>();
+      var shapeMesh = gameObject.AddComponent<ShapeMesh>();
       var renderer = gameObject.AddComponent<MeshRenderer>();
       renderer.sharedMaterial = material;
-      shapeDynamic.Material = material;
+      shapeMesh.Material = material;
 
       var filter = gameObject.AddComponent<MeshFilter>();
-      filter.sharedMesh = shapeDynamic.Builder.Mesh;
+      filter.sharedMesh = shapeMesh.Builder.Mesh;
 
-      return shapeDynamic;
+      return shapeMesh;
     }
 
     public Material SharedMaterial { get { return Material; } }
