@@ -230,11 +230,11 @@ namespace LyricSpeaker.Text {
             int numberOfChars = c.Length;
             // Line count is newlines plus one; Split returns one element even for empty text, so
             // the per-line arrays are never empty.
-            int lineBreaks = (_text ?? string.Empty).Split(new[] { '\n' }).Length;
+            int lineCount = (_text ?? string.Empty).Split(new[] { '\n' }).Length;
 
             _vertexIndex = new int[numberOfChars];
-            _lineWidth = new float[lineBreaks];
-            _lineVertexCount = new int[lineBreaks];
+            _lineWidth = new float[lineCount];
+            _lineVertexCount = new int[lineCount];
 
             // Every character, newlines included, reserves four vertices and six indices; unused
             // newline slots stay at zero and form zero-area triangles.
