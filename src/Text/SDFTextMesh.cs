@@ -234,7 +234,7 @@ namespace LyricSpeaker.Text {
 
             _vertexIndex = new int[numberOfChars];
             _lineWidth = new float[lineCount];
-            _lineVertexCount = new int[lineCount];
+            _lineEndVertex = new int[lineCount];
 
             // Every character, newlines included, reserves four vertices and six indices; unused
             // newline slots stay at zero and form zero-area triangles.
@@ -268,7 +268,7 @@ namespace LyricSpeaker.Text {
                     _lineWidth[currentLine] = cursor.x;
                     // Stores the last vertex index of the finished line; centre alignment compares
                     // vertex indices against it to find line boundaries.
-                    _lineVertexCount[currentLine] = currentVertex - 1;
+                    _lineEndVertex[currentLine] = currentVertex - 1;
                     ++currentLine;
                     cursor.x = 0f;
                     continue;
@@ -359,7 +359,7 @@ namespace LyricSpeaker.Text {
             }
 
             // Everything after the last newline belongs to the final line.
-            _lineVertexCount[currentLine] = vertices.Length;
+            _lineEndVertex[currentLine] = vertices.Length;
 
             // Empty text skips layout, so Bounds is not recomputed.
             if (vertices.Length > 0) LayoutVertices(vertices);
@@ -402,7 +402,7 @@ namespace LyricSpeaker.Text {
             Bounds = bounds;
         }
 
-        protected int[] _lineVertexCount;
+        protected int[] _lineEndVertex;
         protected float[] _lineWidth;
 
         /// <summary>
@@ -420,7 +420,7 @@ namespace LyricSpeaker.Text {
                 case HorizontalAlign.Center: {
                         int currentLine = 0;
                         for (int i = 0; i < vertices.Length; i++) {
-                            if (i > _lineVertexCount[currentLine])
+                            if (i > _lineEndVertex[currentLine])
                                 ++currentLine;
                             vertices[i].x -= _lineWidth[currentLine] * 0.5f;
                         }
