@@ -258,7 +258,7 @@ namespace LyricSpeaker.Text {
                 }
             }
 
-            int index2 = 0;
+            int charIndex = 0;
             for (int line = 0; line < Element.Children.Length; line++) {
                 var lineElement = Element.Children[line];
                 var lineObject = new GameObject(lineElement.Data);
@@ -267,7 +267,7 @@ namespace LyricSpeaker.Text {
                 lineMesh.Element = lineElement;
                 // A line is first placed at its first character's origin; UpdateBounds moves it
                 // again later.
-                lineObject.transform.position = meshBoundsList[index2].GetOrigin(_buildOptions.Origin);
+                lineObject.transform.position = meshBoundsList[charIndex].GetOrigin(_buildOptions.Origin);
                 for (int ch = 0; ch < lineElement.Children.Length; ch++) {
                     var charElement = lineElement.Children[ch];
                     var charObject = new GameObject(charElement.Data);
@@ -277,21 +277,21 @@ namespace LyricSpeaker.Text {
                     charMesh.Vertices = new Vector3[4];
                     // The names are swapped: GlyphBounds takes the advance-based box and
                     // MeshBounds the ink box, both moved into the character's local space.
-                    var glyphBounds = meshBoundsList[index2];
+                    var glyphBounds = meshBoundsList[charIndex];
                     var offsetVector = glyphBounds.GetOrigin(_buildOptions.Origin);
                     charObject.transform.position = offsetVector;
                     for (int v = 0; v < 4; v++) {
                         // Vertices are stored relative to the character's origin so that moving
                         // the character's transform moves its quad.
-                        charMesh.Vertices[v] = vertices[index2 * 4 + v] - offsetVector;
+                        charMesh.Vertices[v] = vertices[charIndex * 4 + v] - offsetVector;
                     }
                     glyphBounds.center -= offsetVector;
                     charMesh.GlyphBounds = glyphBounds;
-                    var meshBounds = glyphBoundsList[index2];
+                    var meshBounds = glyphBoundsList[charIndex];
                     meshBounds.center -= offsetVector;
                     charMesh.MeshBounds = meshBounds;
 
-                    index2++;
+                    charIndex++;
                 }
             }
 
