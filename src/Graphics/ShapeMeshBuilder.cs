@@ -596,7 +596,7 @@ namespace LyricSpeaker.Graphics {
                 int cntV = strokedPolylines[j].NumPoints;
                 bool isStroke = false;
                 List<List<Vector2>> renewVertex = new List<List<Vector2>>();
-                List<Vector2> polyee = new List<Vector2>();
+                List<Vector2> dashPoints = new List<Vector2>();
                 float advance = 0;
                 // advance is the distance left in the current dash or gap, carried over from one
                 // segment into the next so the pattern runs across corners.
@@ -604,17 +604,17 @@ namespace LyricSpeaker.Graphics {
                     float dist = Vector2.Distance(v[i], v[i+1]);
                     float rad = Mathf.Atan2(v[i+1].y - v[i].y, v[i+1].x - v[i].x);
                     if(isStroke) { 
-                        polyee.Add(v[i]);
+                        dashPoints.Add(v[i]);
                     }
                     // A zero dash length never moves advance forward, so this loop would not end.
                     while(advance < dist) {
                         Vector2 start;
                         start.x = Mathf.Cos(rad) * advance + v[i].x;
                         start.y = Mathf.Sin(rad) * advance + v[i].y;
-                        polyee.Add(start);
+                        dashPoints.Add(start);
                         if(isStroke) {
-                            renewVertex.Add(polyee);
-                            polyee = new List<Vector2>();
+                            renewVertex.Add(dashPoints);
+                            dashPoints = new List<Vector2>();
                         }
                         isStroke = !isStroke;
                         advance += LineDash[dashCnt];
@@ -628,8 +628,8 @@ namespace LyricSpeaker.Graphics {
                 }
                 // A dash still open at the path end is finished at the last point.
                 if(isStroke) {
-                    polyee.Add(v[cntV-1]);
-                    renewVertex.Add(polyee);
+                    dashPoints.Add(v[cntV-1]);
+                    renewVertex.Add(dashPoints);
                 }
                 for(int i = 0; i < renewVertex.Count; ++i) {
                     for(int k = 0; k < renewVertex[i].Count; ++k) {
