@@ -557,7 +557,7 @@ namespace LyricSpeaker.Graphics {
             // Triangles share no vertices, so indices are just 0, 1, 2 and so on.
             for(int i = 0; i < block.Count; ++i) {
                 for(int j = 0; j < block[i].Count; ++j) {
-                    lastVertices.Add((Vector3)block[i][j]);
+                    lastVertices.Add(block[i][j]);
                     lastIndices.Add(cnt);
                     cnt++;
                 }
