@@ -3,9 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using Stopwatch = System.Diagnostics.Stopwatch;
-using FileStream = System.IO.FileStream;
-using BinaryReader = System.IO.BinaryReader;
-using BinaryWriter = System.IO.BinaryWriter;
 
 using log4net;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System.IO;
 using System.Collections.Generic;
 
 using Rect = UnityEngine.Rect;
-using BinaryReader = System.IO.BinaryReader;
 
 namespace LyricSpeaker.Text
 {
