@@ -140,7 +140,7 @@ internal class HpyMotionD : HpySubMotion
 
     public HpyMotionD(Happy parent): base(parent)
     {
-        _typp = HpyMotionType.D;
+        _type = HpyMotionType.D;
         _CreateContainer(HpyOrigin.CENTER);
 
         // After motion E the current background is kept; after any other motion it flips. The
@@ -308,7 +308,7 @@ internal class HpyMotionE : HpySubMotion
 
     public HpyMotionE(Happy parent): base(parent)
     {
-        _typp = HpyMotionType.E;
+        _type = HpyMotionType.E;
         _CreateContainer(HpyOrigin.CENTER);
 
         _lines = new List<HpyMotionELine>();
@@ -661,7 +661,7 @@ internal class HpyMotionF : HpySubMotion
 
     public HpyMotionF(Happy parent) : base(parent)
     {
-        _typp = HpyMotionType.F;
+        _type = HpyMotionType.F;
 
         _CreateContainer(HpyOrigin.CENTER);
 

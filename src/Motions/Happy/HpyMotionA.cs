@@ -26,7 +26,7 @@ namespace LyricSpeaker.Motions.Happy
 
 		public HpyMotionA (Happy parent): base(parent)
 		{
-			this._typp = HpyMotionType.A;
+			this._type = HpyMotionType.A;
 			this._container = this._CreateContainer (HpyOrigin.CENTER);
 			this._charas = new List<HpyMotionACharacter> ();
 			this._shapes = new List<HpyShapeBox> ();

@@ -22,7 +22,7 @@ namespace LyricSpeaker.Motions.Happy
 
 		public HpyMotionB(Happy parent) : base(parent)
 		{
-			_typp = HpyMotionType.B;
+			_type = HpyMotionType.B;
 			_CreateContainer(HpyOrigin.CENTER);
 			_backContainer   = _CreateGameObject(_parent.backObjID, null);
 			_charas=new List<HpyMotionBCharacter>();

@@ -38,7 +38,7 @@ namespace LyricSpeaker.Motions.Happy
 
 		public HpyMotionC(Happy parent) : base(parent)
 		{
-			_typp = HpyMotionType.C;
+			_type = HpyMotionType.C;
 			_CreateContainer(HpyOrigin.CENTER);
 			_backContainer   = _CreateGameObject(_parent.backObjID, null);
 			_frontContainer  = _CreateGameObject(_parent.frontObjID, null);

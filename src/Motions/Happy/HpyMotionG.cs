@@ -13,7 +13,7 @@ namespace LyricSpeaker.Motions.Happy
 
         public HpyMotionG(global::LyricSpeaker.Motions.Happy.Happy parent) : base(parent)
         {
-            this._typp = HpyMotionType.G;
+            this._type = HpyMotionType.G;
             this._CreateContainer(HpyOrigin.CENTER);
             this._lines = new List<HpyMotionGLine>();
         }

@@ -121,7 +121,7 @@ namespace LyricSpeaker.Motions.Happy
             this._mesh.transform.localPosition = new Vector3(-this.width * 0.47f, this.height * 0.5f);
 
             var count = HpyUtil.CharaNum(this._mesh);
-            var offserRange = HpyUtil.ScreenSize().x * 0.05f;
+            var offsetRange = HpyUtil.ScreenSize().x * 0.05f;
             var j = 0;
             foreach (var phrase in this._mesh)
             {
@@ -130,7 +130,7 @@ namespace LyricSpeaker.Motions.Happy
                     var pos = chara.transform.localPosition;
                     // pos keeps the laid-out spot. Each character starts shifted right by up to 5
                     // percent of screen width and slides back over LineTime3(2).
-                    chara.transform.localPosition = new Vector3(pos.x + HpyUtil.Map(j, 0, offserRange, (float)(count - 1) * 0.5f, count - 1), pos.y, pos.z);
+                    chara.transform.localPosition = new Vector3(pos.x + HpyUtil.Map(j, 0, offsetRange, (float)(count - 1) * 0.5f, count - 1), pos.y, pos.z);
                     LeanTween.moveLocalX(chara.gameObject, pos.x, this._hpy.LineTime3(2));
                     j++;
                 }
@@ -169,11 +169,11 @@ namespace LyricSpeaker.Motions.Happy
             // Earlier lines begin covering at the same moment as their reveal. The last line stays
             // until 0.9 of LineTime3(2), minus two reveal spans, after its delay. For example, id
             // 1 with LineTime3(2) = 3 gives 0.75 + 2.7 - 1.5 = 1.95 s.
-            var deleyBlack = (!this.isLast) ? this._delay : this._delay + this._hpy.LineTime3(2) * 0.9f - this._time * 2;
+            var delayBlack = (!this.isLast) ? this._delay : this._delay + this._hpy.LineTime3(2) * 0.9f - this._time * 2;
             // The second mask waits six screen widths to the right, then slides in to cover the
             // text.
             this._maskShape2.transform.localPosition = new Vector3(width, 0f, this._shapeZ);
-            LeanTween.moveLocalX(this._maskShape2.gameObject, 0f, this._time).setEase(LeanTweenType.easeInOutExpo).setDelay(deleyBlack).setOnComplete(() =>
+            LeanTween.moveLocalX(this._maskShape2.gameObject, 0f, this._time).setEase(LeanTweenType.easeInOutExpo).setDelay(delayBlack).setOnComplete(() =>
             {
                 this._container.SetActive(false);
                 LeanTween.moveLocalX(this._maskShape2.gameObject, -HpyUtil.ScreenSize().x, this._time).setEase(LeanTweenType.easeInOutExpo);
@@ -182,8 +182,8 @@ namespace LyricSpeaker.Motions.Happy
             // Text and front shapes drift left together by 5 percent of screen width, lasting 1.5
             // s past the line.
             var otherTime = this._hpy.LineTime3(2) + 1.5f;
-            LeanTween.moveLocalX(this._frontContainer, this._frontContainer.transform.localPosition.x - offserRange, otherTime);
-            LeanTween.moveLocalX(this._container, this._container.transform.localPosition.x - offserRange, otherTime);
+            LeanTween.moveLocalX(this._frontContainer, this._frontContainer.transform.localPosition.x - offsetRange, otherTime);
+            LeanTween.moveLocalX(this._container, this._container.transform.localPosition.x - offsetRange, otherTime);
 
         }
 

@@ -14,11 +14,11 @@ namespace LyricSpeaker.Motions.Happy
         private List<HpyMotionHLine> _lines;
 
         private Vector3 _conPos = new Vector3();
-        private Vector3 _conOffserPos = new Vector3();
+        private Vector3 _conOffsetPos = new Vector3();
 
         public HpyMotionH(global::LyricSpeaker.Motions.Happy.Happy parent) : base(parent)
         {
-            this._typp = HpyMotionType.H;
+            this._type = HpyMotionType.H;
             this._CreateContainer(HpyOrigin.TOP_LEFT);
             this._lines = new List<HpyMotionHLine>();
         }
@@ -91,8 +91,8 @@ namespace LyricSpeaker.Motions.Happy
         {
             var line = this._lines[id];
 
-            this._conOffserPos.x = 0.0f;
-            this._conOffserPos.y = 0.0f;
+            this._conOffsetPos.x = 0.0f;
+            this._conOffsetPos.y = 0.0f;
 
             var r = new Vector2(0f, Random.Range(-line.height * 0.75f, line.height * 0.75f));
             // Adding the line's own offset of (id+1.6 screen widths, -0.5 screen heights) to this
@@ -129,11 +129,11 @@ namespace LyricSpeaker.Motions.Happy
         {
             // Per-frame drift: x steps by -0.75 and decays by 0.995, settling near -149.25.
             // _eStart resets it for each line.
-            this._conOffserPos.x -= 0.75f;
-            this._conOffserPos.y -= 0;
-            this._conOffserPos.x *= 0.995f;
+            this._conOffsetPos.x -= 0.75f;
+            this._conOffsetPos.y -= 0;
+            this._conOffsetPos.x *= 0.995f;
 
-            this._container.transform.localPosition = new Vector3(this._conPos.x + this._conOffserPos.x, this._conPos.y + this._conOffserPos.y, this._conPos.z);
+            this._container.transform.localPosition = new Vector3(this._conPos.x + this._conOffsetPos.x, this._conPos.y + this._conOffsetPos.y, this._conPos.z);
         }
 
         public override void Dispose()

@@ -113,9 +113,9 @@ namespace LyricSpeaker.Motions.Happy
                     child.localPosition = new Vector3(child.localPosition.x, 0f);
                     LeanTween.moveLocalY(child.gameObject, child.localPosition.y + y, this._time * 0.4f).setEase(LeanTweenType.easeInOutExpo).setDelay(this._delay + UnityEngine.Random.Range(0f, 0.1f) + (tt.delay * i)).setOnStart(this._OnStart);
 
-                    var offserY = this.height + UnityEngine.Random.Range(0f, HpyUtil.ScreenSize().y * 0.2f);
-                    if (i % 2 != 0) cNext[j] += offserY;
-                    else cBack[j] -= offserY;
+                    var offsetY = this.height + UnityEngine.Random.Range(0f, HpyUtil.ScreenSize().y * 0.2f);
+                    if (i % 2 != 0) cNext[j] += offsetY;
+                    else cBack[j] -= offsetY;
 
                     j++;
                 }

@@ -10,11 +10,11 @@ namespace LyricSpeaker.Motions.Happy
         private System.Collections.Generic.List<HpyMotionILine> _lines;
 
         private Vector3 _conPos = new Vector3();
-        private Vector3 _conOffserPos = new Vector3();
+        private Vector3 _conOffsetPos = new Vector3();
 
         public HpyMotionI(global::LyricSpeaker.Motions.Happy.Happy parent) : base(parent)
         {
-            this._typp = HpyMotionType.I;
+            this._type = HpyMotionType.I;
             this._CreateContainer(HpyOrigin.CENTER);
             this._lines = new System.Collections.Generic.List<HpyMotionILine>();
         }
@@ -59,7 +59,7 @@ namespace LyricSpeaker.Motions.Happy
             list.Add(n);
             wordTimes.Add(par.Children[total - 1].End - lastStart);
 
-            var noffserPos = new Vector2(0f, HpyUtil.ScreenSize().y * 0.1f);
+            var margin = new Vector2(0f, HpyUtil.ScreenSize().y * 0.1f);
             var size = new Rect(0, 0, width, height);
 
             var l = 0;
@@ -71,7 +71,7 @@ namespace LyricSpeaker.Motions.Happy
                     var before = this._lines[this._lines.Count - 1];
                     // Rows are centred and stacked downward, each one line height plus 0.1 screen
                     // heights below the previous one.
-                    line.transform.localPosition = new Vector3(-line.width * 0.5f, before.transform.localPosition.y - line.height - noffserPos.y);
+                    line.transform.localPosition = new Vector3(-line.width * 0.5f, before.transform.localPosition.y - line.height - margin.y);
                 } else {
                     line.transform.localPosition = new Vector3(-line.width * 0.5f, 0);
                 }
@@ -86,8 +86,8 @@ namespace LyricSpeaker.Motions.Happy
         {
             var line = this._lines[id];
 
-            this._conOffserPos.x = 0.0f;
-            this._conOffserPos.y = 0.0f;
+            this._conOffsetPos.x = 0.0f;
+            this._conOffsetPos.y = 0.0f;
 
             // This target puts the middle of the line at the container's origin.
             var y = line.transform.localPosition.y * -1 - line.height * 0.5f;
@@ -117,10 +117,10 @@ namespace LyricSpeaker.Motions.Happy
         {
             // Per-frame upward drift: y steps by 0.75 and decays by 0.995, settling near 149.25.
             // _eStart resets it for each line.
-            this._conOffserPos.y += 0.75f;
-            this._conOffserPos.y *= 0.995f;
+            this._conOffsetPos.y += 0.75f;
+            this._conOffsetPos.y *= 0.995f;
             
-            this._container.transform.localPosition = new Vector3(this._conPos.x + this._conOffserPos.x, this._conPos.y + this._conOffserPos.y, this._conPos.z);
+            this._container.transform.localPosition = new Vector3(this._conPos.x + this._conOffsetPos.x, this._conPos.y + this._conOffsetPos.y, this._conPos.z);
         }
 
         public override void Dispose()

@@ -13,7 +13,7 @@ namespace LyricSpeaker.Motions.Happy {
         private List<HpyMotionWaitShape> _shapes;
 
         public HpyMotionWait(LyricSpeaker.Motions.Happy.Happy parent) : base(parent) {
-            this._typp = HpyMotionType.WAIT;
+            this._type = HpyMotionType.WAIT;
             _shapes = new List<HpyMotionWaitShape>();
             for (int i = 0, l = 3; i < l; i++) {
                 HpyMotionWaitShape shape = new HpyMotionWaitShape(i, this._parent);

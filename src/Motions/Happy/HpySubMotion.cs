@@ -10,7 +10,7 @@ namespace LyricSpeaker.Motions.Happy {
     public class HpySubMotion : IDisposable {
         protected LyricSpeaker.Motions.Happy.Happy _parent;
         protected LyricEventArgs _ev;
-        protected HpyMotionType _typp;
+        protected HpyMotionType _type;
         protected GameObject _container;
         protected int _num;
 
@@ -19,7 +19,7 @@ namespace LyricSpeaker.Motions.Happy {
         }
 
         public HpyMotionType type {
-            get { return this._typp; }
+            get { return this._type; }
         }
 
         public int num {
@@ -147,7 +147,7 @@ namespace LyricSpeaker.Motions.Happy {
 
         protected GameObject _CreateGameObject(int layer, GameObject parent = null) {
             // Named after the motion type; the parent defaults to the Happy object.
-            GameObject obj = new GameObject("go" + this._typp.ToString());
+            GameObject obj = new GameObject("go" + this._type.ToString());
             obj.layer = layer;
             obj.transform.SetParent(parent == null ? _parent.transform : parent.transform);
             obj.AddComponent<HpyAutoDispose>();
