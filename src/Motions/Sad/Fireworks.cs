@@ -103,7 +103,7 @@ namespace LyricSpeaker.Motions.Sad
 
 			// Captured once so each frame interpolates from the values at call time, not from what
 			// the previous frame wrote.
-			var startLineLenth = LineLength;
+			var startLineLength = LineLength;
 			var startCircleLineWidth = circleLineWidth;
 
 			shapes[2].builder.LineDash = Param.LineDash;
@@ -121,7 +121,7 @@ namespace LyricSpeaker.Motions.Sad
 					shapes[0].DrawCircle(Mathf.Lerp(Radius, finalRadius + Radius, value), LineWidth);
 					shapes[1].DrawCircle(Mathf.Lerp(Radius, (finalRadius * 0.5f) + Radius, value), LineWidth);
 					shapes[2].DrawCircle(Mathf.Lerp(Radius, (finalRadius * 0.2f) + Radius, value), LineWidth);
-					LineLength = Mathf.Lerp(startLineLenth, 0, value);
+					LineLength = Mathf.Lerp(startLineLength, 0, value);
 					circleLineWidth = Mathf.Lerp(startCircleLineWidth, 0, value);
 
 					needsRedraw = true;

@@ -41,18 +41,18 @@ namespace LyricSpeaker.Motions.Sad
 		public bool[,] modes;
 
 		private int width;
-		private int heihgt;
+		private int height;
 
 		public GridMaker(int width, int height)
 		{
 			modes = new bool[width, height];
 			this.width = width;
-			this.heihgt = height;
+			this.height = height;
 		}
 
 		public void Reset()
 		{
-			modes = new bool[width, heihgt];
+			modes = new bool[width, height];
 		}
 
 		/// <summary>
@@ -65,7 +65,7 @@ namespace LyricSpeaker.Motions.Sad
 			// 空いている場所をすべて探す
 			for (int x = 0; x < width; x++)
 			{
-				for (int y = 0; y < heihgt; y++)
+				for (int y = 0; y < height; y++)
 				{
 					if (IsBlank(x, y, size))
 					{
@@ -91,7 +91,7 @@ namespace LyricSpeaker.Motions.Sad
 		public string Stringify()
 		{
 			var builder = new System.Text.StringBuilder();
-			for (int y = 0; y < heihgt; y++)
+			for (int y = 0; y < height; y++)
 			{
 				for (int x = 0; x < width; x++)
 				{
@@ -120,7 +120,7 @@ namespace LyricSpeaker.Motions.Sad
 			// Rejects blocks that run past the last column or row, so with width 12 and size 3, x
 			// only goes up to 9.
 			if (x + size > width) return false;
-			if (y + size > heihgt) return false;
+			if (y + size > height) return false;
 			for (int i = x; i < x + size; i++)
 			{
 				for (int j = y; j < y + size; j++)

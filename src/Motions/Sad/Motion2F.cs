@@ -228,7 +228,7 @@ namespace LyricSpeaker.Motions.Sad
             // container's 0.5 s grow.
             tr.Translate(mesh.VisibleWidth, 0, 0);
             LeanTween.moveLocalX(mesh.gameObject, 0, 0.5f).setEase(Param.EaseBasic).setDelay(0.5f);
-            LeanTween.moveLocalZ(container, 0, 0.5f).setDelay(1).setOnStart(() => AddScondEffect(container.transform)).setEase(Param.EaseBasic);
+            LeanTween.moveLocalZ(container, 0, 0.5f).setDelay(1).setOnStart(() => AddSecondEffect(container.transform)).setEase(Param.EaseBasic);
 
             // Remove shrinks this container to zero scale.
             lastContainer = container;
@@ -236,7 +236,7 @@ namespace LyricSpeaker.Motions.Sad
             return mesh;
         }
 
-        void AddScondEffect(Transform parent)
+        void AddSecondEffect(Transform parent)
         {
             // 後ろからくるやつ
 

@@ -13,7 +13,7 @@ namespace LyricSpeaker.Motions.Sad
 	{
 		private float _distance = 800.0f;
 		private float _rotation = 0.0f;
-		private float _rectRaduis = 40.0f;
+		private float _rectRadius = 40.0f;
 		private float _circleRadius = 60.0f;
 
 		public Shape rect;
@@ -35,10 +35,10 @@ namespace LyricSpeaker.Motions.Sad
 			set { _rotation = value; needsRedraw = true; }
 		}
 
-		public float RectRaduis
+		public float RectRadius
 		{
-			get { return _rectRaduis; }
-			set { _rectRaduis = value; needsRedraw = true; }
+			get { return _rectRadius; }
+			set { _rectRadius = value; needsRedraw = true; }
 		}
 
 		public float CircleRadius
@@ -105,7 +105,7 @@ namespace LyricSpeaker.Motions.Sad
 			rect.transform.localPosition = new Vector3(Distance * 0.5f, 0.0f, 0.0f);
 			circle.transform.localPosition = new Vector3(-Distance * 0.5f, 0.0f, 0.0f);
 
-			rect.DrawSquare(RectRaduis, 0, true);
+			rect.DrawSquare(RectRadius, 0, true);
 			circle.DrawCircle(CircleRadius, 0, true);
 
 			DrawLine(rect.transform.localPosition, circle.transform.localPosition, 2.0f);
@@ -150,17 +150,17 @@ namespace LyricSpeaker.Motions.Sad
 						Distance = value * 800.0f;
 					});
 
-			float chiledSpeed = 10;
+			float childSpeed = 10;
 			LeanTween.value(gameObject, 1, 0, duration2)
 				.setDelay(duration1)
 					.setEase(Param.EaseBasic)
 					.setOnUpdate((float value) =>
 					{
-						// This runs on every frame of the fade, so RectRaduis shrinks by 20% per
+						// This runs on every frame of the fade, so RectRadius shrinks by 20% per
 						// frame and its end value depends on frame rate: 40 becomes about 4.3
 						// after 10 frames.
 						CircleRadius = 0;
-						RectRaduis *= 0.8f;
+						RectRadius *= 0.8f;
 						var c = color;
 						c.a = value;
 						color = c;
@@ -171,9 +171,9 @@ namespace LyricSpeaker.Motions.Sad
 							var tf = rects[i].transform;
 							// Each child moves up to 10 units per frame, scaled by value, so the
 							// motion dies out as the fade ends.
-							tf.Translate(tf.localPosition.normalized * (chiledSpeed * value));
+							tf.Translate(tf.localPosition.normalized * (childSpeed * value));
 							var tf2 = circles[i].transform;
-							tf2.Translate(tf2.localPosition.normalized * (chiledSpeed * value));
+							tf2.Translate(tf2.localPosition.normalized * (childSpeed * value));
 						}
 					});
 		}
