@@ -14,7 +14,7 @@ namespace LyricSpeaker.Motions.Happy
         private Vector3 _posOffset;
         private Vector3 _p = new Vector3();
 
-        public HpyMotionFCharacter(int id, LyricTextMeshElement mesh, global::LyricSpeaker.Motions.Happy.Happy hpy = null)
+        public HpyMotionFCharacter(int id, LyricTextMeshElement mesh, Happy hpy = null)
         {
             this._id = id;
             this._mesh = mesh;

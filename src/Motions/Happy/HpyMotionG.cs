@@ -11,7 +11,7 @@ namespace LyricSpeaker.Motions.Happy
     {
         private List<HpyMotionGLine> _lines;
 
-        public HpyMotionG(global::LyricSpeaker.Motions.Happy.Happy parent) : base(parent)
+        public HpyMotionG(Happy parent) : base(parent)
         {
             this._type = HpyMotionType.G;
             this._CreateContainer(HpyOrigin.CENTER);

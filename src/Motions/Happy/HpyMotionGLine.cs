@@ -9,7 +9,7 @@ namespace LyricSpeaker.Motions.Happy
     class HpyMotionGLine
     {
         private int _id;
-        private global::LyricSpeaker.Motions.Happy.Happy _hpy;
+        private Happy _hpy;
         private LyricTextMesh _mesh;
         private int _total;
         private GameObject _parent;
@@ -22,7 +22,7 @@ namespace LyricSpeaker.Motions.Happy
         private float _time;
         private float _delay;
 
-        public HpyMotionGLine(int id, LyricTextMesh mesh, GameObject parent, global::LyricSpeaker.Motions.Happy.Happy hpy, int total)
+        public HpyMotionGLine(int id, LyricTextMesh mesh, GameObject parent, Happy hpy, int total)
         {
             this._id = id;
             this._mesh = mesh;

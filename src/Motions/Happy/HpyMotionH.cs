@@ -16,7 +16,7 @@ namespace LyricSpeaker.Motions.Happy
         private Vector3 _conPos = new Vector3();
         private Vector3 _conOffsetPos = new Vector3();
 
-        public HpyMotionH(global::LyricSpeaker.Motions.Happy.Happy parent) : base(parent)
+        public HpyMotionH(Happy parent) : base(parent)
         {
             this._type = HpyMotionType.H;
             this._CreateContainer(HpyOrigin.TOP_LEFT);

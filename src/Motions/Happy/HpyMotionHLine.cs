@@ -12,7 +12,7 @@ namespace LyricSpeaker.Motions.Happy
         private int _id;
         private List<String> _words;
 
-        private global::LyricSpeaker.Motions.Happy.Happy _hpy;
+        private Happy _hpy;
         private GameObject _parent;
         private GameObject _container;
 
@@ -25,7 +25,7 @@ namespace LyricSpeaker.Motions.Happy
         private onStart _onStart;
         private bool _startFlg;
 
-        public HpyMotionHLine(int id, Rect fontSize, List<String> words, float time, float delay, GameObject parent, global::LyricSpeaker.Motions.Happy.Happy hpy)
+        public HpyMotionHLine(int id, Rect fontSize, List<String> words, float time, float delay, GameObject parent, Happy hpy)
         {
             this._id = id;
             this._words = words;

@@ -12,7 +12,7 @@ namespace LyricSpeaker.Motions.Happy
         private Vector3 _conPos = new Vector3();
         private Vector3 _conOffsetPos = new Vector3();
 
-        public HpyMotionI(global::LyricSpeaker.Motions.Happy.Happy parent) : base(parent)
+        public HpyMotionI(Happy parent) : base(parent)
         {
             this._type = HpyMotionType.I;
             this._CreateContainer(HpyOrigin.CENTER);

@@ -16,7 +16,7 @@ namespace LyricSpeaker.Motions.Happy {
 
         private int _id;
         private string _data;
-        private LyricSpeaker.Motions.Happy.Happy _hpy;
+        private Happy _hpy;
         private GameObject _parent;
         private GameObject _container;
         private List<SDFTextMesh> _mesh;
@@ -30,7 +30,7 @@ namespace LyricSpeaker.Motions.Happy {
         private onStart _onStart;
         private bool _startFlg;
 
-        public HpyMotionILine(int id, string data, float delay, GameObject parent, LyricSpeaker.Motions.Happy.Happy hpy,
+        public HpyMotionILine(int id, string data, float delay, GameObject parent, Happy hpy,
                               Rect sdfFontSize, float time) {
             _id = id;
             _data = data;

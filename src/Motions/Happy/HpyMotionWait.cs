@@ -12,7 +12,7 @@ namespace LyricSpeaker.Motions.Happy {
     internal class HpyMotionWait : HpySubMotion {
         private List<HpyMotionWaitShape> _shapes;
 
-        public HpyMotionWait(LyricSpeaker.Motions.Happy.Happy parent) : base(parent) {
+        public HpyMotionWait(Happy parent) : base(parent) {
             this._type = HpyMotionType.WAIT;
             _shapes = new List<HpyMotionWaitShape>();
             for (int i = 0, l = 3; i < l; i++) {
@@ -62,12 +62,12 @@ namespace LyricSpeaker.Motions.Happy {
     internal class HpyMotionWaitShape {
         private HpyShapeBox _shape;
         private GameObject _frontContainer;
-        private LyricSpeaker.Motions.Happy.Happy _hpy;
+        private Happy _hpy;
         private bool _isShow;
         private float _scale = 1.0f;
         private float _speed = 1.0f;
 
-        public HpyMotionWaitShape(int id, LyricSpeaker.Motions.Happy.Happy hpy) {
+        public HpyMotionWaitShape(int id, Happy hpy) {
             _hpy = hpy;
         }
 

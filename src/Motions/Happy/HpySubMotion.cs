@@ -8,13 +8,13 @@ namespace LyricSpeaker.Motions.Happy {
     /// Happyモーション系の基底クラス
     /// </summary>
     public class HpySubMotion : IDisposable {
-        protected LyricSpeaker.Motions.Happy.Happy _parent;
+        protected Happy _parent;
         protected LyricEventArgs _ev;
         protected HpyMotionType _type;
         protected GameObject _container;
         protected int _num;
 
-        public HpySubMotion(LyricSpeaker.Motions.Happy.Happy parent) {
+        public HpySubMotion(Happy parent) {
             _parent = parent;
         }
 
