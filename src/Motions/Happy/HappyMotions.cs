@@ -159,22 +159,22 @@ internal class HpyMotionD : HpySubMotion
         mesh.transform.SetParent(_container.transform);
         Rect r = new Rect(0, 0, mesh.Width, mesh.Height);
 
-        int[][] _;
+        int[][] groupInfo;
 
-        float width;
+        float lineHeight;
         if (_parent.lyricData.Language == "ja")
         {
-            width = 120;
+            lineHeight = 120;
         }
         else
         {
-            width = 108;
+            lineHeight = 108;
         }
-        _ = Layout.PackIntoRect(mesh, 2, HorizontalAlign.Center, width);
+        groupInfo = Layout.PackIntoRect(mesh, 2, HorizontalAlign.Center, lineHeight);
         // When PackIntoRect returns null, r keeps the unpacked mesh size.
-        if (_ != null)
+        if (groupInfo != null)
         {
-            Vector3 s = Layout.JustifyAndResize(mesh, _, width);
+            Vector3 s = Layout.JustifyAndResize(mesh, groupInfo, lineHeight);
 
             r.width = Mathf.Abs(s.x);
             var lastTrim = mesh[mesh.ChildCount - 1];
@@ -695,9 +695,9 @@ internal class HpyMotionF : HpySubMotion
         for (int i = 0; i < num; i++)
         {
             LyricTextMesh text = CreateTextFromWidth(ev, width, LyricTextMeshOrigin.Center);
-            HpyMotionFLine val = new HpyMotionFLine(i, text, _container, _parent, num, margin, type);
-            val.Start(ids[i] * time.delay);
-            _lines.Add(val);
+            HpyMotionFLine line = new HpyMotionFLine(i, text, _container, _parent, num, margin, type);
+            line.Start(ids[i] * time.delay);
+            _lines.Add(line);
         }
 
 
@@ -818,19 +818,19 @@ internal class HpyMotionFLine
         _MeshColor();
         _parts = new List<HpyMotionFCharacter>();
 
-        int num = 0;
+        int wordId = 0;
         HpyMotionTime time = new HpyMotionTime(Mathf.Min(_hpy.LineTime() * 0.5f, 2f), 0.5f, HpyUtil.WordNum(_mesh));
         foreach (LyricTextMeshElement w in _mesh) {
-            int num2 = 0;
+            int charaId = 0;
             foreach (LyricTextMeshElement c in w) {
-                HpyMotionFCharacter f = new HpyMotionFCharacter(num2, c, _hpy);
+                HpyMotionFCharacter f = new HpyMotionFCharacter(charaId, c, _hpy);
                 // Staggered per word, so all glyphs of a word start together. Each animation lasts
                 // at least 0.7 s.
-                f.Start(Mathf.Max(time.anm, 0.7f), delay + num * time.delay);
+                f.Start(Mathf.Max(time.anm, 0.7f), delay + wordId * time.delay);
                 _parts.Add(f);
-                num2++;
+                charaId++;
             }
-            num++;
+            wordId++;
         }
     }
     private void _MeshColor()

@@ -123,11 +123,11 @@ namespace LyricSpeaker.Motions.Happy
 					dir = HpyMotionDir.TOP;
 				}
 
-				HpyMotionACharacter c2 = new HpyMotionACharacter (lId, total, this._num - 1, c, dir, this._parent, this, this._table);
-				c2.Start ();
+				HpyMotionACharacter chara = new HpyMotionACharacter (lId, total, this._num - 1, c, dir, this._parent, this, this._table);
+				chara.Start ();
 				i++;
 
-				_charas.Add (c2);
+				_charas.Add (chara);
 			}
 
 			if (this._num == 2) {
@@ -143,13 +143,13 @@ namespace LyricSpeaker.Motions.Happy
 
 		private void _CreateChara(string text, float size, GameObject parent, List<SDFTextMesh> list)
 		{
-			Vector3 x = new Vector3 ();
+			Vector3 pos = new Vector3 ();
 			for (int i = 0, len = text.Length; i < len; i++) {
 				SDFTextMesh m = HpyUtil.SDFText (text.Substring (i, 1), this._parent.atlas, size, parent, this._parent.tracking);
-				m.transform.localPosition = x;
+				m.transform.localPosition = pos;
 				// Advance = glyph width + tracking/1000 × size. At size 100 with tracking 160,
 				// that is 16 units extra.
-				x.x += m.MaxWidth + this._parent.tracking / 1000f * m.Size;
+				pos.x += m.MaxWidth + this._parent.tracking / 1000f * m.Size;
 				list.Add (m);
 			}
 		}

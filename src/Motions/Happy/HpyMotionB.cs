@@ -39,7 +39,7 @@ namespace LyricSpeaker.Motions.Happy
 			float _def=100.0f;
 
 			Vector2 ss=HpyUtil.ScreenSize();
-			float _maxSomeWide=ss.x*0.8f;
+			float _maxWidth=ss.x*0.8f;
 			LyricTextMesh t=LyricTextMesh.Create(e, _parent.atlas, _def, LyricTextMeshOrigin.TopLeft,_parent.tracking);
 
 			float _max=0.0f;
@@ -50,7 +50,7 @@ namespace LyricSpeaker.Motions.Happy
 			}
 			UnityEngine.Object.Destroy(t.gameObject);
 
-			return _def*(_maxSomeWide/_max);
+			return _def*(_maxWidth/_max);
 		}
 
 		public override void StartAnimation(LyricEventArgs ev)
@@ -61,9 +61,9 @@ namespace LyricSpeaker.Motions.Happy
 
 			float _mnsz=100.0f;
 			// The random size in [100, 150) is capped so that the widest word still fits.
-			float _wide=Mathf.Min(UnityEngine.Random.Range(_mnsz,150.0f),_msz);
+			float _size=Mathf.Min(UnityEngine.Random.Range(_mnsz,150.0f),_msz);
 
-			LyricTextMesh _wordText = LyricTextMesh.Create(ev.Element, _parent.atlas, _wide, LyricTextMeshOrigin.TopLeft, _parent.tracking);
+			LyricTextMesh _wordText = LyricTextMesh.Create(ev.Element, _parent.atlas, _size, LyricTextMeshOrigin.TopLeft, _parent.tracking);
 
 			_wordText.gameObject.layer=_container.layer;
 			_wordText.transform.SetParent(_container.transform);
@@ -72,20 +72,20 @@ namespace LyricSpeaker.Motions.Happy
 
 			//文字の高さよりも決まった座標のYの絶対値が大きい時は
 			//文字が画面に入りきらないので縮小してやり直す。
-			float _heightPos=Mathf.Abs(_wordPos[_wordPos.Count-1].y-_wide);
+			float _heightPos=Mathf.Abs(_wordPos[_wordPos.Count-1].y-_size);
 
 			Vector2 _screenSize=HpyUtil.ScreenSize();
-			float _minHeight=_screenSize.y*0.9f;
+			float _maxHeight=_screenSize.y*0.9f;
 
 			float _textScale=1.0f;
 			// When the laid-out block is taller than 90% of the screen, text size and word
 			// positions shrink by the same ratio. Example: 1080 high gives 972; a block 1200 high
 			// gives a scale of 0.81.
-			if(_heightPos>_minHeight){
+			if(_heightPos>_maxHeight){
 
-				_textScale=_minHeight/_heightPos;
+				_textScale=_maxHeight/_heightPos;
 
-				_wide=_wide*_textScale;
+				_size=_size*_textScale;
 
 				UnityEngine.Object.Destroy(_wordText.gameObject);
 				_wordText=null;
@@ -93,7 +93,7 @@ namespace LyricSpeaker.Motions.Happy
 				// The positions from _SetWordPos are not recomputed; the loop below multiplies
 				// them by _textScale. The new mesh must enumerate the same words in the same
 				// order.
-				_wordText = LyricTextMesh.Create(ev.Element, _parent.atlas, _wide, LyricTextMeshOrigin.TopLeft, _parent.tracking);
+				_wordText = LyricTextMesh.Create(ev.Element, _parent.atlas, _size, LyricTextMeshOrigin.TopLeft, _parent.tracking);
 				_wordText.gameObject.layer=_container.layer;
 				_wordText.transform.SetParent(_container.transform);
 
@@ -120,16 +120,16 @@ namespace LyricSpeaker.Motions.Happy
 				int _sMax=_wordMesh.Element.Children.Length;
 
 				//文字ごとのモーションをつける
-				float _bdd=Mathf.Max(0,ev.Element.Children[_wsId].Start-ev.Element.Start);
+				float _wordDelay=Mathf.Max(0,ev.Element.Children[_wsId].Start-ev.Element.Start);
 				// The first word waits an extra 0.2 s. The other words start at their own offset
 				// from the line start, never below zero.
 				if(_wsId==0){
-					_bdd+=0.2f;
+					_wordDelay+=0.2f;
 				}
 
 				foreach(LyricTextMeshElement _charMesh in _wordMesh){
 
-					HpyMotionBCharacter _c=new HpyMotionBCharacter(_sId,_charMesh,_parent,_sMax,_bdd);
+					HpyMotionBCharacter _c=new HpyMotionBCharacter(_sId,_charMesh,_parent,_sMax,_wordDelay);
 					_c.Start();
 					_sId++;
 					_charas.Add(_c);
@@ -155,16 +155,16 @@ namespace LyricSpeaker.Motions.Happy
 			//文字の置き場所を決める
 			Vector2 _margin=new Vector2(HpyUtil.ScreenSize ().x*0.1f,HpyUtil.ScreenSize ().y*0.1f);
 			Vector3 _textPos=new Vector3(_margin.x+HpyUtil.ScreenSize().x*0.25f,-_margin.y-HpyUtil.ScreenSize().y*0.125f,0);
-			foreach (LyricTextMeshElement chara in text) {
+			foreach (LyricTextMeshElement word in text) {
 				// A word that would reach 90% of the width starts a new row at the left margin.
 				// The row drops by that word's height plus the margin.
-				if(_textPos.x+chara.Width>=HpyUtil.ScreenSize().x*0.9f){
+				if(_textPos.x+word.Width>=HpyUtil.ScreenSize().x*0.9f){
 					_textPos.x=_margin.x;
-					_textPos.y=_textPos.y-(chara.Height+_margin.y);
+					_textPos.y=_textPos.y-(word.Height+_margin.y);
 				}
 				_wordPos.Add(_textPos);
 				// The gap after each word is random, from 0 to 10% of the screen width.
-				_textPos.x=_textPos.x+(chara.Width+UnityEngine.Random.Range (0,_margin.x*1.0f));
+				_textPos.x=_textPos.x+(word.Width+UnityEngine.Random.Range (0,_margin.x*1.0f));
 				_wp++;
 			}
 		}
@@ -285,7 +285,7 @@ namespace LyricSpeaker.Motions.Happy
 		}
 
 		private HpyShapeColorType _RandomShapeColor(){
-			List<HpyShapeColorType> _hHasTypeList= new List<HpyShapeColorType>(){
+			List<HpyShapeColorType> _colorTypes= new List<HpyShapeColorType>(){
 				HpyShapeColorType.GRD_TOP_RIGHT,
 				HpyShapeColorType.GRD_TOP_LEFT,
 				HpyShapeColorType.GRD_BOTTOM_LEFT,
@@ -294,11 +294,11 @@ namespace LyricSpeaker.Motions.Happy
 				HpyShapeColorType.GRD_BOTTOM_TOP,
 			};
 
-			return HpyUtil.RandArr(_hHasTypeList);
+			return HpyUtil.RandArr(_colorTypes);
 		}
 
 		private HpyOrigin _RandomOrigin(){
-			List<HpyOrigin> _hHasTypeList= new List<HpyOrigin>(){
+			List<HpyOrigin> _origins= new List<HpyOrigin>(){
 				HpyOrigin.CENTER,
 				HpyOrigin.TOP,
 				HpyOrigin.BOTTOM,
@@ -306,7 +306,7 @@ namespace LyricSpeaker.Motions.Happy
 				HpyOrigin.LEFT,
 			};
 
-			return HpyUtil.RandArr(_hHasTypeList);
+			return HpyUtil.RandArr(_origins);
 		}
 
 		public override void Update()

@@ -37,7 +37,7 @@ namespace LyricSpeaker.Motions.Happy
             var wordTimes = new List<float>();//１行の最後のCharToWordのイベントタイムズ
             var lastStart = ev.Element.Start;
 
-            var glTotlw = 0f;//テキストの横幅
+            var rowWidth = 0f;//テキストの横幅
 
             var par = ev.Element;
             var total = par.Children.Length;
@@ -48,18 +48,18 @@ namespace LyricSpeaker.Motions.Happy
                 // each row's start relative to the phrase, and wordTimes each row's length. Starts
                 // of 0, 0.5 and 1.0 s, with a break before the third word and an end at 1.6 s,
                 // give lastTimes [0, 1.0] and wordTimes [1.0, 0.6].
-                if (glTotlw + text.MaxWidth >= width)
+                if (rowWidth + text.MaxWidth >= width)
                 {
                     lastTimes.Add(par.Children[i].Start - par.Start);
                     row.Add(new List<string>(list));
                     wordTimes.Add(par.Children[i].Start - lastStart);
                     lastStart = par.Children[i].Start;
-                    glTotlw = 0f;
+                    rowWidth = 0f;
                     list = new List<string>();
                 }
 
                 list.Add(text.Text);
-                glTotlw += text.MaxWidth;
+                rowWidth += text.MaxWidth;
                 // This text was built only to measure the word.
                 GameObject.Destroy(text.gameObject);
             }
@@ -71,15 +71,15 @@ namespace LyricSpeaker.Motions.Happy
 
             var size = new Rect(0, 0, width, height);
 
-            var i2 = 0;
+            var rowIndex = 0;
 
-            foreach (var lts in row)
+            foreach (var words in row)
             {
                 // Ids equal list positions, so _eStart can look the line up.
-                var line = new HpyMotionHLine(this._lines.Count, size, lts, wordTimes[i2], lastTimes[i2], this._container, this._parent);
+                var line = new HpyMotionHLine(this._lines.Count, size, words, wordTimes[rowIndex], lastTimes[rowIndex], this._container, this._parent);
                 line.Start(this._eStart);
                 this._lines.Add(line);
-                i2++;
+                rowIndex++;
 
                 this._num++;
             }

@@ -25,7 +25,7 @@ namespace LyricSpeaker.Motions.Happy
 
             var width = HpyUtil.ScreenSize().x * 0.8f;
             var height = 130;//テキストの大きさ
-            var n = "";
+            var rowText = "";
             var list = new System.Collections.Generic.List<string>();
             var lastTimes = new System.Collections.Generic.List<float>();
             lastTimes.Add(0f);
@@ -33,7 +33,7 @@ namespace LyricSpeaker.Motions.Happy
             var wordTimes = new System.Collections.Generic.List<float>();//１行の最後のCharToWordのイベントタイムズ
             var lastStart = ev.Element.Start;
 
-            var glTotlw = 0f;//テキストの横幅
+            var rowWidth = 0f;//テキストの横幅
 
             var par = ev.Element;
             var total = par.Children.Length;
@@ -42,21 +42,21 @@ namespace LyricSpeaker.Motions.Happy
                 var text = HpyUtil.SDFText(par.Children[i].Data, this._parent.atlas, height, null,  this._parent.tracking);
                 // Same row breaking as the H motion, but each row's words are joined into one
                 // string. The phrase needs at least one child.
-                if (glTotlw + text.MaxWidth >= width)
+                if (rowWidth + text.MaxWidth >= width)
                 {
                     lastTimes.Add(par.Children[i].Start - par.Start);
-                    list.Add(n);
+                    list.Add(rowText);
                     wordTimes.Add(par.Children[i].Start - lastStart);
                     lastStart = par.Children[i].Start;
-                    glTotlw = 0;
-                    n = string.Empty;
+                    rowWidth = 0;
+                    rowText = string.Empty;
                 }
 
-                n += text.Text;
-                glTotlw += text.MaxWidth;
+                rowText += text.Text;
+                rowWidth += text.MaxWidth;
                 GameObject.Destroy(text.gameObject);
             }
-            list.Add(n);
+            list.Add(rowText);
             wordTimes.Add(par.Children[total - 1].End - lastStart);
 
             var margin = new Vector2(0f, HpyUtil.ScreenSize().y * 0.1f);

@@ -153,9 +153,9 @@ namespace LyricSpeaker.Motions.Happy {
                     // Shadows are drawn at 0.15 alpha. Each one starts one more hTime.delay after
                     // its main character, giving a lagging trail.
                     m.SharedMaterial.SetFloat("_Alpha", 0.15f);
-                    HpyMotionICharacter chara0 = new HpyMotionICharacter(this._id, i, m, center, this._hpy, this._id, this._time, l);
-                    chara0.Start(_delay + (j + 1) * hTime.delay);
-                    this._chara.Add(chara0);
+                    HpyMotionICharacter shadow = new HpyMotionICharacter(this._id, i, m, center, this._hpy, this._id, this._time, l);
+                    shadow.Start(_delay + (j + 1) * hTime.delay);
+                    this._chara.Add(shadow);
                 }
                 HpyMotionICharacter chara = new HpyMotionICharacter(_id, i, mesh, center, _hpy, _id, _time, l);
                 chara.Start(_delay);
@@ -247,14 +247,14 @@ namespace LyricSpeaker.Motions.Happy {
             this._center.Set(_mesh.transform.localPosition.x + (this._parentLineId % 2 == 0 ? this._radius : -this._radius), _mesh.transform.localPosition.y);
             // Angles are measured from straight up (sin gives x, cos gives y). Even lines sweep
             // 90° to 270° below the centre; odd lines sweep -90° to 90° above it.
-            float value1 = this._parentLineId % 2 == 0 ? 270f : 90f;
-            float value2 = this._parentLineId % 2 == 0 ? 90f : -90f;
+            float endDeg = this._parentLineId % 2 == 0 ? 270f : 90f;
+            float startDeg = this._parentLineId % 2 == 0 ? 90f : -90f;
             // The character is placed at its start pose while hidden and shown only when its
             // staggered tween actually begins.
             _mesh.gameObject.SetActive(false);
             float rotZ = 90f;
-            _SetPos(value2, rotZ);
-            LeanTween.value(_mesh.gameObject, new Vector3(value2, rotZ, 0f), new Vector3(value1, 0.0f, 0.25f), hTime.anm).setEase(LeanTweenType.easeOutExpo).setDelay(delay + _charaId * hTime.delay).setOnStart(
+            _SetPos(startDeg, rotZ);
+            LeanTween.value(_mesh.gameObject, new Vector3(startDeg, rotZ, 0f), new Vector3(endDeg, 0.0f, 0.25f), hTime.anm).setEase(LeanTweenType.easeOutExpo).setDelay(delay + _charaId * hTime.delay).setOnStart(
                 () => {
                     _mesh.gameObject.SetActive(true);
                 }).setOnUpdateVector3(_OnUpdate1);
