@@ -101,9 +101,9 @@ namespace LyricSpeaker.Motions.Sad
         private LyricTextMesh AddFirstLine(LyricElement line, SDFFontSubsetAtlas atlas)
         {
             var mesh = CreateMesh(line, atlas);
-            var isKana = IsJapanese(line.Data);
+            var isJapanese = IsJapanese(line.Data);
 
-            if (isKana)
+            if (isJapanese)
             {
                 // Kana are shrunk before alignment so the alignment uses the resized extents.
                 ResizeKana(mesh, 0.8f, VerticalAlign.Baseline);
@@ -120,9 +120,9 @@ namespace LyricSpeaker.Motions.Sad
             // The background effect runs at most 0.3 s, shorter if the line itself is shorter.
             AddFirstEffect(t.localPosition, Mathf.Min(0.3f, line.Duration));
 
-            foreach (var glyph in mesh)
+            foreach (var word in mesh)
             {
-                foreach (var character in glyph)
+                foreach (var character in word)
                 {
                     // Delay is relative to the part's start, matching when the coroutine created
                     // this mesh.
@@ -132,7 +132,7 @@ namespace LyricSpeaker.Motions.Sad
                     // Each character begins 50 units right and eases back to its laid-out x over
                     // the time until the next line.
                     character.transform.Translate(50, 0, 0);
-                    LeanTween.moveLocalX(character.gameObject, originX, glyph.Element.DurationUntilNextLine())
+                    LeanTween.moveLocalX(character.gameObject, originX, word.Element.DurationUntilNextLine())
                         .setDelay(delay)
                         .setEase(Param.EaseBasic);
 
@@ -162,12 +162,12 @@ namespace LyricSpeaker.Motions.Sad
         private LyricTextMesh AddSecondLine(LyricElement line, SDFFontSubsetAtlas atlas)
         {
             var mesh = CreateMesh(line, atlas);
-            var isKana = IsJapanese(line.Data);
+            var isJapanese = IsJapanese(line.Data);
 
             // Unlike the other parts, alignment happens before the kana resize here.
             Layout.Align(mesh, HorizontalAlign.Left, VerticalAlign.Middle);
 
-            if (isKana)
+            if (isJapanese)
             {
                 ResizeKana(mesh, 0.8f, VerticalAlign.Baseline);
             }
@@ -176,17 +176,17 @@ namespace LyricSpeaker.Motions.Sad
             t.localScale *= GetAspect(mesh, 0.6f, 0.3f);
             t.localPosition += new Vector3(Screen.width * -0.2f, Screen.height * 0.3f);
 
-            if (isKana)
+            if (isJapanese)
             {
-                foreach (var glyph in mesh)
+                foreach (var word in mesh)
                 {
-                    foreach (var character in glyph)
+                    foreach (var character in word)
                     {
                         var delay = character.Element.Start - line.Start;
-                        var duration = glyph.Element.Duration;
-                        var toDuration = glyph.Element.DurationUntilNextLine();
+                        var duration = word.Element.Duration;
+                        var toDuration = word.Element.DurationUntilNextLine();
 
-                        // Kana characters start raised and randomly tilted, then settle upright.
+                        // Japanese characters start raised and randomly tilted, then settle upright.
                         character.transform.localPosition += new Vector3(0, 20, 0);
                         character.transform.localEulerAngles += new Vector3(0, 0, Random.Range(-20, 20));
 
@@ -205,15 +205,15 @@ namespace LyricSpeaker.Motions.Sad
             }
             else
             {
-                foreach (var glyph in mesh)
+                foreach (var word in mesh)
                 {
-                    var delay = glyph.Element.Start - line.Start;
+                    var delay = word.Element.Start - line.Start;
 
-                    glyph.transform.localPosition += new Vector3(0, 20, 0);
+                    word.transform.localPosition += new Vector3(0, 20, 0);
 
-                    Motion.FadeIn(glyph, delay, glyph.Element.Duration);
+                    Motion.FadeIn(word, delay, word.Element.Duration);
 
-                    LeanTween.moveLocalY(glyph.gameObject, 0, glyph.Element.DurationUntilNextLine())
+                    LeanTween.moveLocalY(word.gameObject, 0, word.Element.DurationUntilNextLine())
                         .setEase(Param.EaseBasic)
                         .setDelay(delay);
                 }
@@ -225,9 +225,9 @@ namespace LyricSpeaker.Motions.Sad
         private LyricTextMesh AddThirdLine(LyricElement line, SDFFontSubsetAtlas atlas)
         {
             var mesh = CreateMesh(line, atlas);
-            var isKana = IsJapanese(line.Data);
+            var isJapanese = IsJapanese(line.Data);
 
-            if (isKana)
+            if (isJapanese)
             {
                 ResizeKana(mesh, 0.8f, VerticalAlign.Baseline);
             }
@@ -247,17 +247,17 @@ namespace LyricSpeaker.Motions.Sad
             LeanTween.moveLocalX(mesh.gameObject, toX, line.DurationUntilNext())
                 .setEase(Param.EaseBasic);
 
-            if (isKana)
+            if (isJapanese)
             {
-                foreach (var glyph in mesh)
+                foreach (var word in mesh)
                 {
-                    foreach (var character in glyph)
+                    foreach (var character in word)
                     {
                         var delay = character.Element.Start - line.Start;
-                        var duration = glyph.Element.Duration;
+                        var duration = word.Element.Duration;
                         var moveX = character.transform.localPosition.x;
 
-                        // Characters start 100 units right and slide back within their own glyph's
+                        // Characters start 100 units right and slide back within their own word's
                         // duration, not until the next line.
                         character.transform.Translate(100, 0, 0);
                         character.transform.localEulerAngles += new Vector3(0, 0, Random.Range(-20, 20));
@@ -276,17 +276,17 @@ namespace LyricSpeaker.Motions.Sad
             }
             else
             {
-                foreach (var glyph in mesh)
+                foreach (var word in mesh)
                 {
-                    var delay = glyph.Element.Start - line.Start;
-                    var duration = glyph.Element.Duration;
-                    var moveX = glyph.transform.localPosition.x;
+                    var delay = word.Element.Start - line.Start;
+                    var duration = word.Element.Duration;
+                    var moveX = word.transform.localPosition.x;
 
-                    glyph.transform.Translate(100, 0, 0);
+                    word.transform.Translate(100, 0, 0);
 
-                    Motion.FadeIn(glyph, delay, duration);
+                    Motion.FadeIn(word, delay, duration);
 
-                    LeanTween.moveLocalX(glyph.gameObject, moveX, duration)
+                    LeanTween.moveLocalX(word.gameObject, moveX, duration)
                         .setEase(Param.EaseBasic)
                         .setDelay(delay);
                 }

@@ -63,9 +63,9 @@ namespace LyricSpeaker.Motions.Sad
 
         private LyricTextMesh AddFirstLine(LyricElement line, SDFFontSubsetAtlas atlas)
         {
-            var isKana = IsJapanese(line.Data);
-            // Kana get an extra creation argument of 30; other text gets 0.
-            var mesh = CreateMesh(line, atlas, 100, isKana ? 30 : 0);
+            var isJapanese = IsJapanese(line.Data);
+            // Japanese text gets an extra creation argument of 30; other text gets 0.
+            var mesh = CreateMesh(line, atlas, 100, isJapanese ? 30 : 0);
 
             Layout.Align(mesh, HorizontalAlign.Left, VerticalAlign.Baseline);
 
@@ -74,11 +74,11 @@ namespace LyricSpeaker.Motions.Sad
             t.localPosition += new Vector3(Screen.width * -0.45f, Screen.height * -0.05f);
 
             var index = 0;
-            var end = line.Data.Length;
+            var count = line.Data.Length;
 
-            foreach (var glyph in mesh)
+            foreach (var word in mesh)
             {
-                foreach (var character in glyph)
+                foreach (var character in word)
                 {
                     // All characters share the time until the next line, so the slide-in ends
                     // together.
@@ -90,7 +90,7 @@ namespace LyricSpeaker.Motions.Sad
                     LeanTween.moveLocalX(character.gameObject, moveX, toDuration)
                         .setEase(Param.EaseBasic);
 
-                    if (isKana)
+                    if (isJapanese)
                     {
                         character.transform.Rotate(0, 0, 20);
 
@@ -101,7 +101,7 @@ namespace LyricSpeaker.Motions.Sad
                     // Characters fade in right to left: the first waits longest, up to
                     // min(duration, 0.5) s; e.g. with 10 characters and a 1 s line, character 0
                     // waits 0.5 s and character 5 waits 0.25 s.
-                    var delay = (1.0f - (index / (float)end)) * Mathf.Min(line.Duration, 0.5f);
+                    var delay = (1.0f - (index / (float)count)) * Mathf.Min(line.Duration, 0.5f);
                     // Fade length is shortened so the fade ends by the next line; it can go to
                     // zero or below when the delay exceeds that time.
                     Motion.FadeIn(character, delay, Mathf.Min(0.5f, toDuration - delay));
@@ -123,8 +123,8 @@ namespace LyricSpeaker.Motions.Sad
 
         private LyricTextMesh AddSecondLine(LyricElement line, SDFFontSubsetAtlas atlas)
         {
-            var isKana = IsJapanese(line.Data);
-            var mesh = CreateMesh(line, atlas, 100, isKana ? 30 : 0);
+            var isJapanese = IsJapanese(line.Data);
+            var mesh = CreateMesh(line, atlas, 100, isJapanese ? 30 : 0);
 
             Layout.Align(mesh, HorizontalAlign.Center, VerticalAlign.Baseline);
 
@@ -132,13 +132,13 @@ namespace LyricSpeaker.Motions.Sad
             t.localScale *= GetAspect(mesh, 0.6f, 0.4f);
             t.localPosition += new Vector3(0, Screen.height * -0.05f);
 
-            foreach (var glyph in mesh)
+            foreach (var word in mesh)
             {
-                foreach (var character in glyph)
+                foreach (var character in word)
                 {
                     // Halving the offset makes characters appear at twice the sung pace.
                     var delay = (character.Element.Start - line.Start) * 0.5f;
-                    var toDuration = glyph.Element.DurationUntilNextLine();
+                    var toDuration = word.Element.DurationUntilNextLine();
                     var moveX  = character.transform.localPosition.x;
 
                     character.transform.Translate(50, 0, 0);
@@ -156,8 +156,8 @@ namespace LyricSpeaker.Motions.Sad
 
         private LyricTextMesh AddThirdLine(LyricElement line, SDFFontSubsetAtlas atlas, float baseDelay)
         {
-            var isKana = IsJapanese(line.Data);
-            var mesh = CreateMesh(line, atlas, 100, isKana ? 30 : 0);
+            var isJapanese = IsJapanese(line.Data);
+            var mesh = CreateMesh(line, atlas, 100, isJapanese ? 30 : 0);
 
             Layout.Align(mesh, HorizontalAlign.Left, VerticalAlign.Top);
 
@@ -180,11 +180,11 @@ namespace LyricSpeaker.Motions.Sad
             shape.transform.localPosition = new Vector3(Screen.width * -0.4f + size.x * 0.5f, Screen.height * -0.2f + size.y * 0.5f);
             shape.DrawRect(size.x, size.y);
 
-            if (isKana)
+            if (isJapanese)
             {
-                foreach (var glyph in mesh)
+                foreach (var word in mesh)
                 {
-                    foreach (var character in glyph)
+                    foreach (var character in word)
                     {
                         // Base delay matches the half gap already waited, so glyph timing stays
                         // aligned with the song.
@@ -209,17 +209,17 @@ namespace LyricSpeaker.Motions.Sad
             }
             else
             {
-                foreach (var glyph in mesh)
+                foreach (var word in mesh)
                 {
-                    var delay = (glyph.Element.Start - line.Start) + baseDelay;
-                    var toDuration = glyph.Element.DurationUntilNextLine();
-                    var moveY = glyph.transform.localPosition.y;
+                    var delay = (word.Element.Start - line.Start) + baseDelay;
+                    var toDuration = word.Element.DurationUntilNextLine();
+                    var moveY = word.transform.localPosition.y;
 
-                    glyph.transform.Translate(0, 50, 0);
+                    word.transform.Translate(0, 50, 0);
 
-                    Motion.FadeIn(glyph, delay, toDuration);
+                    Motion.FadeIn(word, delay, toDuration);
 
-                    LeanTween.moveLocalY(glyph.gameObject, moveY, toDuration)
+                    LeanTween.moveLocalY(word.gameObject, moveY, toDuration)
                         .setEase(Param.EaseBasic)
                         .setDelay(delay);
                 }
