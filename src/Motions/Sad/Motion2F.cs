@@ -254,13 +254,13 @@ namespace LyricSpeaker.Motions.Sad
 
             // 継続するやつ
 
-            var line = Shape.Create<Shape>(parent, EffectColor);
-            line.transform.Translate(Screen.width * -0.25f, Screen.height * 0.25f, Random.Range(-600, -50));
-            line.DrawCircle(100, 1, false);
+            var circle = Shape.Create<Shape>(parent, EffectColor);
+            circle.transform.Translate(Screen.width * -0.25f, Screen.height * 0.25f, Random.Range(-600, -50));
+            circle.DrawCircle(100, 1, false);
 
-            var line2 = Shape.Create<Shape>(parent, EffectColor);
-            line2.transform.Translate(Screen.width * 0.25f, Screen.height * -0.25f, Random.Range(-600, -50));
-            line2.DrawCircle(100, 1, false);
+            var circle2 = Shape.Create<Shape>(parent, EffectColor);
+            circle2.transform.Translate(Screen.width * 0.25f, Screen.height * -0.25f, Random.Range(-600, -50));
+            circle2.DrawCircle(100, 1, false);
         }
     }
 }

@@ -163,9 +163,9 @@ namespace LyricSpeaker.Motions.Sad
                     {
                         // This reads the world position, not the local one, so the 1.3x spread is
                         // measured from the world origin and depends on where the parent sits.
-                        var localPosition = c.transform.position;
-                        localPosition.x *= 1.3f;
-                        c.transform.position = localPosition;
+                        var position = c.transform.position;
+                        position.x *= 1.3f;
+                        c.transform.position = position;
                         c.transform.localEulerAngles = new Vector3(0, 0, Random.Range(-10, 10));
                         
                         // The random tilt of up to 10 degrees eases back to zero over the whole

@@ -145,8 +145,8 @@ namespace LyricSpeaker.Motions.Sad
             // The text is turned 90 degrees to stand upright and drifts down from half the screen
             // height to zero over the part's length.
             t.localEulerAngles = new Vector3(0, 0, 90);
-            var rotate = LeanTween.moveLocalY(mesh.gameObject, 0f, line.Duration);
-            rotate.setEase(Param.EaseBasic);
+            var move = LeanTween.moveLocalY(mesh.gameObject, 0f, line.Duration);
+            move.setEase(Param.EaseBasic);
 
             foreach (var wordMesh in mesh)
             {

@@ -73,16 +73,16 @@ namespace LyricSpeaker.Motions.Sad
 
             // This second background uses the mask shader, so it acts as a stencil wipe over the
             // large intro text instead of showing a second fill.
-            var fireworks = AddBackground(BackgroundColor);
-            fireworks.transform.Translate(0f, 0f, 10f); // Prevent clipping
-            fireworks.material.shader = Shader.Find("Lyric Speaker/Mask");
-            fireworks.material.SetFloat("_Stencil", _stencilID);
+            var mask = AddBackground(BackgroundColor);
+            mask.transform.Translate(0f, 0f, 10f); // Prevent clipping
+            mask.material.shader = Shader.Find("Lyric Speaker/Mask");
+            mask.material.SetFloat("_Stencil", _stencilID);
 
             // The intro wipe is capped at half a second, so lines longer than 0.625 s still get a
             // short sweep.
             var duration1 = Mathf.Min(line.Duration * 0.8f, 0.5f);
             LeanTween.moveLocalX(mesh.gameObject, -Screen.width * 0.45f, duration1).setEase(Param.EaseBasic);
-            LeanTween.scaleY(fireworks.gameObject, 0f, duration1).setEase(Param.EaseBasic);
+            LeanTween.scaleY(mask.gameObject, 0f, duration1).setEase(Param.EaseBasic);
             // The large intro text is destroyed when the wipe finishes; only the plain
             // background's tween does this.
             LeanTween.scaleY(bg.gameObject, 0f, duration1).setEase(Param.EaseBasic).setOnComplete(
