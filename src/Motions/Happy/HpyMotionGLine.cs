@@ -130,7 +130,7 @@ namespace LyricSpeaker.Motions.Happy
                     var pos = chara.transform.localPosition;
                     // pos keeps the laid-out spot. Each character starts shifted right by up to 5
                     // percent of screen width and slides back over LineTime3(2).
-                    chara.transform.localPosition = new Vector3(pos.x + HpyUtil.Map(j, 0, offsetRange, (float)(count - 1) * 0.5f, count - 1), pos.y, pos.z);
+                    chara.transform.localPosition = new Vector3(pos.x + HpyUtil.Map(j, 0, offsetRange, (count - 1) * 0.5f, count - 1), pos.y, pos.z);
                     LeanTween.moveLocalX(chara.gameObject, pos.x, this._hpy.LineTime3(2));
                     j++;
                 }

@@ -229,13 +229,13 @@ namespace LyricSpeaker.Motions.Sad
 
                 // The first tween extends the line upward from its bottom end. The second,
                 // starting half the duration later, retracts it from the top.
-                LeanTween.value(gameObject, 1, 0, (float) duration / 2).setEase(Param.EaseBasic)
+                LeanTween.value(gameObject, 1, 0, duration / 2).setEase(Param.EaseBasic)
                     .setDelay(dt)
                     .setOnUpdate(value =>
                     {
                         line.DrawLine(new Vector2(x, y - height * value), new Vector2(x, y - height), 2);
                     });
-                LeanTween.value(gameObject, 1, 0, (float) duration / 2).setEase(LeanTweenType.easeInOutCubic)
+                LeanTween.value(gameObject, 1, 0, duration / 2).setEase(LeanTweenType.easeInOutCubic)
                     .setDelay(dt + duration / 2)
                     .setOnUpdate(value =>
                     {
