@@ -150,7 +150,6 @@ namespace LyricSpeaker.Motions.Happy
 			_wordPos=new List<Vector3>();
 
 			text.transform.localPosition = new Vector3(-HpyUtil.ScreenSize().x* 0.5f,HpyUtil.ScreenSize().y* 0.5f,0); 
-			int _wp = 0;
 
 			//文字の置き場所を決める
 			Vector2 _margin=new Vector2(HpyUtil.ScreenSize ().x*0.1f,HpyUtil.ScreenSize ().y*0.1f);
@@ -165,7 +164,6 @@ namespace LyricSpeaker.Motions.Happy
 				_wordPos.Add(_textPos);
 				// The gap after each word is random, from 0 to 10% of the screen width.
 				_textPos.x=_textPos.x+(word.Width+UnityEngine.Random.Range (0,_margin.x*1.0f));
-				_wp++;
 			}
 		}
 

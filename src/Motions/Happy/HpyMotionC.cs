@@ -88,7 +88,6 @@ namespace LyricSpeaker.Motions.Happy
 			_mainLineId=UnityEngine.Random.Range(0,Mathf.Max(0,_lineNum-2));
 
 			//動く文字列のセットアップ
-			int _mId=0;
 			// Each copy's letters receive _parts.Count, which is m+1 when that copy is built.
 			for (int _m=0;_m<_multi;_m++){
 
