@@ -225,9 +225,7 @@ namespace LyricSpeaker.Motions.Sad
         private void AddLine1(float duration)
         {
             var start = new Vector2(Screen.width*0.6f, Screen.height*0.28f);
-            // The end X uses the 0.1 delay constant as a screen fraction, which gives 10% of the
-            // width.
-            var end = new Vector2(Screen.width*MOVE_DELAY, Screen.height*0.28f);
+            var end = new Vector2(Screen.width*0.1f, Screen.height*0.28f);
 
             var shape = Shape.Create<Shape>(transform, ForegroundColor);
             // The value runs from 1 down to 0, so the line starts at full length and shrinks back
