@@ -177,11 +177,11 @@ internal class HpyMotionD : HpySubMotion
             Vector3 s = Layout.JustifyAndResize(mesh, groupInfo, lineHeight);
 
             r.width = Mathf.Abs(s.x);
-            var lastTrim = mesh[mesh.ChildCount - 1];
-            var lastPos = lastTrim.transform.localPosition;
+            var lastWord = mesh[mesh.ChildCount - 1];
+            var lastPos = lastWord.transform.localPosition;
             // With a top-left origin the last line sits at negative y, so the block height is its
             // distance down plus its scaled height.
-            r.height = Mathf.Abs(lastPos.y) + lastTrim.Height * lastTrim.transform.localScale.y;
+            r.height = Mathf.Abs(lastPos.y) + lastWord.Height * lastWord.transform.localScale.y;
         }
 
         // Centers on the bounds in x and raises the block by half its height so it is centered
