@@ -613,18 +613,18 @@ internal class HpyMotionECharacter
         // _center is one radius left of the glyph's local position so the arc ends on that
         // position. The radius itself is measured in world coordinates against _centerBase.
         _center = new Vector2(_mesh.transform.localPosition.x - _radius, _mesh.transform.localPosition.y);
-        float def = 90;
-        float a = def - 180;
+        float endDeg = 90;
+        float startDeg = endDeg - 180;
 
         HpyMotionTime time = new HpyMotionTime(_hpy.LineTime3(2f) * 0.4f, 0.5f, _total);
 
         _mesh.Alpha = 0;
 
-        _SetPos(a, 0);
+        _SetPos(startDeg, 0);
 
         // The angle runs -90 to 90 while z rotation runs 180 to 0, so each glyph swings over the
         // arc and turns upright as it lands. It stays invisible until its staggered delay ends.
-        LeanTween.value(_mesh.gameObject, new Vector2(a, 180), new Vector2(def, 0), time.anm).setOnStart(()=> { _mesh.Alpha = 1;
+        LeanTween.value(_mesh.gameObject, new Vector2(startDeg, 180), new Vector2(endDeg, 0), time.anm).setOnStart(()=> { _mesh.Alpha = 1;
         }).setEase(LeanTweenType.easeInOutCubic).setDelay(_charaId * time.delay).setOnUpdateVector2(_OnUpdate1);
 
     }

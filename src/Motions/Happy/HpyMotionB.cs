@@ -57,11 +57,11 @@ namespace LyricSpeaker.Motions.Happy
 		{
 			_parent.IsBgBlack=false;
 
-			float _msz=_MaxSize(ev.Element);
+			float _maxSize=_MaxSize(ev.Element);
 
-			float _mnsz=100.0f;
+			float _minSize=100.0f;
 			// The random size in [100, 150) is capped so that the widest word still fits.
-			float _size=Mathf.Min(UnityEngine.Random.Range(_mnsz,150.0f),_msz);
+			float _size=Mathf.Min(UnityEngine.Random.Range(_minSize,150.0f),_maxSize);
 
 			LyricTextMesh _wordText = LyricTextMesh.Create(ev.Element, _parent.atlas, _size, LyricTextMeshOrigin.TopLeft, _parent.tracking);
 
