@@ -140,7 +140,7 @@ internal class HpyMotionD : HpySubMotion
 
     public HpyMotionD(Happy parent): base(parent)
     {
-        _typp = HpyMotionType.D;
+        _type = HpyMotionType.D;
         _CreateContainer(HpyOrigin.CENTER);
 
         // After motion E the current background is kept; after any other motion it flips. The
@@ -159,29 +159,29 @@ internal class HpyMotionD : HpySubMotion
         mesh.transform.SetParent(_container.transform);
         Rect r = new Rect(0, 0, mesh.Width, mesh.Height);
 
-        int[][] _;
+        int[][] groupInfo;
 
-        float width;
+        float lineHeight;
         if (_parent.lyricData.Language == "ja")
         {
-            width = 120;
+            lineHeight = 120;
         }
         else
         {
-            width = 108;
+            lineHeight = 108;
         }
-        _ = Layout.PackIntoRect(mesh, 2, HorizontalAlign.Center, width);
+        groupInfo = Layout.PackIntoRect(mesh, 2, HorizontalAlign.Center, lineHeight);
         // When PackIntoRect returns null, r keeps the unpacked mesh size.
-        if (_ != null)
+        if (groupInfo != null)
         {
-            Vector3 s = Layout.JustifyAndResize(mesh, _, width);
+            Vector3 s = Layout.JustifyAndResize(mesh, groupInfo, lineHeight);
 
             r.width = Mathf.Abs(s.x);
-            var lastTrim = mesh[mesh.ChildCount - 1];
-            var lastPos = lastTrim.transform.localPosition;
+            var lastWord = mesh[mesh.ChildCount - 1];
+            var lastPos = lastWord.transform.localPosition;
             // With a top-left origin the last line sits at negative y, so the block height is its
             // distance down plus its scaled height.
-            r.height = Mathf.Abs(lastPos.y) + lastTrim.Height * lastTrim.transform.localScale.y;
+            r.height = Mathf.Abs(lastPos.y) + lastWord.Height * lastWord.transform.localScale.y;
         }
 
         // Centers on the bounds in x and raises the block by half its height so it is centered
@@ -308,7 +308,7 @@ internal class HpyMotionE : HpySubMotion
 
     public HpyMotionE(Happy parent): base(parent)
     {
-        _typp = HpyMotionType.E;
+        _type = HpyMotionType.E;
         _CreateContainer(HpyOrigin.CENTER);
 
         _lines = new List<HpyMotionELine>();
@@ -613,18 +613,18 @@ internal class HpyMotionECharacter
         // _center is one radius left of the glyph's local position so the arc ends on that
         // position. The radius itself is measured in world coordinates against _centerBase.
         _center = new Vector2(_mesh.transform.localPosition.x - _radius, _mesh.transform.localPosition.y);
-        float def = 90;
-        float a = def - 180;
+        float endDeg = 90;
+        float startDeg = endDeg - 180;
 
         HpyMotionTime time = new HpyMotionTime(_hpy.LineTime3(2f) * 0.4f, 0.5f, _total);
 
         _mesh.Alpha = 0;
 
-        _SetPos(a, 0);
+        _SetPos(startDeg, 0);
 
         // The angle runs -90 to 90 while z rotation runs 180 to 0, so each glyph swings over the
         // arc and turns upright as it lands. It stays invisible until its staggered delay ends.
-        LeanTween.value(_mesh.gameObject, new Vector2(a, 180), new Vector2(def, 0), time.anm).setOnStart(()=> { _mesh.Alpha = 1;
+        LeanTween.value(_mesh.gameObject, new Vector2(startDeg, 180), new Vector2(endDeg, 0), time.anm).setOnStart(()=> { _mesh.Alpha = 1;
         }).setEase(LeanTweenType.easeInOutCubic).setDelay(_charaId * time.delay).setOnUpdateVector2(_OnUpdate1);
 
     }
@@ -661,7 +661,7 @@ internal class HpyMotionF : HpySubMotion
 
     public HpyMotionF(Happy parent) : base(parent)
     {
-        _typp = HpyMotionType.F;
+        _type = HpyMotionType.F;
 
         _CreateContainer(HpyOrigin.CENTER);
 
@@ -695,9 +695,9 @@ internal class HpyMotionF : HpySubMotion
         for (int i = 0; i < num; i++)
         {
             LyricTextMesh text = CreateTextFromWidth(ev, width, LyricTextMeshOrigin.Center);
-            HpyMotionFLine val = new HpyMotionFLine(i, text, _container, _parent, num, margin, type);
-            val.Start(ids[i] * time.delay);
-            _lines.Add(val);
+            HpyMotionFLine line = new HpyMotionFLine(i, text, _container, _parent, num, margin, type);
+            line.Start(ids[i] * time.delay);
+            _lines.Add(line);
         }
 
 
@@ -818,19 +818,19 @@ internal class HpyMotionFLine
         _MeshColor();
         _parts = new List<HpyMotionFCharacter>();
 
-        int num = 0;
+        int wordId = 0;
         HpyMotionTime time = new HpyMotionTime(Mathf.Min(_hpy.LineTime() * 0.5f, 2f), 0.5f, HpyUtil.WordNum(_mesh));
         foreach (LyricTextMeshElement w in _mesh) {
-            int num2 = 0;
+            int charaId = 0;
             foreach (LyricTextMeshElement c in w) {
-                HpyMotionFCharacter f = new HpyMotionFCharacter(num2, c, _hpy);
+                HpyMotionFCharacter f = new HpyMotionFCharacter(charaId, c, _hpy);
                 // Staggered per word, so all glyphs of a word start together. Each animation lasts
                 // at least 0.7 s.
-                f.Start(Mathf.Max(time.anm, 0.7f), delay + num * time.delay);
+                f.Start(Mathf.Max(time.anm, 0.7f), delay + wordId * time.delay);
                 _parts.Add(f);
-                num2++;
+                charaId++;
             }
-            num++;
+            wordId++;
         }
     }
     private void _MeshColor()

@@ -11,9 +11,9 @@ namespace LyricSpeaker.Motions.Happy
     {
         private List<HpyMotionGLine> _lines;
 
-        public HpyMotionG(global::LyricSpeaker.Motions.Happy.Happy parent) : base(parent)
+        public HpyMotionG(Happy parent) : base(parent)
         {
-            this._typp = HpyMotionType.G;
+            this._type = HpyMotionType.G;
             this._CreateContainer(HpyOrigin.CENTER);
             this._lines = new List<HpyMotionGLine>();
         }

@@ -228,7 +228,7 @@ namespace LyricSpeaker.Motions.Sad
             // container's 0.5 s grow.
             tr.Translate(mesh.VisibleWidth, 0, 0);
             LeanTween.moveLocalX(mesh.gameObject, 0, 0.5f).setEase(Param.EaseBasic).setDelay(0.5f);
-            LeanTween.moveLocalZ(container, 0, 0.5f).setDelay(1).setOnStart(() => AddScondEffect(container.transform)).setEase(Param.EaseBasic);
+            LeanTween.moveLocalZ(container, 0, 0.5f).setDelay(1).setOnStart(() => AddSecondEffect(container.transform)).setEase(Param.EaseBasic);
 
             // Remove shrinks this container to zero scale.
             lastContainer = container;
@@ -236,7 +236,7 @@ namespace LyricSpeaker.Motions.Sad
             return mesh;
         }
 
-        void AddScondEffect(Transform parent)
+        void AddSecondEffect(Transform parent)
         {
             // 後ろからくるやつ
 
@@ -254,13 +254,13 @@ namespace LyricSpeaker.Motions.Sad
 
             // 継続するやつ
 
-            var line = Shape.Create<Shape>(parent, EffectColor);
-            line.transform.Translate(Screen.width * -0.25f, Screen.height * 0.25f, Random.Range(-600, -50));
-            line.DrawCircle(100, 1, false);
+            var circle = Shape.Create<Shape>(parent, EffectColor);
+            circle.transform.Translate(Screen.width * -0.25f, Screen.height * 0.25f, Random.Range(-600, -50));
+            circle.DrawCircle(100, 1, false);
 
-            var line2 = Shape.Create<Shape>(parent, EffectColor);
-            line2.transform.Translate(Screen.width * 0.25f, Screen.height * -0.25f, Random.Range(-600, -50));
-            line2.DrawCircle(100, 1, false);
+            var circle2 = Shape.Create<Shape>(parent, EffectColor);
+            circle2.transform.Translate(Screen.width * 0.25f, Screen.height * -0.25f, Random.Range(-600, -50));
+            circle2.DrawCircle(100, 1, false);
         }
     }
 }
