@@ -50,10 +50,10 @@ namespace LyricSpeaker.Motions.Depressed
 		{
 			get { return _interlude; }
 		}
-		bool _charecterAnimation = false;
-		public bool CharecterAnimation
+		bool _characterAnimation = false;
+		public bool CharacterAnimation
 		{
-			get { return _charecterAnimation; }
+			get { return _characterAnimation; }
 		}
 		#endregion 背景モチーフ
 
@@ -84,7 +84,7 @@ namespace LyricSpeaker.Motions.Depressed
 			#region 初期化
 			// Only Japanese lyrics get per-character effects; every other language is animated per
 			// word.
-			_charecterAnimation = (data.Language == "ja"); // 単体アニメーションは日本語歌詞のみ
+			_characterAnimation = (data.Language == "ja"); // 単体アニメーションは日本語歌詞のみ
 			_cameraTransform = _camera.transform;
 			_invertEffect = _camera.gameObject.AddComponent<Invert>();
 			_invertEffect.enabled = false;

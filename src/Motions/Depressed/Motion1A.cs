@@ -17,7 +17,7 @@ namespace LyricSpeaker.Motions.Depressed
 		{
 			base.OnLineStart(line, atlas);
 			var mesh = _mesh;
-			AlighnXHeightMiddle(mesh);
+			AlignXHeightMiddle(mesh);
 
 			// カメラに追従
 			var tr = mesh.transform;
@@ -54,7 +54,7 @@ namespace LyricSpeaker.Motions.Depressed
 		{
 			base.OnWordStart(word);
 			// Non-Japanese lyrics get the rectangle per word; Japanese gets it per character.
-			if (_parent.CharecterAnimation)
+			if (_parent.CharacterAnimation)
 				return;
 
 			var mesh = WordMesh(word);
@@ -73,7 +73,7 @@ namespace LyricSpeaker.Motions.Depressed
 				setEase(LeanTweenType.easeOutCubic).setOnUpdate((value) => { charMesh.Alpha = value; });
 
 			// 単体アニメーションは日本語歌詞のときだけ
-			if (!_parent.CharecterAnimation || string.IsNullOrEmpty(character.Data.Trim()))
+			if (!_parent.CharacterAnimation || string.IsNullOrEmpty(character.Data.Trim()))
 				return;
 
 			duration = Mathf.Max(0.3f, character.Duration);

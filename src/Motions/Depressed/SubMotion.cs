@@ -135,7 +135,7 @@ namespace LyricSpeaker.Motions.Depressed
             LeanTween.rotateLocal(go, r, duration).setEase(LeanTweenType.easeOutElastic).setOvershoot(0.5f);
         }
 
-        protected void AlighnXHeightMiddle(LyricTextMesh mesh)
+        protected void AlignXHeightMiddle(LyricTextMesh mesh)
         {
             var offsetX = -mesh.VisibleGlyphBounds.center.x;
             float offsetY;
@@ -143,7 +143,7 @@ namespace LyricSpeaker.Motions.Depressed
             // With per-character animation the visible glyphs are centred. Otherwise the offset
             // comes from the font's ascender and descender scaled by the mesh size, so lines with
             // different glyphs share a baseline.
-            if (_parent.CharecterAnimation)
+            if (_parent.CharacterAnimation)
             {
                 offsetY = -mesh.VisibleGlyphBounds.center.y;
             }
@@ -169,7 +169,7 @@ namespace LyricSpeaker.Motions.Depressed
             return mesh;
         }
 
-        protected bool CharacterAnimation { get { return _parent.CharecterAnimation; } }
+        protected bool CharacterAnimation { get { return _parent.CharacterAnimation; } }
 
         /// <summary>
         /// Alpha is set to 0 at once, so the element stays hidden through the delay.
