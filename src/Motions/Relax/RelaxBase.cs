@@ -84,7 +84,7 @@ namespace LyricSpeaker.Motions.Relax
             // The particles ride with the camera and pulse with the beat.
             var particles = NewGameObject("Particles").AddComponent<ParticleSystem>();
             particles.transform.SetParent(_camera.transform, false);
-            BeatPartice.Create(particles);
+            BeatParticle.Create(particles);
 
             // Update waits for the atlas, so no line starts before glyphs exist. A layer destroyed
             // while the font loaded frees the atlas at once.

@@ -352,7 +352,7 @@ namespace LyricSpeaker.Motions.Relax
     /// <summary>
     /// Beatで弾むパーティクル
     /// </summary>
-    class BeatPartice : MonoBehaviour
+    class BeatParticle : MonoBehaviour
     {
         public float scale = 1.2f;
 
@@ -390,9 +390,9 @@ namespace LyricSpeaker.Motions.Relax
         /// <summary>
         /// 指定したパーティクルに付与
         /// </summary>
-        public static BeatPartice Create(ParticleSystem particle)
+        public static BeatParticle Create(ParticleSystem particle)
         {
-            var comp = particle.GetOrAddComponent<BeatPartice>();
+            var comp = particle.GetOrAddComponent<BeatParticle>();
             return comp;
         }
     }
