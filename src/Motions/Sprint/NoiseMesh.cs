@@ -17,9 +17,9 @@ namespace LyricSpeaker.Motions.Sprint {
     public float _waveIntervalSecs = 2f;
     float _waveRotation;
     float _waveWidth = 5f;
-    float _waveMoningRange = 20;
+    float _waveMovingRange = 20;
     float _waveStrength = 1f;
-    float _waveAmplifer = 1f;
+    float _waveAmplifier = 1f;
     AnimationCurve _waveCurve;
 
     public Collider Modifier { get; set; }
@@ -167,19 +167,19 @@ namespace LyricSpeaker.Motions.Sprint {
       // MinValue so the first frame does not count as a drop.
       float t = ((Time.time % _waveIntervalSecs) / _waveIntervalSecs) - 0.5f; // -0.5 ~ 0.5
       if(t < prevT) {
-        _waveAmplifer = Random.Range(0.5f, 1.5f);
+        _waveAmplifier = Random.Range(0.5f, 1.5f);
         _waveRotation += Random.Range(-0.5f, 0.5f);
         _waveWidth = Random.Range(5f, 10f);
       }
       prevT = t;
 
       // The wave front travels from −10 to +10 along its rotated axis.
-      float moving = t * _waveMoningRange;
+      float moving = t * _waveMovingRange;
       float sin = Mathf.Sin(_waveRotation);
       float cos = Mathf.Cos(_waveRotation);
 
       // The envelope is 0 at t = ±0.5 and reaches 1 once |t| ≤ 0.25. At t = 0.375 it is 0.5.
-      float ws = _waveStrength * _waveAmplifer * Mathf.Clamp01((1f - (Mathf.Abs(t) / 0.5f)) * 2f);
+      float ws = _waveStrength * _waveAmplifier * Mathf.Clamp01((1f - (Mathf.Abs(t) / 0.5f)) * 2f);
 
       for (int i = 0; i < _originalVertices.Count; i++) {
         Vector3 v = _originalVertices[i];
