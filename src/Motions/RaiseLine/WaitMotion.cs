@@ -27,9 +27,9 @@ namespace LyricSpeaker.Motions.RaiseLine
         /// The sequencer offset acts both as the stage-in delay and, scaled by waitMotionSpeed, as
         /// the rise duration; the object stays inactive until the tween actually starts.
         /// </summary>
-        public void StartMotion(RaiseLine parent, float offset = 0.0f, bool isFrist = false)
+        public void StartMotion(RaiseLine parent, float offset = 0.0f, bool isFirst = false)
         {
-            _isFirst = isFrist;
+            _isFirst = isFirst;
             _isWait = true;
             _parent = parent;
             _SetRotMotionTime();
