@@ -161,7 +161,7 @@ namespace LyricSpeaker.Motions.Sprint {
     }
     float prevT = float.MinValue;
     void Update() {
-      Bounds ncollider = Modifier.bounds;
+      Bounds modifierBounds = Modifier.bounds;
       float fsqr = _falloff * _falloff;
       // A drop in t marks a new interval, which picks new wave parameters. prevT starts at
       // MinValue so the first frame does not count as a drop.
@@ -185,7 +185,7 @@ namespace LyricSpeaker.Motions.Sprint {
         Vector3 v = _originalVertices[i];
 
         if (_modifierStrength > 0) {
-          float dist = ncollider.SqrDistance(v);
+          float dist = modifierBounds.SqrDistance(v);
           if (dist <= fsqr) {
             // Within 3 units of the collider bounds, depth is pulled toward 0. At distance 1.5
             // with full strength, z is halved.
@@ -200,16 +200,16 @@ namespace LyricSpeaker.Motions.Sprint {
         c.g = 0;
 
         if (_waveStrength > 0) {
-          float vx = v.x - ncollider.center.x;
-          float vy = v.y - ncollider.center.y;
+          float vx = v.x - modifierBounds.center.x;
+          float vy = v.y - modifierBounds.center.y;
 
           float rx = vx * cos - vy * sin;
-          float rvyw = rx - moving;
-          if (-_waveWidth < rvyw && rvyw < _waveWidth) {
-            c.g = 1 - (Mathf.Abs(rvyw) / _waveWidth);
+          float waveOffset = rx - moving;
+          if (-_waveWidth < waveOffset && waveOffset < _waveWidth) {
+            c.g = 1 - (Mathf.Abs(waveOffset) / _waveWidth);
 
-            // Maps rvyw from +width..−width onto curve time 0..1.
-            float w = _waveCurve.Evaluate(-rvyw / _waveWidth * 0.5f + 0.5f);
+            // Maps waveOffset from +width..−width onto curve time 0..1.
+            float w = _waveCurve.Evaluate(-waveOffset / _waveWidth * 0.5f + 0.5f);
             w *= ws;
             v.z *= 1 - w * 0.2f;
             v.z += w * 0.3f;
