@@ -121,8 +121,8 @@ namespace LyricSpeaker.Motions.Sprint
             _camera.farClipPlane = 30;
             // Distance at which a 4-unit-tall view fills the 25° vertical field: 4 / tan(12.5°) /
             // 2 ≈ 9.02.
-            float dir = 4/Mathf.Tan(_camera.fieldOfView * 0.5f * Mathf.Deg2Rad)/2;
-            _camera.transform.localPosition = new Vector3(0, 0, -dir);
+            float distance = 4/Mathf.Tan(_camera.fieldOfView * 0.5f * Mathf.Deg2Rad)/2;
+            _camera.transform.localPosition = new Vector3(0, 0, -distance);
             _motionBlendValue = 0;
             _nextCameraReference = NewGameObject("CameraRefA");
             _previousCameraReference = NewGameObject("CameraRefB");
@@ -210,11 +210,11 @@ namespace LyricSpeaker.Motions.Sprint
                 }
             }
             // 背景：目標
-            var oldMin = line.transform.TransformPoint(line.GlyphBounds.min);
-            var oldMax = line.transform.TransformPoint(line.GlyphBounds.max);
+            var glyphMin = line.transform.TransformPoint(line.GlyphBounds.min);
+            var glyphMax = line.transform.TransformPoint(line.GlyphBounds.max);
             // Updated only after FindNextPosition, because the checkers read _lastBounds as the
             // previous line's box.
-            _lastBounds.SetMinMax(oldMin, oldMax);
+            _lastBounds.SetMinMax(glyphMin, glyphMax);
             {// backgroud
                 LeanTween.cancel(_modifier.gameObject);
                 // Holds the background through this line (minus 0.2 s) and into the following gap,
@@ -360,17 +360,17 @@ namespace LyricSpeaker.Motions.Sprint
                 checkers.Shuffle();
             // The size is measured in the text's local scale, so the checkers compare it against
             // world bounds.
-            var fontSize = text.GlyphBounds.size;
-            fontSize.x = fontSize.x * text.transform.localScale.x;
-            fontSize.y = fontSize.y * text.transform.localScale.y;
+            var textSize = text.GlyphBounds.size;
+            textSize.x = textSize.x * text.transform.localScale.x;
+            textSize.y = textSize.y * text.transform.localScale.y;
             var bounds = new Bounds();
             foreach(var test in checkers)
             {
                 // A vertical margin of 1.0 separates the new line from the previous one.
-                if (!test.Invoke(fontSize, 1.0f, ref bounds))
+                if (!test.Invoke(textSize, 1.0f, ref bounds))
                     continue;
-                var diff = text.transform.TransformPoint(text.GlyphBounds.min);
-                return text.transform.position + (bounds.min - diff);
+                var glyphMin = text.transform.TransformPoint(text.GlyphBounds.min);
+                return text.transform.position + (bounds.min - glyphMin);
             }
             Debug.Log("failed");
             return Vector3.zero;
