@@ -76,25 +76,25 @@ namespace LyricSpeaker.Motions.Excite
                 return;
             }
 
-            var currentSpeed = currentNormalLine.Start - prevLine.Element.End;
+            var interval = currentNormalLine.Start - prevLine.Element.End;
             var position = Vector3.zero;
             var rotation = Vector3.zero;
 
             // under previous line
-            if (currentSpeed < 3f)
+            if (interval < 3f)
             {
                 currentLine.Init(_atlas, ev.Element, ((!_zoomByInterval ? ev.Element.IsChorus : _zooming)) ? 600 : 1000);
                 var offsetX = 0f;
-                if (currentSpeed > 0.7f)
+                if (interval > 0.7f)
                 {
                     offsetX = (prevLine.Width + currentLine.Width) * 0.5f + 200;
                     if (UnityEngine.Random.value < 0.5f)
                         offsetX *= -1;
-                    if (currentSpeed < 1.4f)
+                    if (interval < 1.4f)
                         offsetX *= 0.3f;
                 }
 
-                position.Set(offsetX, -(prevLine.Height + (currentSpeed < 1f ? 50 : 300)), 0);
+                position.Set(offsetX, -(prevLine.Height + (interval < 1f ? 50 : 300)), 0);
             }
             // zoom to previous line
             else
@@ -122,7 +122,7 @@ namespace LyricSpeaker.Motions.Excite
             currentLine.transform.localEulerAngles = prevLine.transform.localEulerAngles + rotation;
             currentLine.OnLineStart();
 
-            var duration = Mathf.Min(2.0f, Mathf.Max(1.5f, currentSpeed));
+            var duration = Mathf.Min(2.0f, Mathf.Max(1.5f, interval));
             LeanTween.delayedCall(gameObject, 2 - duration, () =>
             {
                 prevLine.Close();
