@@ -197,24 +197,24 @@ namespace LyricSpeaker.Motions.Excite
 			_triangleAnchors = new List<Anchor>();
 			_triangleIndices = new int[triangles * 3];
 			_triangleColors = new Color[triangles * 3];
-			int t1 = 0, ij = 0;
+			int nextAnchor = 0, vertex = 0;
 			for (var i = 0; i < triangles; i++)
 			{
-				_triangleAnchors.Add(GetAnchor(permutation[t1++]));
-				_triangleIndices[ij] = ij;
-				_triangleColors[ij++] = new Color(0, 0, 0, Random.value);
+				_triangleAnchors.Add(GetAnchor(permutation[nextAnchor++]));
+				_triangleIndices[vertex] = vertex;
+				_triangleColors[vertex++] = new Color(0, 0, 0, Random.value);
 
-				_triangleAnchors.Add(GetAnchor(permutation[t1++]));
-				_triangleIndices[ij] = ij;
-				_triangleColors[ij++] = new Color(0, 0, 0, Random.value);
+				_triangleAnchors.Add(GetAnchor(permutation[nextAnchor++]));
+				_triangleIndices[vertex] = vertex;
+				_triangleColors[vertex++] = new Color(0, 0, 0, Random.value);
 
 				// Place a center on the circle
 				var angle = Random.value * 3.141592653f * 2;
 				// No transform, so Update uses this position directly. Its vertex alpha is 0, so
 				// each triangle fades toward this point.
 				_triangleAnchors.Add(new Anchor() { position = new Vector3(Mathf.Cos(angle) * 1500, Mathf.Sin(angle) * 1500) });
-				_triangleIndices[ij] = ij;
-				_triangleColors[ij++] = new Color(0, 0, 0, 0);
+				_triangleIndices[vertex] = vertex;
+				_triangleColors[vertex++] = new Color(0, 0, 0, 0);
 			}
 		}
 
