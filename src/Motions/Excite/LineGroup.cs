@@ -209,7 +209,7 @@ namespace LyricSpeaker.Motions.Excite
 				_triangleColors[vertex++] = new Color(0, 0, 0, Random.value);
 
 				// Place a center on the circle
-				var angle = Random.value * 3.141592653f * 2;
+				var angle = Random.value * Mathf.PI * 2;
 				// No transform, so Update uses this position directly. Its vertex alpha is 0, so
 				// each triangle fades toward this point.
 				_triangleAnchors.Add(new Anchor() { position = new Vector3(Mathf.Cos(angle) * 1500, Mathf.Sin(angle) * 1500) });
