@@ -40,8 +40,8 @@ namespace LyricSpeaker.Motions.Depressed
 				return;
 
 			// 剣に区切れメッシュ作製
-			var duration = Mathf.CeilToInt(Mathf.Max(line.Duration / 2, 1f));
-			var linesInfo = line.SplitElement(duration);
+			var parts = Mathf.CeilToInt(Mathf.Max(line.Duration / 2, 1f));
+			var linesInfo = line.SplitElement(parts);
 			var meshes = new List<LyricTextMeshElement>();
 			foreach (var lineInfo in linesInfo)
 			{
