@@ -202,9 +202,9 @@ namespace LyricSpeaker.Motions.Relax
             }
             else
             {
-                var parent = _texts.Last();
-                var t = parent.transform;
-                var tail = GetTail(parent);
+                var previous = _texts.Last();
+                var t = previous.transform;
+                var tail = GetTail(previous);
 
                 var random = UnityEngine.Random.Range(0, 2);
                 if (random == 0)
@@ -270,19 +270,19 @@ namespace LyricSpeaker.Motions.Relax
             }
             else
             {
-                var parent = _texts.Last();
-                var t = parent.transform;
-                var tail = GetTail(parent);
+                var previous = _texts.Last();
+                var t = previous.transform;
+                var tail = GetTail(previous);
 
                 // Size of the previous line in its local scale, used to step the new line past its
                 // height.
-                var extends = Vector3.Scale(parent.VisibleGlyphBounds.size, t.localScale);
+                var previousSize = Vector3.Scale(previous.VisibleGlyphBounds.size, t.localScale);
                 // Six orientations chosen evenly: four start one line height above the tail on Y
                 // turns, the rest start at the tail with mixed turns.
                 var random = UnityEngine.Random.Range(0, 6);
                 if (random == 0)
                 {
-                    transform.position = tail + t.rotation * new Vector3(0.0f, extends.y, 0.0f);
+                    transform.position = tail + t.rotation * new Vector3(0.0f, previousSize.y, 0.0f);
                     transform.rotation = t.rotation * Quaternion.Euler(0.0f, 90.0f, 0.0f);
                     rotation = transform.rotation * Quaternion.Euler(UnityEngine.Random.Range(-30.0f, 30.0f), 0.0f,
                         UnityEngine.Random.Range(-30.0f, 30.0f));
@@ -290,7 +290,7 @@ namespace LyricSpeaker.Motions.Relax
                 }
                 else if (random == 1)
                 {
-                    transform.position = tail + t.rotation * new Vector3(0.0f, extends.y, 0.0f);
+                    transform.position = tail + t.rotation * new Vector3(0.0f, previousSize.y, 0.0f);
                     transform.rotation = t.rotation * Quaternion.Euler(0.0f, -90.0f, 0.0f);
                     rotation = transform.rotation * Quaternion.Euler(UnityEngine.Random.Range(-30.0f, 30.0f), 0.0f,
                         UnityEngine.Random.Range(-30.0f, 30.0f));
