@@ -159,9 +159,7 @@ namespace LyricSpeaker.Motions.Relax
             text.transform.position = startPos;
             if (!lookAt.z.Equals(0.0f))
             {
-                var transform1 = text.transform;
-                var time1 = Mathf.Min(line.Duration, 1.0f);
-                _parent.TweenLookAt(transform1, lookAt, transform1.rotation, time1);
+                _parent.TweenLookAt(text.transform, lookAt, text.transform.rotation, Mathf.Min(line.Duration, 1.0f));
             }
             // Every word starts hidden so OnWordStart can fade each in as it is reached.
             foreach (var m in _parent.Mesh)
@@ -392,8 +390,7 @@ namespace LyricSpeaker.Motions.Relax
         /// </summary>
         public static BeatParticle Create(ParticleSystem particle)
         {
-            var comp = particle.GetOrAddComponent<BeatParticle>();
-            return comp;
+            return particle.GetOrAddComponent<BeatParticle>();
         }
     }
 }
