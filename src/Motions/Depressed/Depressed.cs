@@ -309,7 +309,6 @@ namespace LyricSpeaker.Motions.Depressed
 		/// <param name="easing">アニメーションの型</param>
 		public void TweenLookAt(Vector3 lookAt, Quaternion rot, float duration, LeanTweenType easing = LeanTweenType.easeInOutCirc)
 		{
-			Vector3 viewVec = lookAt;
 			Vector3 euler = rot.eulerAngles;
 
 			var target = _cameraTransform.gameObject;
@@ -317,7 +316,7 @@ namespace LyricSpeaker.Motions.Depressed
 			// competing with it.
 			LeanTween.cancel(target);
 
-			var tween1 = LeanTween.moveLocal(target, viewVec, duration).setEase(easing);
+			var tween1 = LeanTween.moveLocal(target, lookAt, duration).setEase(easing);
 			var tween2 = LeanTween.rotateLocal(target, euler, duration).setEase(easing);
 
 			// Back easings get a milder overshoot and period.
@@ -344,13 +343,12 @@ namespace LyricSpeaker.Motions.Depressed
 		/// <param name="curve">アニメーションの型</param>
 		public void TweenLookAt(Vector3 lookAt, Quaternion rot, float duration, AnimationCurve curve)
 		{
-			Vector3 viewVec = lookAt;
 			Vector3 euler = rot.eulerAngles;
 
 			var target = _cameraTransform.gameObject;
 			LeanTween.cancel(target);
 
-			LeanTween.moveLocal(target, viewVec, duration).setEase(curve);
+			LeanTween.moveLocal(target, lookAt, duration).setEase(curve);
 			LeanTween.rotateLocal(target, euler, duration).setEase(curve);
 		}
 		#endregion Animation
