@@ -354,7 +354,7 @@ namespace LyricSpeaker.Motions.FactoryTest
 
                 case "1 KHz Mic check":
                     var meter = NewGameObject("LevelMeter");
-                    var level = meter.AddComponent<LevelMeter>();
+                    meter.AddComponent<LevelMeter>();
                     break;
 
                 case "Firmware & Network info":
