@@ -56,7 +56,7 @@ namespace LyricSpeaker.Motions.Waiting
       var icosaPrefab = Resources.Load<GameObject>("Motions/Waiting/Icosahedron");
       // The prefab must carry FlabbyIcosa. The parent is set after Instantiate, which is why
       // FlabbyIcosa reads it in Start.
-      var icosaObject = (GameObject)Instantiate(icosaPrefab);
+      var icosaObject = Instantiate(icosaPrefab);
       icosaObject.transform.SetParent(transform);
       icosaObject.layer = ID;
 
