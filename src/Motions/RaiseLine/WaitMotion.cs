@@ -42,7 +42,7 @@ namespace LyricSpeaker.Motions.RaiseLine
             // Starts 1.1 screen heights below centre so the plane is fully off screen before
             // rising to one height above.
             transform.localPosition = new Vector3(0.0f, -Utils.ScreenSize().height * 1.1f, 0.0f);
-            LeanTween.moveLocalY(gameObject, Utils.ScreenSize().height * 1.0f, tweenTime).setEase(LeanTweenType.linear).setDelay(offset).
+            LeanTween.moveLocalY(gameObject, Utils.ScreenSize().height, tweenTime).setEase(LeanTweenType.linear).setDelay(offset).
             setOnStart(() => {
                 _isStart = true;
                 if (!_isHide)

@@ -87,7 +87,7 @@ namespace LyricSpeaker.Motions.RaiseLine {
             }
 
             //position
-            var screenHeight = Utils.ScreenSize().height * 1.0f;
+            var screenHeight = Utils.ScreenSize().height;
             _startPos = transform.localPosition;
             // Depth is spread up to one screen height either side of the layout plane.
             _startPos.z = UnityEngine.Random.Range(-screenHeight, screenHeight);
