@@ -153,7 +153,6 @@ namespace LyricSpeaker.Motions.FactoryTest
                 _dbText.Size = 100;
                 _dbText.Color = Color.black;
                 _dbText.transform.SetParent(transform, false);
-                _dbText.transform.SetParent(transform, false);
                 _dbText.transform.localPosition = new Vector3(230, 0);
             });
         }
