@@ -153,7 +153,6 @@ namespace LyricSpeaker.Motions.FactoryTest
                 _dbText.Size = 100;
                 _dbText.Color = Color.black;
                 _dbText.transform.SetParent(transform, false);
-                _dbText.transform.SetParent(transform, false);
                 _dbText.transform.localPosition = new Vector3(230, 0);
             });
         }
@@ -354,7 +353,7 @@ namespace LyricSpeaker.Motions.FactoryTest
 
                 case "1 KHz Mic check":
                     var meter = NewGameObject("LevelMeter");
-                    var level = meter.AddComponent<LevelMeter>();
+                    meter.AddComponent<LevelMeter>();
                     break;
 
                 case "Firmware & Network info":

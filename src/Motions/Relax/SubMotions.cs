@@ -159,9 +159,7 @@ namespace LyricSpeaker.Motions.Relax
             text.transform.position = startPos;
             if (!lookAt.z.Equals(0.0f))
             {
-                var transform1 = text.transform;
-                var time1 = Mathf.Min(line.Duration, 1.0f);
-                _parent.TweenLookAt(transform1, lookAt, transform1.rotation, time1);
+                _parent.TweenLookAt(text.transform, lookAt, text.transform.rotation, Mathf.Min(line.Duration, 1.0f));
             }
             // Every word starts hidden so OnWordStart can fade each in as it is reached.
             foreach (var m in _parent.Mesh)
@@ -202,9 +200,9 @@ namespace LyricSpeaker.Motions.Relax
             }
             else
             {
-                var parent = _texts.Last();
-                var t = parent.transform;
-                var tail = GetTail(parent);
+                var previous = _texts.Last();
+                var t = previous.transform;
+                var tail = GetTail(previous);
 
                 var random = UnityEngine.Random.Range(0, 2);
                 if (random == 0)
@@ -270,19 +268,19 @@ namespace LyricSpeaker.Motions.Relax
             }
             else
             {
-                var parent = _texts.Last();
-                var t = parent.transform;
-                var tail = GetTail(parent);
+                var previous = _texts.Last();
+                var t = previous.transform;
+                var tail = GetTail(previous);
 
                 // Size of the previous line in its local scale, used to step the new line past its
                 // height.
-                var extends = Vector3.Scale(parent.VisibleGlyphBounds.size, t.localScale);
+                var previousSize = Vector3.Scale(previous.VisibleGlyphBounds.size, t.localScale);
                 // Six orientations chosen evenly: four start one line height above the tail on Y
                 // turns, the rest start at the tail with mixed turns.
                 var random = UnityEngine.Random.Range(0, 6);
                 if (random == 0)
                 {
-                    transform.position = tail + t.rotation * new Vector3(0.0f, extends.y, 0.0f);
+                    transform.position = tail + t.rotation * new Vector3(0.0f, previousSize.y, 0.0f);
                     transform.rotation = t.rotation * Quaternion.Euler(0.0f, 90.0f, 0.0f);
                     rotation = transform.rotation * Quaternion.Euler(UnityEngine.Random.Range(-30.0f, 30.0f), 0.0f,
                         UnityEngine.Random.Range(-30.0f, 30.0f));
@@ -290,7 +288,7 @@ namespace LyricSpeaker.Motions.Relax
                 }
                 else if (random == 1)
                 {
-                    transform.position = tail + t.rotation * new Vector3(0.0f, extends.y, 0.0f);
+                    transform.position = tail + t.rotation * new Vector3(0.0f, previousSize.y, 0.0f);
                     transform.rotation = t.rotation * Quaternion.Euler(0.0f, -90.0f, 0.0f);
                     rotation = transform.rotation * Quaternion.Euler(UnityEngine.Random.Range(-30.0f, 30.0f), 0.0f,
                         UnityEngine.Random.Range(-30.0f, 30.0f));
@@ -352,7 +350,7 @@ namespace LyricSpeaker.Motions.Relax
     /// <summary>
     /// Beatで弾むパーティクル
     /// </summary>
-    class BeatPartice : MonoBehaviour
+    class BeatParticle : MonoBehaviour
     {
         public float scale = 1.2f;
 
@@ -390,10 +388,9 @@ namespace LyricSpeaker.Motions.Relax
         /// <summary>
         /// 指定したパーティクルに付与
         /// </summary>
-        public static BeatPartice Create(ParticleSystem particle)
+        public static BeatParticle Create(ParticleSystem particle)
         {
-            var comp = particle.GetOrAddComponent<BeatPartice>();
-            return comp;
+            return particle.GetOrAddComponent<BeatParticle>();
         }
     }
 }

@@ -17,9 +17,9 @@ namespace LyricSpeaker.Motions.Sprint {
     public float _waveIntervalSecs = 2f;
     float _waveRotation;
     float _waveWidth = 5f;
-    float _waveMoningRange = 20;
+    float _waveMovingRange = 20;
     float _waveStrength = 1f;
-    float _waveAmplifer = 1f;
+    float _waveAmplifier = 1f;
     AnimationCurve _waveCurve;
 
     public Collider Modifier { get; set; }
@@ -161,31 +161,31 @@ namespace LyricSpeaker.Motions.Sprint {
     }
     float prevT = float.MinValue;
     void Update() {
-      Bounds ncollider = Modifier.bounds;
+      Bounds modifierBounds = Modifier.bounds;
       float fsqr = _falloff * _falloff;
       // A drop in t marks a new interval, which picks new wave parameters. prevT starts at
       // MinValue so the first frame does not count as a drop.
       float t = ((Time.time % _waveIntervalSecs) / _waveIntervalSecs) - 0.5f; // -0.5 ~ 0.5
       if(t < prevT) {
-        _waveAmplifer = Random.Range(0.5f, 1.5f);
+        _waveAmplifier = Random.Range(0.5f, 1.5f);
         _waveRotation += Random.Range(-0.5f, 0.5f);
         _waveWidth = Random.Range(5f, 10f);
       }
       prevT = t;
 
       // The wave front travels from −10 to +10 along its rotated axis.
-      float moving = t * _waveMoningRange;
+      float moving = t * _waveMovingRange;
       float sin = Mathf.Sin(_waveRotation);
       float cos = Mathf.Cos(_waveRotation);
 
       // The envelope is 0 at t = ±0.5 and reaches 1 once |t| ≤ 0.25. At t = 0.375 it is 0.5.
-      float ws = _waveStrength * _waveAmplifer * Mathf.Clamp01((1f - (Mathf.Abs(t) / 0.5f)) * 2f);
+      float ws = _waveStrength * _waveAmplifier * Mathf.Clamp01((1f - (Mathf.Abs(t) / 0.5f)) * 2f);
 
       for (int i = 0; i < _originalVertices.Count; i++) {
         Vector3 v = _originalVertices[i];
 
         if (_modifierStrength > 0) {
-          float dist = ncollider.SqrDistance(v);
+          float dist = modifierBounds.SqrDistance(v);
           if (dist <= fsqr) {
             // Within 3 units of the collider bounds, depth is pulled toward 0. At distance 1.5
             // with full strength, z is halved.
@@ -200,16 +200,16 @@ namespace LyricSpeaker.Motions.Sprint {
         c.g = 0;
 
         if (_waveStrength > 0) {
-          float vx = v.x - ncollider.center.x;
-          float vy = v.y - ncollider.center.y;
+          float vx = v.x - modifierBounds.center.x;
+          float vy = v.y - modifierBounds.center.y;
 
           float rx = vx * cos - vy * sin;
-          float rvyw = rx - moving;
-          if (-_waveWidth < rvyw && rvyw < _waveWidth) {
-            c.g = 1 - (Mathf.Abs(rvyw) / _waveWidth);
+          float waveOffset = rx - moving;
+          if (-_waveWidth < waveOffset && waveOffset < _waveWidth) {
+            c.g = 1 - (Mathf.Abs(waveOffset) / _waveWidth);
 
-            // Maps rvyw from +width..−width onto curve time 0..1.
-            float w = _waveCurve.Evaluate(-rvyw / _waveWidth * 0.5f + 0.5f);
+            // Maps waveOffset from +width..−width onto curve time 0..1.
+            float w = _waveCurve.Evaluate(-waveOffset / _waveWidth * 0.5f + 0.5f);
             w *= ws;
             v.z *= 1 - w * 0.2f;
             v.z += w * 0.3f;
