@@ -2,7 +2,7 @@ using LyricSpeaker.Core;
 using LyricSpeaker.Graphics;
 using LyricSpeaker.Text;
 using UnityEngine;
-using Ln = UnityEngine.Random;
+using Random = UnityEngine.Random;
 
 namespace LyricSpeaker.Motions.Spark
 {
@@ -80,8 +80,8 @@ namespace LyricSpeaker.Motions.Spark
             // last point is used anyway.
             for (int i = 0; i < 10; i++)
             {
-                position.x = Ln.Range(-800f, 800f);
-                position.y = Ln.Range(-500f, 500f);
+                position.x = Random.Range(-800f, 800f);
+                position.y = Random.Range(-500f, 500f);
                 if (!safeArea.Contains(position))
                 {
                     break;
@@ -92,7 +92,7 @@ namespace LyricSpeaker.Motions.Spark
             SetParent(ripple.gameObject, _rotate.transform);
             ripple.gameObject.AddComponent<Ripple>();
             ripple.transform.localPosition = position;
-            ripple.transform.localScale = Vector3.one * Ln.Range(2f, 6f);
+            ripple.transform.localScale = Vector3.one * Random.Range(2f, 6f);
         }
 
         public override void Cleanup(Spark.MotionInfo nextMotionInfo)

@@ -3,7 +3,7 @@ using LyricSpeaker.Graphics;
 using LyricSpeaker.Text;
 using System.Linq;
 using UnityEngine;
-using Ln = UnityEngine.Random;
+using Random = UnityEngine.Random;
 
 namespace LyricSpeaker.Motions.Spark
 {
@@ -103,8 +103,8 @@ namespace LyricSpeaker.Motions.Spark
                 // last one is used.
                 for (int i = 0; i < 20; i++)
                 {
-                    position.x = Ln.Range(bounds.min.x, bounds.max.x);
-                    position.y = Ln.Range(bounds.min.y, bounds.max.y);
+                    position.x = Random.Range(bounds.min.x, bounds.max.x);
+                    position.y = Random.Range(bounds.min.y, bounds.max.y);
                     if (!_textBounds.Contains(position))
                     {
                         break;
@@ -118,7 +118,7 @@ namespace LyricSpeaker.Motions.Spark
                 ripple.transform.localScale = Vector3.zero;
                 // A z of -1 keeps the ripple in front of the text.
                 ripple.transform.localPosition = new Vector3(position.x, position.y, -1f);
-                LeanTween.scale(ripple.gameObject, Vector3.one * Ln.Range(0.8f, 1.5f), 0.15f).setEase(LeanTweenType.easeOutSine).setOnComplete(() =>
+                LeanTween.scale(ripple.gameObject, Vector3.one * Random.Range(0.8f, 1.5f), 0.15f).setEase(LeanTweenType.easeOutSine).setOnComplete(() =>
                 {
                     // Redraws the line width from 30 down to 0, then destroys the ripple object.
                     LeanTween.value(ripple.gameObject, 30f, 0f, 0.15f).setOnUpdate(v =>
@@ -142,7 +142,7 @@ namespace LyricSpeaker.Motions.Spark
             // EvenOdd turns the second-phase triangle into a hole in the full-screen rectangle, so
             // it opens the screen instead of covering it.
             shapeMesh0.Winding = LibTessDotNet.WindingRule.EvenOdd;
-            float angle = Ln.Range(-Mathf.PI, Mathf.PI);
+            float angle = Random.Range(-Mathf.PI, Mathf.PI);
             LeanTween.value(shapeMesh0.gameObject, 0f, 1f, 0.25f).setDelay(delay).setOnUpdate(t =>
             {
                 shapeMesh0.Clear();
@@ -163,7 +163,7 @@ namespace LyricSpeaker.Motions.Spark
                 // angle is drawn.
                 Destroy(_textGroup);
 
-                angle = Ln.Range(-Mathf.PI, Mathf.PI);
+                angle = Random.Range(-Mathf.PI, Mathf.PI);
                 LeanTween.value(shapeMesh0.gameObject, 0f, 1f, 0.25f).setOnUpdate(t =>
                 {
                     shapeMesh0.Clear();
