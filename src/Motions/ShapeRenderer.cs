@@ -30,7 +30,7 @@ namespace LyricSpeaker.Motions
 		Camera _camera; // 現シーン描画のためのカメラ
 		RenderTexture _renderTexture; // 描画領域
 		List<GameObject> _shapes; // 図形のリスト
-		List<ShapeMeshBuilder> _builers;
+		List<ShapeMeshBuilder> _builders;
 		#endregion Private Attributes
 
 		#region MonoBehaviour methods
@@ -57,12 +57,12 @@ namespace LyricSpeaker.Motions
 
 			// 図形の作成
 			_shapes = new List<GameObject>();
-			_builers = new List<ShapeMeshBuilder>();
+			_builders = new List<ShapeMeshBuilder>();
 			for (int i = 0; i < ShapeCount; i++)
 			{
 				var newShape = new ShapeMeshBuilder();
-				_builers.Add(newShape);
-				_shapes.Add(MakeShapreMesh(newShape));
+				_builders.Add(newShape);
+				_shapes.Add(MakeShapeMesh(newShape));
 			}
 
 			// Build the first pattern and spread the shapes out right away.
@@ -92,7 +92,7 @@ namespace LyricSpeaker.Motions
 				MoveTween(0.09f);
 		}
 
-		GameObject MakeShapreMesh(ShapeMeshBuilder shape)
+		GameObject MakeShapeMesh(ShapeMeshBuilder shape)
 		{
 			var obj = new GameObject("shape");
 			obj.layer = LAYER_ID;
@@ -160,10 +160,10 @@ namespace LyricSpeaker.Motions
 		public void UpdateShapes(ShapePattern pattern)
 		{
 			// Before Start the builders do not exist yet.
-			if (_builers == null)
+			if (_builders == null)
 				return;
 
-			foreach (var shape in _builers)
+			foreach (var shape in _builders)
 			{
 				shape.Clear();
 				if (pattern == ShapePattern.Triangles1)
