@@ -168,8 +168,7 @@ namespace LyricSpeaker.Motions.Spark
             // With no neighbour, 10 s stands in as an ample gap.
             var timeFromPrevEnd = el.Previous == null 
                                   ? 10f : el.Start - el.Previous.End;
-            // Despite the name, this is the gap from this line's end to the next line's start.
-            var timeFromNextEnd = el.Next == null
+            var timeToNextStart = el.Next == null
                                   ? 10f : el.Next.Start - el.End;
             var motions = new List<Type>
             {
@@ -181,7 +180,7 @@ namespace LyricSpeaker.Motions.Spark
                 typeof(OpeningInvertedDia)
             };
 
-            if (timeFromNextEnd > 0.2f)
+            if (timeToNextStart > 0.2f)
                 motions.Add(typeof(BlackBlockCircleMask));
 
             if (el.Children.Length >= 2)
@@ -199,7 +198,7 @@ namespace LyricSpeaker.Motions.Spark
             }
 
             // Two-line motions are offered only when the next line follows within 0.5 s.
-            if (el.Next != null && timeFromNextEnd < 0.5f)
+            if (el.Next != null && timeToNextStart < 0.5f)
             {
                 motions.Add(typeof(DiagonalMaskRTL));
                 motions.Add(typeof(PerspectiveSideBySide));
