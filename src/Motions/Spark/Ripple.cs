@@ -52,9 +52,8 @@ namespace LyricSpeaker.Motions.Spark
         void Update()
         {
             _shape.Clear();
-            foreach (var n in _r)
+            foreach (var r in _r)
             {
-                float r = (float) n;
                 // Skips circles whose delayed tween hasn't started yet.
                 if (r > 0)
                     _shape.Circle(0, 0, r);

@@ -244,7 +244,7 @@ namespace LyricSpeaker.Motions.Spark
             component.Font  = _atlas;
             component.Init();
 
-            return (BaseMotion) component;
+            return component;
         }
 
         private BaseMotion NewMotion(Type type)

@@ -140,7 +140,7 @@ namespace LyricSpeaker.Motions.Spark
                 var e = _text[el.Index];
                 float s = _text.transform.localScale.x;
                 // Undoes the one-screen-width offset from Setup, bringing this word into view.
-                var x = e.transform.localPosition.x - ((float)DefaultScreenWidth) / s;
+                var x = e.transform.localPosition.x - DefaultScreenWidth / s;
                 LeanTween.moveLocalX(e.gameObject, x, 0.1f);
             });
         }
