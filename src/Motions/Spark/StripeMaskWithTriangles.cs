@@ -244,8 +244,8 @@ namespace LyricSpeaker.Motions.Spark
         {
             var pre = nextMotionInfo == null ? 0 : nextMotionInfo.Pre;
             // Starts teardown about 0.2 s out, minus the next motion's lead-in, never below zero;
-            // e.g. next Pre 0.3 gives 0, no next motion gives about 0.2.
-            var wait = Mathf.Max(0, 0.19999999f - pre);
+            // e.g. next Pre 0.3 gives 0, no next motion gives 0.2.
+            var wait = Mathf.Max(0, 0.2f - pre);
 
             LeanTween.delayedCall(gameObject, wait, 
             () => {

@@ -99,7 +99,7 @@ namespace LyricSpeaker.Motions.Spark
         {
             float overlap = nextMotionInfo?.Pre ?? 0f;
             // The next motion's Pre overlap shortens the wait, never below zero.
-            float delay = Mathf.Max(0f, 0.36999997f - overlap);
+            float delay = Mathf.Max(0f, 0.37f - overlap);
 
             LeanTween.delayedCall(gameObject, delay, () =>
             {

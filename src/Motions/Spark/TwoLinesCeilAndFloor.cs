@@ -197,7 +197,7 @@ namespace LyricSpeaker.Motions.Spark
         public override void Cleanup(Spark.MotionInfo nextMotionInfo)
         {
             float overlap = nextMotionInfo?.Pre ?? 0f;
-            float delay = Mathf.Max(0f, 0.54999995f - overlap);
+            float delay = Mathf.Max(0f, 0.55f - overlap);
 
             LeanTween.delayedCall(gameObject, delay, () =>
             {
