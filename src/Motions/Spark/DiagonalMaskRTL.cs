@@ -106,13 +106,13 @@ namespace LyricSpeaker.Motions.Spark
 				Bounds bounds = _leftText.MeshBounds;
 				for (int i = 0; i < lineInfo.Length; i++)
 				{
-					float yOffset = (i + 0.5f) * height / t + 1000;
+					float xOffset = (i + 0.5f) * height / t + 1000;
 					for (int w = 0; w < lineInfo[i].Length; w++)
 					{
 						var word = _leftText[lineInfo[i][w]];
 						word.Color = Color.white;
 						Vector3 pos = word.transform.localPosition;
-						pos.x += yOffset;
+						pos.x += xOffset;
 						word.transform.localPosition = pos;
 						foreach (var letter in word) letter.Color = Color.white;
 					}

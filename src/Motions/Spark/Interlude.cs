@@ -257,7 +257,7 @@ namespace LyricSpeaker.Motions.Spark
             for (var i = 0; i < 6; i++)
             {
                 var br = UnityEngine.Random.Range(0.25f, 0.6f);
-                var baz = (i + UnityEngine.Random.value * 0.5f) / 6f * Mathf.PI * 2f;
+                var angle = (i + UnityEngine.Random.value * 0.5f) / 6f * Mathf.PI * 2f;
                 var shape = NewShapeMesh("ShapeMesh");
 
                 SetParent(shape.gameObject, shape0.transform);
@@ -276,7 +276,7 @@ namespace LyricSpeaker.Motions.Spark
                 // Scales the offset by the ratio of camera distances, so a copy moved in depth
                 // still appears at its chosen screen fraction under perspective.
                 br *= ((cp.z - (p.z + z)) / (cp.z - p.z));
-                shape.transform.localPosition = new Vector3(Mathf.Cos(baz) * br * DefaultScreenWidth, Mathf.Sin(baz) * br * DefaultScreenHeight, z);
+                shape.transform.localPosition = new Vector3(Mathf.Cos(angle) * br * DefaultScreenWidth, Mathf.Sin(angle) * br * DefaultScreenHeight, z);
             }
             shape0.transform.localPosition = new Vector3(0f, DefaultScreenHeight, 0f);
 
@@ -346,8 +346,8 @@ namespace LyricSpeaker.Motions.Spark
             {
                 Destroy(circle.gameObject);
 
-                var stripeThickness = DefaultScreenWidth;
-                var halfScreenWidth = stripeThickness * 0.5f;
+                var screenWidth = DefaultScreenWidth;
+                var halfScreenWidth = screenWidth * 0.5f;
                 var x = -halfScreenWidth;
                 var y = -halfScreenWidth;
                 var seq = 0;
@@ -362,7 +362,7 @@ namespace LyricSpeaker.Motions.Spark
                     shape.Color = Color.black;
                     shape.Filled = true;
 
-                    var width = UnityEngine.Random.Range(0.08f, 0.2f) * stripeThickness;
+                    var width = UnityEngine.Random.Range(0.08f, 0.2f) * screenWidth;
                     var z = width * UnityEngine.Random.value;
                     var delay = seq * 0.1f + UnityEngine.Random.Range(-0.4f, 0.4f);
                     if (seq % 2 == 0)
@@ -370,7 +370,7 @@ namespace LyricSpeaker.Motions.Spark
                         // The far edge always lands at +W in this object's space (y - z + W - y +
                         // z), however far y has advanced. Horizontal stripes likewise end at x =
                         // +W.
-                        shape.Rectangle(0f, -z, width, stripeThickness - y + z);
+                        shape.Rectangle(0f, -z, width, screenWidth - y + z);
                         LeanTween
                             .moveLocalY(shape.gameObject, y + DefaultScreenWidth, 0.3f)
                             .setDelay(delay)
@@ -380,7 +380,7 @@ namespace LyricSpeaker.Motions.Spark
                     }
                     else
                     {
-                        shape.Rectangle(-z, 0f, stripeThickness - x + z, width);
+                        shape.Rectangle(-z, 0f, screenWidth - x + z, width);
                         LeanTween
                             .moveLocalX(shape.gameObject, x + DefaultScreenWidth, 0.3f)
                             .setDelay(delay)

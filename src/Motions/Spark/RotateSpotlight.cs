@@ -59,15 +59,15 @@ namespace LyricSpeaker.Motions.Spark
             black.transform.localPosition = new Vector3(0f, 0f, 1f);
 
             // 照明
-            var positions = new float[]{ 30f, -30f, 145f };
+            var angles = new float[]{ 30f, -30f, 145f };
             // The first wedge aims at the text. The other two start 120 degrees further along
             // their sweep.
-            NewSpotlight(positions[0], _text.transform.localPosition);
-            NewSpotlight(positions[1], new Vector3(UnityEngine.Random.Range(-100, 100), UnityEngine.Random.Range(100, 100)), 120f);
-            NewSpotlight(positions[2], new Vector3(UnityEngine.Random.Range(-100, 100), UnityEngine.Random.Range(100, 100)), 120f);
+            NewSpotlight(angles[0], _text.transform.localPosition);
+            NewSpotlight(angles[1], new Vector3(UnityEngine.Random.Range(-100, 100), UnityEngine.Random.Range(100, 100)), 120f);
+            NewSpotlight(angles[2], new Vector3(UnityEngine.Random.Range(-100, 100), UnityEngine.Random.Range(100, 100)), 120f);
         }
 
-        private void NewSpotlight(float position, Vector3 target, float startOffset = 0f)
+        private void NewSpotlight(float angle, Vector3 target, float startOffset = 0f)
         {
             startOffset += UnityEngine.Random.Range(-5f, 5f);
 
@@ -88,8 +88,8 @@ namespace LyricSpeaker.Motions.Spark
             var posWh = DefaultScreenWidth * (UnityEngine.Random.Range(0.4f, 0.6f));
             // Placed at the given angle, 0.4 to 0.6 screen widths from the centre.
             spot.transform.localPosition = new Vector3(
-                Mathf.Cos(position * Mathf.Deg2Rad) * posWh,
-                Mathf.Sin(position * Mathf.Deg2Rad) * posWh, 0f);
+                Mathf.Cos(angle * Mathf.Deg2Rad) * posWh,
+                Mathf.Sin(angle * Mathf.Deg2Rad) * posWh, 0f);
 
             var diff = target - spot.transform.localPosition;
             float angleToTarget = Mathf.Rad2Deg * Mathf.Atan2(diff.y, diff.x);

@@ -50,8 +50,8 @@ namespace LyricSpeaker.Motions.Spark
             SetParent(text.gameObject, textGroup.transform);
 
             var height = H * 1.1f;
-            const float thickness = 4.0f;
-            Layout.PackIntoRect(text, thickness, HorizontalAlign.Left, height);
+            const float aspectRatio = 4.0f;
+            Layout.PackIntoRect(text, aspectRatio, HorizontalAlign.Left, height);
 
             text.transform.localPosition = new Vector3(0, 0, 0.1f);
             // Fits the text to 70% of the screen width, capped at 3.5x so short lines don't grow

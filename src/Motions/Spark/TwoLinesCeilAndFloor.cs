@@ -201,10 +201,10 @@ namespace LyricSpeaker.Motions.Spark
 
             LeanTween.delayedCall(gameObject, delay, () =>
             {
-                var text0 = _lines[1];
+                var text1 = _lines[1];
                 // Stops the running drift tweens so they do not override the exit move.
-                LeanTween.cancel(text0.gameObject);
-                LeanTween.moveLocalX(text0.gameObject, text0.transform.localPosition.x - DefaultScreenWidth * 1.5f, 0.15f);
+                LeanTween.cancel(text1.gameObject);
+                LeanTween.moveLocalX(text1.gameObject, text1.transform.localPosition.x - DefaultScreenWidth * 1.5f, 0.15f);
                 LeanTween.moveLocalX(_rightCeil.gameObject, 0f, 0.15f).setDelay(0.1f);
                 // The motion is destroyed only after the last exit tween, 0.25 s in total.
                 LeanTween.moveLocalX(_rightFloor.gameObject, DefaultScreenWidth * 3f, 0.15f).setDelay(0.1f).setOnComplete(() => Destroy(gameObject));
