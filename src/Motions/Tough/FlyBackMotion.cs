@@ -215,13 +215,13 @@ namespace LyricSpeaker.Motions.Tough
 			});
 		}
 
-		void BlinkHide(LyricTextMeshElement word)
+		void BlinkHide(LyricTextMeshElement ch)
 		{
-			LeanTween.value(word.gameObject, 0, 1, 0.2f).setDelay(Random.Range(0, 0.2f)).setOnUpdate(delegate (float v){
+			LeanTween.value(ch.gameObject, 0, 1, 0.2f).setDelay(Random.Range(0, 0.2f)).setOnUpdate(delegate (float v){
 				// Random on/off each frame, and always ending hidden.
-				word.Alpha = Random.value < 0.5f ? 0 : 1;
+				ch.Alpha = Random.value < 0.5f ? 0 : 1;
 			}).setOnComplete(delegate(){
-				word.Alpha = 0;
+				ch.Alpha = 0;
 			});
 		}
 

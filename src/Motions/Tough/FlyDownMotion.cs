@@ -163,18 +163,18 @@ namespace LyricSpeaker.Motions.Tough
 						RandomZMove (word, cz);
 
 						// Find a suitable line
-						int suitableLineAmp = 0;
+						int lineIndex = 0;
 						for (int l = 0; l < lines.Length; ++l) {
 							try {
 								int idx = lines[l].First (n => word.Element.Index == n);
-								suitableLineAmp = l;
+								lineIndex = l;
 							} catch (InvalidOperationException) {
 							}
 						}
 
 						// Alternate lines tilt in opposite directions, +7 on even lines and -7 on
 						// odd ones.
-						RotZNoise.Setup (word.gameObject, 7, 0.1f, (suitableLineAmp % 2 == 0) ? 7 : -7);
+						RotZNoise.Setup (word.gameObject, 7, 0.1f, (lineIndex % 2 == 0) ? 7 : -7);
 					}
 				}
 			}
@@ -202,9 +202,9 @@ namespace LyricSpeaker.Motions.Tough
 						// At most two lines stay alive. The oldest is dropped once a third has
 						// arrived.
 						if (_lines.Count > 2) {
-							var bg = _lines [0];
+							var oldest = _lines [0];
 							_lines.RemoveAt (0);
-							Destroy (bg.gameObject);
+							Destroy (oldest.gameObject);
 						}
 					});
 				_nextY -= _viewportHeight * 2;

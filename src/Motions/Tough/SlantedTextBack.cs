@@ -152,13 +152,13 @@ namespace LyricSpeaker.Motions.Tough
                     var bounds = _text.VisibleGlyphBounds;
                     var chars = new List<LyricTextMeshElement>();
 
-                    foreach (var group in _text)
+                    foreach (var word in _text)
                     {
-                        group.transform.localPosition -= bounds.center;
+                        word.transform.localPosition -= bounds.center;
 
-                        foreach (var word in group)
+                        foreach (var ch in word)
                         {
-                            chars.Add(word);
+                            chars.Add(ch);
                         }
                     }
 
