@@ -110,12 +110,12 @@ namespace LyricSpeaker.Motions.TextTriangle
 				for (int i = 0; i < _data.Lines.Length; i++)
 				{
 					var obj = NewGameObject("GameObject");
-					var go = obj.AddComponent<LineAnimator>();
-					go.Init(_data.Lines[i].Data, _atlas);
-					go.transform.localPosition = new Vector3(0, i * -LINE_HEIGHT, i * -250);
-					_lines.Add(go);
-					if (go.Width > maxWidth)
-						maxWidth = go.Width;
+					var line = obj.AddComponent<LineAnimator>();
+					line.Init(_data.Lines[i].Data, _atlas);
+					line.transform.localPosition = new Vector3(0, i * -LINE_HEIGHT, i * -250);
+					_lines.Add(line);
+					if (line.Width > maxWidth)
+						maxWidth = line.Width;
 				}
 
 				// scale for overflow
