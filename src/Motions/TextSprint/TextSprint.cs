@@ -206,20 +206,18 @@ namespace LyricSpeaker.Motions.TextSprint
 			            _nextCameraReference = NewGameObject("CameraRefA");
 						_previousCameraReference = NewGameObject("CameraRefB");
 
-						// Both names point at the same CameraRefA transform; both camera
-						// references start with the same position and rotation so the first blend
-						// has no jump.
+						// Both camera references start with the same position and rotation so the
+						// first blend has no jump.
 						var cameraReferenceA = _nextCameraReference.transform;
 						{
 							Vector3 pos = _camera.transform.localPosition;
 							_previousCameraReference.transform.position = pos;
 							cameraReferenceA.position = pos;
 
-							var cameraReferenceB = _nextCameraReference.transform;
 							{
 								Quaternion q = Quaternion.Euler(Random.Range(-10f, 10f), Random.Range(-10f, 10f), Random.Range(-10f, 10f));
 								_previousCameraReference.transform.rotation = q;
-								cameraReferenceB.rotation = q;
+								cameraReferenceA.rotation = q;
 
 								_cameraMotionCurve = new AnimationCurve();
 								_cameraMotionCurve.AddKey(new Keyframe(0f, 0f));
