@@ -140,10 +140,10 @@ namespace LyricSpeaker.Motions.Spark
                 // パースを考慮した x 座標
                 float x1px = 1080f * DefaultCamera.aspect * 0.5f;
                 // 文字を中央にずらす
-                var x = (!_isFirstLine ? _leftText : _rightText)[el.Index];
+                var word = (!_isFirstLine ? _leftText : _rightText)[el.Index];
 
                 // Undoes the half-width offset added in setup.
-                LeanTween.moveLocalX(x.gameObject, x.transform.localPosition.x - x1px, 0.1f);
+                LeanTween.moveLocalX(word.gameObject, word.transform.localPosition.x - x1px, 0.1f);
             });
         }
 
