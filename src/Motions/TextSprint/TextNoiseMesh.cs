@@ -201,11 +201,11 @@ namespace LyricSpeaker.Motions.TextSprint
 				if (_waveStrength > 0)
 				{
 					float rx = (v.x - centre.x) * cos - (v.y - centre.y) * sin;
-					float rvyw = rx - moving;
-					if (-_waveWidth < rvyw && rvyw < _waveWidth)
+					float waveOffset = rx - moving;
+					if (-_waveWidth < waveOffset && waveOffset < _waveWidth)
 					{
-						c.g = 1 - (Mathf.Abs(rvyw) / _waveWidth);
-						float w = _waveCurve.Evaluate(-rvyw / _waveWidth * 0.5f + 0.5f) * ws;
+						c.g = 1 - (Mathf.Abs(waveOffset) / _waveWidth);
+						float w = _waveCurve.Evaluate(-waveOffset / _waveWidth * 0.5f + 0.5f) * ws;
 						v.z *= 1 - w * 0.2f;
 						v.z += w * 0.3f;
 					}
